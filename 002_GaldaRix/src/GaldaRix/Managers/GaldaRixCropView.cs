@@ -1,0 +1,140 @@
+using Autodesk.Revit.DB;
+using System.Collections.Generic;
+
+namespace GaldaRix.Managers
+{
+    public static class GaldaRixCropView
+    {
+        /// <summary>
+        /// Forces a square crop centred on the current crop region. crop_expand_perc scales the
+        /// half-size, so 100 keeps the computed size as it is.
+        /// </summary>
+        public static void Crop(View view, double crop_expand_perc)
+        {
+            view.CropBoxVisible = true;
+            view.CropBoxActive = true;
+
+            // Only the first loop of the crop shape is used. Points 0 and 2 are taken as opposite
+            // corners.
+            CurveLoop curveloop = view.GetCropRegionShapeManager().GetCropShape()[0];
+
+            Plane currentPlaneForView = Plane.CreateByNormalAndOrigin(view.ViewDirection, view.Origin);
+
+            double crop_sz = GetCropViewSize(view);
+
+            // For example, a size of 10 with a value of 110 gives 11, which is used as a
+            // half-width, so the crop spans 22.
+            crop_sz = crop_sz * (crop_expand_perc / 100.0);
+
+            List<XYZ> pts = new List<XYZ>();
+
+            foreach (var x in curveloop)
+            {
+                pts.Add(x.GetEndPoint(0));
+            }
+
+            XYZ v1 = pts[2].Subtract(pts[0]).Multiply(0.5);
+            XYZ cnt = pts[0].Add(v1).Project(currentPlaneForView);
+            XYZ offst = view.Origin.Subtract(cnt);
+
+            // The coordinates are in the crop box's own frame. The ±99999 depth keeps far clipping
+            // from cutting off geometry.
+            view.CropBox = new BoundingBoxXYZ
+            {
+                Min = new XYZ(-crop_sz, -crop_sz, -99999).Subtract(offst),
+                Max = new XYZ(crop_sz, crop_sz, 99999).Subtract(offst)
+            };
+
+            view.CropBoxVisible = false;
+        }
+
+        /// <summary>
+        /// <para> This method uses all the model geometry in the view to compute the size of a square crop region. </para>
+        /// </summary>
+        /// <param name="view"> The view to find all model geometry in. </param>
+        public static double GetCropViewSize(View view)
+        {
+            Document document = view.Document;
+
+            List<ElementFilter> lf = new List<ElementFilter>();
+
+            lf.Add(new ElementClassFilter(typeof(FamilyInstance)));
+            lf.Add(new ElementClassFilter(typeof(GenericForm)));
+            lf.Add(new ElementClassFilter(typeof(CurveElement)));
+            lf.Add(new ElementClassFilter(typeof(FilledRegion)));
+
+            LogicalOrFilter orfilter = new LogicalOrFilter(lf);
+
+            // Collect all the family instances and form geometry
+            IEnumerable<Element> modelElements = new FilteredElementCollector(document, view.Id)
+                .WhereElementIsNotElementType()
+                .WherePasses(orfilter)
+                .ToElements();
+
+            List<XYZ> all_pts = new List<XYZ>();
+
+            foreach (var x in modelElements)
+            {
+                var xx = x.GetBoundingPoints(view);
+
+                if (xx != null)
+                {
+                    all_pts.AddRange(xx);
+                }
+            }
+
+            // With no points, or only one, there is no extent to measure, so a default size of 1
+            // is returned.
+            if (all_pts.Count <= 1)
+            {
+                return 1.0;
+            }
+
+            Plane currentPlaneForView = Plane.CreateByNormalAndOrigin(view.ViewDirection, view.Origin);
+            // Create a plane in the view direction at the origin point of the model
+            Outline outline = new Outline(all_pts[0], all_pts[0]);
+            foreach (XYZ point in all_pts)
+            {
+                outline.AddPoint(point);
+            }
+            XYZ center = all_pts.GetCentroid().Project(currentPlaneForView); // it is more accurate to find the center by the points
+
+            // get the size of the 3D outline so we can adjust the section box
+            XYZ pointOnPlaneMin = outline.MinimumPoint.Project(currentPlaneForView);
+            XYZ pointOnPlaneMax = outline.MaximumPoint.Project(currentPlaneForView);
+
+            // Sizes are measured along the view axes between projected outline corners. This can
+            // come out smaller than the true extent, or negative, when the view is oblique.
+            double sizeUp = (pointOnPlaneMax.Subtract(pointOnPlaneMin)).DotProduct(view.UpDirection);
+            double sizeRight = (pointOnPlaneMax.Subtract(pointOnPlaneMin)).DotProduct(view.RightDirection);
+
+            // Get the max side to make a square
+            double maxSide = sizeUp > sizeRight ? sizeUp : sizeRight;
+
+            // With this we get the corner points of the square
+            XYZ p1 = center.Subtract(view.RightDirection.Multiply(maxSide / 2)).Subtract(view.UpDirection.Multiply(maxSide / 2));
+            XYZ p2 = center.Add(view.RightDirection.Multiply(maxSide / 2)).Subtract(view.UpDirection.Multiply(maxSide / 2));
+            XYZ p3 = center.Subtract(view.RightDirection.Multiply(maxSide / 2)).Add(view.UpDirection.Multiply(maxSide / 2));
+            XYZ p4 = center.Add(view.RightDirection.Multiply(maxSide / 2)).Add(view.UpDirection.Multiply(maxSide / 2));
+
+            // Both sides of the constructed square equal maxSide, so this comparison returns
+            // maxSide.
+            var s1 = p1.DistanceTo(p2);
+            var s2 = p3.DistanceTo(p4);
+            
+            double s3;
+            
+            if (s2 > s1)
+            {
+                s3 = s2;
+            }
+            else
+            {
+                s3 = s1;
+            }
+
+            return s3;
+        }
+    }
+
+}
