@@ -1,0 +1,430 @@
+// Stand-in for Revit's RevitAPI.dll: elements, ids, categories, families and element filters, kept
+// in memory. Members marked "stand-in" do not exist in Revit: the host (or a test) uses them to lay
+// out a document.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB.ExtensibleStorage;
+
+namespace Autodesk.Revit.DB
+{
+    public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
+    {
+        public static ElementId InvalidElementId { get; } = new ElementId(-1);
+
+        public ElementId(int id) { IntegerValue = id; }
+        public ElementId(BuiltInCategory builtInCategory) : this((int)builtInCategory) { }
+
+        public int IntegerValue { get; }
+
+        public bool Equals(ElementId other) => other is object && other.IntegerValue == IntegerValue;
+        public override bool Equals(object obj) => Equals(obj as ElementId);
+        public override int GetHashCode() => IntegerValue;
+        public int CompareTo(ElementId other) => IntegerValue.CompareTo(other?.IntegerValue ?? int.MinValue);
+        public override string ToString() => IntegerValue.ToString();
+        public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(ElementId a, ElementId b) => !(a == b);
+    }
+
+    public class Element : IDisposable
+    {
+        private readonly Dictionary<Guid, Entity> entities = new Dictionary<Guid, Entity>();
+
+        public Document Document { get; internal set; }
+        public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
+        public virtual string Name { get; set; } = "";
+        /// <summary>Revit's is read-only; the stand-in's is set by the host.</summary>
+        public Category Category { get; set; }
+        /// <summary>Stand-in: the view that owns a view-specific element.</summary>
+        public ElementId OwnerViewId { get; set; } = ElementId.InvalidElementId;
+        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
+        /// <summary>Stand-in: the element's type and its box, set by the host.</summary>
+        public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
+        public BoundingBoxXYZ BoundingBox { get; set; }
+        public Dictionary<BuiltInParameter, Parameter> Parameters { get; } = new Dictionary<BuiltInParameter, Parameter>();
+
+        public ElementId GetTypeId() => TypeId;
+
+        public ElementId ChangeTypeId(ElementId typeId)
+        {
+            var old = TypeId;
+            Document.Changed(() => TypeId = old);
+            TypeId = typeId;
+            return Id;
+        }
+        public BoundingBoxXYZ get_BoundingBox(View view) => BoundingBox;
+        public GeometryElement get_Geometry(Options options) => new GeometryElement();
+        public Parameter get_Parameter(BuiltInParameter parameterId) => Parameters.TryGetValue(parameterId, out var p) ? p : null;
+        public bool IsHidden(View view) => view.HiddenElementIds.Contains(Id);
+
+        /// <summary>Returns a copy of the stored entity, or an invalid entity when there is none.</summary>
+        public Entity GetEntity(Schema schema)
+        {
+            return entities.TryGetValue(schema.GUID, out var entity) ? entity.Copy() : new Entity();
+        }
+
+        public void SetEntity(Entity entity)
+        {
+            if (entity == null || !entity.IsValid())
+                throw new Exceptions.ArgumentException("The entity is not valid.");
+            Keep(entity.Schema.GUID);
+            entities[entity.Schema.GUID] = entity.Copy();
+        }
+
+        public bool DeleteEntity(Schema schema)
+        {
+            if (!entities.ContainsKey(schema.GUID))
+                return false;
+            Keep(schema.GUID);
+            entities.Remove(schema.GUID);
+            return true;
+        }
+
+        private void Keep(Guid guid)
+        {
+            var had = entities.TryGetValue(guid, out var old);
+            Document.Changed(() => { if (had) entities[guid] = old; else entities.Remove(guid); });
+        }
+
+        public void Dispose() { }
+    }
+
+    public class ElementType : Element { }
+    public class Instance : Element { }
+    public class FamilyInstance : Instance { }
+    public class CombinableElement : Element { }
+    public class Control : Element { }
+    public class CurveElement : Element { public Element LineStyle { get; set; } }
+    public class FilledRegion : Element { }
+    public class PartMaker : Element { }
+    public class GenericForm : CombinableElement { public bool IsSolid { get; set; } = true; }
+    public class GraphicsStyle : Element { public Category GraphicsStyleCategory { get; set; } }
+
+    public class Family : Element
+    {
+        public Category FamilyCategory { get; set; }
+        internal List<ElementId> SymbolIds { get; } = new List<ElementId>();
+        public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(SymbolIds);
+    }
+
+    public class FamilySymbol : ElementType { public Family Family { get; set; } }
+
+    public class FamilyManager
+    {
+        public FamilyTypeSet Types { get; } = new FamilyTypeSet();
+        public FamilyParameterSet Parameters { get; } = new FamilyParameterSet();
+        public FamilyType CurrentType { get; set; }
+
+        public void DeleteCurrentType()
+        {
+            Types.Items.Remove(CurrentType);
+            CurrentType = Types.Items.FirstOrDefault();
+        }
+    }
+
+    public class FamilyType
+    {
+        public FamilyType(string name) { Name = name; }
+        public string Name { get; }
+        /// <summary>Stand-in: the type's parameter values, set by the host.</summary>
+        public Dictionary<FamilyParameter, object> Values { get; } = new Dictionary<FamilyParameter, object>();
+
+        public double? AsDouble(FamilyParameter familyParameter) => Values.TryGetValue(familyParameter, out var v) ? (double?)Convert.ToDouble(v) : null;
+        public int? AsInteger(FamilyParameter familyParameter) => Values.TryGetValue(familyParameter, out var v) ? (int?)Convert.ToInt32(v) : null;
+        public string AsString(FamilyParameter familyParameter) => Values.TryGetValue(familyParameter, out var v) ? v as string : null;
+        public ElementId AsElementId(FamilyParameter familyParameter) => Values.TryGetValue(familyParameter, out var v) ? v as ElementId : null;
+    }
+
+    public class FamilyTypeSet : IEnumerable
+    {
+        public List<FamilyType> Items { get; } = new List<FamilyType>();
+        public int Size => Items.Count;
+        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+    }
+
+    public class FamilyParameter
+    {
+        public FamilyParameter(string name, StorageType storageType, ForgeTypeId unitTypeId = null)
+        {
+            Definition = new Definition(name);
+            StorageType = storageType;
+            UnitTypeId = unitTypeId ?? new ForgeTypeId("");
+        }
+
+        public Definition Definition { get; }
+        public StorageType StorageType { get; }
+        private ForgeTypeId UnitTypeId { get; }
+        public ForgeTypeId GetUnitTypeId() => UnitTypeId;
+    }
+
+    public class FamilyParameterSet : IEnumerable
+    {
+        public List<FamilyParameter> Items { get; } = new List<FamilyParameter>();
+        public IEnumerator GetEnumerator() => Items.GetEnumerator();
+    }
+
+    public class Definition
+    {
+        public Definition(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    public enum StorageType { None, Integer, Double, String, ElementId }
+
+    public class Parameter
+    {
+        public Parameter(StorageType storageType, object value) { StorageType = storageType; Value = value; }
+        public StorageType StorageType { get; }
+        private object Value { get; }
+        public int AsInteger() => Value is int i ? i : 0;
+    }
+
+    public enum BuiltInParameter { INVALID = -1, FAMILY_ALWAYS_VERTICAL }
+
+    public enum CategoryType { Invalid, Model, Annotation, Internal, AnalyticalModel }
+
+    public class Category
+    {
+        private readonly HashSet<ElementId> hiddenIn = new HashSet<ElementId>();
+
+        public Category(ElementId id, string name, CategoryType categoryType = CategoryType.Model)
+        {
+            Id = id;
+            Name = name;
+            CategoryType = categoryType;
+        }
+
+        public ElementId Id { get; }
+        public string Name { get; set; }
+        public CategoryType CategoryType { get; }
+        public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
+
+        public bool get_Visible(View view) => !view.HiddenCategoryIds.Contains(Id);
+
+        /// <summary>Every built-in category exists in every document, as in Revit.</summary>
+        public static Category GetCategory(Document document, ElementId categoryId)
+        {
+            return document.Settings.Categories.Get(categoryId);
+        }
+    }
+
+    public class CategoryNameMap : IEnumerable
+    {
+        internal readonly Dictionary<ElementId, Category> Items = new Dictionary<ElementId, Category>();
+        public IEnumerator GetEnumerator() => Items.Values.ToList().GetEnumerator();
+    }
+
+    public class Categories : CategoryNameMap
+    {
+        internal Categories(Document document)
+        {
+            foreach (BuiltInCategory bic in Enum.GetValues(typeof(BuiltInCategory)))
+                if (bic != BuiltInCategory.INVALID)
+                    Get(new ElementId(bic));
+        }
+
+        internal Category Get(ElementId id)
+        {
+            if (!Enum.IsDefined(typeof(BuiltInCategory), id.IntegerValue))
+                return null;
+            if (!Items.TryGetValue(id, out var category))
+                Items[id] = category = new Category(id, ((BuiltInCategory)id.IntegerValue).ToString().Substring(4));
+            return category;
+        }
+    }
+
+    public class ElementFilter : IDisposable
+    {
+        private readonly Func<Element, bool> passes;
+        internal ElementFilter(Func<Element, bool> passes) { this.passes = passes; }
+        internal bool Passes(Element element) => passes(element);
+        public void Dispose() { }
+    }
+
+    public class ElementQuickFilter : ElementFilter
+    {
+        internal ElementQuickFilter(Func<Element, bool> passes) : base(passes) { }
+    }
+
+    public class ElementLogicalFilter : ElementFilter
+    {
+        internal ElementLogicalFilter(Func<Element, bool> passes) : base(passes) { }
+    }
+
+    public class ElementCategoryFilter : ElementQuickFilter
+    {
+        public ElementCategoryFilter(BuiltInCategory category) : this(new ElementId(category)) { }
+        public ElementCategoryFilter(ElementId categoryId) : base(e => e.Category?.Id == categoryId) { }
+    }
+
+    public class ElementClassFilter : ElementQuickFilter
+    {
+        public ElementClassFilter(Type type) : base(type.IsInstanceOfType) { }
+    }
+
+    public class LogicalOrFilter : ElementLogicalFilter
+    {
+        public LogicalOrFilter(ElementFilter filter1, ElementFilter filter2) : this(new List<ElementFilter> { filter1, filter2 }) { }
+        public LogicalOrFilter(IList<ElementFilter> filters) : base(e => filters.Any(f => f.Passes(e))) { }
+    }
+
+    public class FilteredElementCollector : IEnumerable<Element>, IDisposable
+    {
+        private IEnumerable<Element> elements;
+
+        public FilteredElementCollector(Document document)
+        {
+            elements = document.Elements;
+        }
+
+        /// <summary>The elements visible in the view: those it owns and every element that is not view-specific.</summary>
+        public FilteredElementCollector(Document document, ElementId viewId)
+        {
+            elements = document.Elements.Where(e => !e.ViewSpecific || e.OwnerViewId == viewId);
+        }
+
+        public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
+        public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
+        public FilteredElementCollector WhereElementIsNotElementType() => WherePasses(new ElementFilter(e => !(e is ElementType)));
+
+        public FilteredElementCollector WherePasses(ElementFilter filter)
+        {
+            elements = elements.Where(filter.Passes).ToList();
+            return this;
+        }
+
+        public Element FirstElement() => elements.FirstOrDefault();
+        public ICollection<ElementId> ToElementIds() => elements.Select(e => e.Id).ToList();
+        public IList<Element> ToElements() => elements.ToList();
+        public IEnumerator<Element> GetEnumerator() => elements.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public void Dispose() { }
+    }
+
+    public class CopyPasteOptions : IDisposable
+    {
+        public void Dispose() { }
+    }
+
+    public static class ElementTransformUtils
+    {
+        /// <summary>Copies the elements, with the elements a copied view owns, into another document; returns the copies' ids.</summary>
+        public static ICollection<ElementId> CopyElements(Document sourceDocument, ICollection<ElementId> elementsToCopy,
+            Document destinationDocument, Transform transform, CopyPasteOptions options)
+        {
+            var copies = new List<ElementId>();
+            foreach (var id in elementsToCopy)
+            {
+                var copy = CopyOne(sourceDocument.GetElement(id), destinationDocument, ElementId.InvalidElementId);
+                foreach (var owned in sourceDocument.Elements.Where(e => e.OwnerViewId == id))
+                    CopyOne(owned, destinationDocument, copy.Id);
+                copies.Add(copy.Id);
+            }
+            return copies;
+        }
+
+        private static Element CopyOne(Element element, Document destination, ElementId ownerViewId)
+        {
+            var copy = (Element)Activator.CreateInstance(element.GetType());
+            copy.Name = element.Name;
+            copy.Category = element.Category == null ? null : Category.GetCategory(destination, element.Category.Id);
+            copy.TypeId = element.TypeId;
+            copy.OwnerViewId = ownerViewId;
+            if (element is View view)
+                ((View)copy).ViewType = view.ViewType;
+            return destination.Create(copy);
+        }
+    }
+
+    public class Color : IDisposable
+    {
+        public Color(byte red, byte green, byte blue)
+        {
+            Red = red;
+            Green = green;
+            Blue = blue;
+            IsValid = true;
+        }
+
+        private Color() { }
+
+        public static Color InvalidColorValue => new Color();
+        public bool IsValid { get; }
+        public byte Red { get; set; }
+        public byte Green { get; set; }
+        public byte Blue { get; set; }
+        public void Dispose() { }
+    }
+
+    public class ForgeTypeId : IDisposable, IEquatable<ForgeTypeId>
+    {
+        public ForgeTypeId(string typeId) { TypeId = typeId; }
+        public string TypeId { get; set; }
+        public bool Equals(ForgeTypeId other) => other?.TypeId == TypeId;
+        public override bool Equals(object obj) => Equals(obj as ForgeTypeId);
+        public override int GetHashCode() => TypeId?.GetHashCode() ?? 0;
+        public void Dispose() { }
+    }
+
+    /// <summary>Values are kept in Revit's internal units (feet); the stand-in knows feet, millimetres and metres.</summary>
+    public static class UnitUtils
+    {
+        private static readonly Dictionary<string, double> PerFoot = new Dictionary<string, double>
+        {
+            ["autodesk.unit.unit:feet-1.0.1"] = 1,
+            ["autodesk.unit.unit:millimeters-1.0.1"] = 304.8,
+            ["autodesk.unit.unit:meters-1.0.1"] = 0.3048,
+        };
+
+        public static IList<ForgeTypeId> GetAllUnits() => PerFoot.Keys.Select(k => new ForgeTypeId(k)).ToList();
+
+        public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId)
+        {
+            return PerFoot.TryGetValue(unitTypeId.TypeId, out var factor) ? value * factor : value;
+        }
+    }
+
+    public class FailureMessageAccessor : IDisposable
+    {
+        public FailureMessageAccessor(FailureSeverity severity) { Severity = severity; }
+        internal FailureSeverity Severity { get; }
+        public FailureSeverity GetSeverity() => Severity;
+        public void Dispose() { }
+    }
+
+    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+    public enum FailureProcessingResult { Continue, ProceedWithRollBack, ProceedWithCommit, WaitForUserInput }
+
+    public class FailuresAccessor : IDisposable
+    {
+        private readonly List<FailureMessageAccessor> messages;
+        public FailuresAccessor(IEnumerable<FailureMessageAccessor> messages) { this.messages = messages.ToList(); }
+        public IList<FailureMessageAccessor> GetFailureMessages() => messages.ToList();
+        public FailureSeverity GetSeverity() => messages.Count == 0 ? FailureSeverity.None : messages.Max(m => m.Severity);
+        public void DeleteWarning(FailureMessageAccessor failure) => messages.Remove(failure);
+        public void ResolveFailure(FailureMessageAccessor failure) => messages.Remove(failure);
+        public void Dispose() { }
+    }
+}
+
+namespace Autodesk.Revit.DB.Events
+{
+    public class RevitAPIEventArgs : EventArgs { }
+    public class RevitAPIPreEventArgs : RevitAPIEventArgs { }
+
+    public class FailuresProcessingEventArgs : RevitAPIPreEventArgs
+    {
+        private readonly FailuresAccessor accessor;
+        public FailuresProcessingEventArgs(FailuresAccessor accessor) { this.accessor = accessor; }
+        public FailureProcessingResult ProcessingResult { get; private set; }
+        public FailuresAccessor GetFailuresAccessor() => accessor;
+        public void SetProcessingResult(FailureProcessingResult result) => ProcessingResult = result;
+    }
+}
+
+namespace Autodesk.Revit.DB.Architecture
+{
+    /// <summary>Imported by the add-in; nothing of it is used.</summary>
+    public static class NamespacePlaceholder { }
+}
