@@ -9,7 +9,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using GaldaRixUI;
 
 using GaldaRix.FamilyBrowser;
 using GaldaRix.FamilyBrowser.UIView;

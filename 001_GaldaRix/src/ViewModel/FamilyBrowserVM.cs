@@ -1,9 +1,9 @@
 using Autodesk.Revit.UI;
 
 using GaldaRix.FamilyBrowser.Model;
-using GaldaRix.FamilyBrowser.Model.Controls;
+using GaldaRix.Controls;
 using GaldaRix.FamilyBrowser.Model.PreviewImageModel;
-using GaldaRix.FamilyBrowser.Model.PreviewImageModel.StructuredStorage;
+using Filemanager;
 using GaldaRix.FamilyBrowser.Resource;
 using GaldaRix.ThemeManager;
 using GaldaRix.UI;
@@ -944,7 +944,7 @@ namespace GaldaRix.ViewModel
 				 folderName: folderName,
 				 folderPath: selectedFolderPath,
 				 hierarchyPath: parentPath,
-				 filePaths: filePaths,
+				 filePathsInFolder: filePaths,
 				 subfolders: new ObservableCollection<WTFolderInfo>(subfolders.OrderBy(x => x.FolderName)));
 
 			return mainNode;

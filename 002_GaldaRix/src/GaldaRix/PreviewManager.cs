@@ -1,7 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-using GaldarixUI;
+using GaldaRix.Properties;
 
 using Microsoft.VisualBasic.FileIO;
 

@@ -6,6 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using GaldaRix.Controls;
 using GaldaRix.FamilyStorage;
+using GaldaRix.Properties;
 using GaldaRix.Settings;
 using Microsoft.VisualBasic.FileIO;
 
@@ -100,7 +101,7 @@ namespace GaldaRix.FamilyBrowser.Model
             // For 3D families the settings are taken in this order: settings stored inside the
             // family, then the first 3D override list entry that contains the category, then the
             // global 3D defaults.
-            if (categoryType == GaldaRixCategoryType.ThreeDimension) // need to calculate the direction
+            if (categoryType == GaldaRixCategoryType.ThreeD) // need to calculate the direction
             {
                 if (canUseInternalOverrideSettings)
                 {
@@ -131,7 +132,7 @@ namespace GaldaRix.FamilyBrowser.Model
                         int index = -1;
                         // The first matching entry wins, so the order of the override list decides
                         // which entry applies when two entries share a category.
-                        if (item.ContainsCategory(categoryId, ref index))
+                        if (item.ContainsCategory(categoryId, out index))
                         {
                             currentViewSettings = item;
                             break;
@@ -146,9 +147,9 @@ namespace GaldaRix.FamilyBrowser.Model
 
 
             }
-            else if (categoryType == GaldaRixCategoryType.AnnotationWithPlanDirectionView ||
-                 categoryType == GaldaRixCategoryType.AnnotationWithElevationDirectionView ||
-                 categoryType == GaldaRixCategoryType.TitleBook)
+            else if (categoryType == GaldaRixCategoryType.TwoD ||
+                 categoryType == GaldaRixCategoryType.Annotation ||
+                 categoryType == GaldaRixCategoryType.Truss)
             {
                 if (canUseInternalOverrideSettings)
                 {
@@ -302,12 +303,12 @@ namespace GaldaRix.FamilyBrowser.Model
             if (targetView != null)
             {
 
-                if (categoryType == GaldaRixCategoryType.ThreeDimension)
+                if (categoryType == GaldaRixCategoryType.ThreeD)
                 {
                     UIDocument uiDoc = new UIDocument(targetFamilyDocument);
                     uiDoc.ActiveView = targetView;
 
-                    UIView uiView = targetView.GetCorrespondingUIView();
+                    Autodesk.Revit.UI.UIView uiView = targetView.GetCorrespondingUIView();
                    
                     if (uiView == null)
                         return;
@@ -319,7 +320,7 @@ namespace GaldaRix.FamilyBrowser.Model
                     UIDocument uidoc = new UIDocument(targetFamilyDocument);
                     uidoc.ActiveView = targetView;
 
-                    UIView uiView = targetView.GetCorrespondingUIView();
+                    Autodesk.Revit.UI.UIView uiView = targetView.GetCorrespondingUIView();
 
                     if (uiView != null)
                     {
@@ -367,7 +368,7 @@ namespace GaldaRix.FamilyBrowser.Model
                 {
                     // CanBeLocked is checked before SaveOrientationAndLock, and any exception from
                     // either call is ignored.
-                    if (((Element)view3D).CanBeLocked())
+                    if (view3D.CanBeLocked())
                     {
                         view3D.SaveOrientationAndLock(); 
                     }
@@ -409,36 +410,36 @@ namespace GaldaRix.FamilyBrowser.Model
                 {
                     // A negative Z points the view downward, so the model is seen from above. The
                     // IsoBot cases use positive Z and look up from below.
-                    case GaldaRixViewType.IsoSW:
+                    case GaldaRixViewType.TopFrontRight:
                         newViewDiretion = new XYZ(-fx, fy, -fz);
                         break;
 
-                    case GaldaRixViewType.IsoSE:
+                    case GaldaRixViewType.TopRightBack:
                         newViewDiretion = new XYZ(-fx, -fy, -fz);
                         break;
 
-                    case GaldaRixViewType.IsoNW:
+                    case GaldaRixViewType.TopBackLeft:
                         newViewDiretion = new XYZ(fx, -fy, -fz);
                         break;
 
-                    case GaldaRixViewType.IsoNE:
+                    case GaldaRixViewType.TopLeftFront:
                         newViewDiretion = new XYZ(fx, fy, -fz);
                         break;
 
 
-                    case GaldaRixViewType.IsoBotSW:
+                    case GaldaRixViewType.BottomFrontRight:
                         newViewDiretion = new XYZ(-fx, fy, fz);
                         break;
 
-                    case GaldaRixViewType.IsoBotSE:
+                    case GaldaRixViewType.BottomRightBack:
                         newViewDiretion = new XYZ(-fx, -fy, fz);
                         break;
 
-                    case GaldaRixViewType.IsoBotNW:
+                    case GaldaRixViewType.BottomBackLeft:
                         newViewDiretion = new XYZ(fx, -fy, fz);
                         break;
 
-                    case GaldaRixViewType.IsoBotNE:
+                    case GaldaRixViewType.BottomLeftFront:
                         newViewDiretion = new XYZ(fx, fy, fz);
                         break;
                 }
@@ -477,21 +478,21 @@ namespace GaldaRix.FamilyBrowser.Model
             if (targetFamilyCategoryType == CategoryType.Model ||
                 targetFamilyCategoryType == CategoryType.AnalyticalModel)
             {
-                if (galdarixCatType == GaldaRixCategoryType.Reinforcement)
+                if (galdarixCatType == GaldaRixCategoryType.Rebar)
                 {
                     // Reinforcement families return right away and skip scale, crop, style and
                     // visibility setup. DefineRebar3DView handles their orientation itself.
                     targetView = DefineRebar3DView(targetFamilyDocument);
                     return targetView;
                 }
-                else if (galdarixCatType == GaldaRixCategoryType.TitleBook)
+                else if (galdarixCatType == GaldaRixCategoryType.Truss)
                 {
                     // Realistic styles are replaced before the plan view is built, so the style
                     // applied later in this method is never realistic for these families.
                     AvoidRealistic(currentGaldarixViewSettings);
                     targetView = DefinePlanView(targetFamilyDocument);
                 }
-                else if (galdarixCatType == GaldaRixCategoryType.AnnotationWithPlanDirectionView)
+                else if (galdarixCatType == GaldaRixCategoryType.TwoD)
                 {
                     targetView = DefinePlanView(targetFamilyDocument);
 
@@ -532,20 +533,20 @@ namespace GaldaRix.FamilyBrowser.Model
                     // side are applied later in OrientViewIf3D.
                     switch (currentGaldarixViewSettings.GaldarixViewType)
                     {
-                        case GaldaRixViewType.IsoSW:
+                        case GaldaRixViewType.TopFrontRight:
                             targetView = Define3dView(targetFamilyDocument);
                             break;
-                        case GaldaRixViewType.IsoSE:
+                        case GaldaRixViewType.TopRightBack:
                             targetView = Define3dView(targetFamilyDocument);
                             break;
-                        case GaldaRixViewType.IsoNW: 
+                        case GaldaRixViewType.TopBackLeft: 
                             targetView = Define3dView(targetFamilyDocument);
                             break;
-                        case GaldaRixViewType.IsoNE:
+                        case GaldaRixViewType.TopLeftFront:
                             targetView = Define3dView(targetFamilyDocument);
                             break;
 
-                        case GaldaRixViewType.Plan:
+                        case GaldaRixViewType.FloorPlan:
                             targetView = DefinePlanView(targetFamilyDocument);
                             break;
 
@@ -567,17 +568,17 @@ namespace GaldaRix.FamilyBrowser.Model
                             targetView = DefineElevationView(targetFamilyDocument, new XYZ(-1, 0, 0));
                             break;
 
-                        case GaldaRixViewType.IsoBotSW: 
+                        case GaldaRixViewType.BottomFrontRight: 
                             targetView = Define3dView(targetFamilyDocument);
                             break;
 
-                        case GaldaRixViewType.IsoBotSE:
+                        case GaldaRixViewType.BottomRightBack:
                             targetView = Define3dView(targetFamilyDocument);
                             break;
-                        case GaldaRixViewType.IsoBotNW:
+                        case GaldaRixViewType.BottomBackLeft:
                             targetView = Define3dView(targetFamilyDocument);
                             break;
-                        case GaldaRixViewType.IsoBotNE:
+                        case GaldaRixViewType.BottomLeftFront:
                             targetView = Define3dView(targetFamilyDocument);
                             break;
                     }
@@ -598,7 +599,7 @@ namespace GaldaRix.FamilyBrowser.Model
             {
                 // The Invalid check is only reached for category types other than Model,
                 // AnalyticalModel and Annotation.
-                if (galdarixCatType == GaldaRixCategoryType.Invalid)
+                if (galdarixCatType == GaldaRixCategoryType.Unknown)
                     throw new Exception(Resources.CategoryNotSupported);
             }
 
@@ -723,7 +724,7 @@ namespace GaldaRix.FamilyBrowser.Model
                         ForceHideWhenNotHidden(targetView, extraIdsPhysic);
                     }
 
-                    Parameter foldingParameter = targetFamilyDocument.OwnerFamily.get_Parameter(BuiltInParameter.FAMILY_CATEGORY_IS_ALWAYS_VERTICAL_KEY_PARAM);
+                    Parameter foldingParameter = targetFamilyDocument.OwnerFamily.get_Parameter(BuiltInParameter.FAMILY_ALWAYS_VERTICAL);
                     // The integer value is compared with 5 as it stands. Only then is the first
                     // GenericForm in the document treated as the element to hide or unhide.
                     if (foldingParameter != null && foldingParameter.StorageType == StorageType.Integer && foldingParameter.AsInteger() == 5)
@@ -766,7 +767,7 @@ namespace GaldaRix.FamilyBrowser.Model
                         targetView.UnhideElements(extraIdsPhysic);
                     }
 
-                    Parameter foldingParameter = targetFamilyDocument.OwnerFamily.get_Parameter(BuiltInParameter.FAMILY_CATEGORY_IS_ALWAYS_VERTICAL_KEY_PARAM);
+                    Parameter foldingParameter = targetFamilyDocument.OwnerFamily.get_Parameter(BuiltInParameter.FAMILY_ALWAYS_VERTICAL);
                     if (foldingParameter != null && foldingParameter.StorageType == StorageType.Integer && foldingParameter.AsInteger() == 5)
                     {
                         var roomFormId = new FilteredElementCollector(targetFamilyDocument).OfClass(typeof(GenericForm)).ToElementIds().ToList().FirstOrDefault();
@@ -892,122 +893,121 @@ namespace GaldaRix.FamilyBrowser.Model
             {
                 switch (currentGaldarixSettings.GaldaRixScale)
                 {
-                    case GaldaRixScale.Scale_1_1:
+                    case GaldaRixScale.One:
                         targetView.Scale = 1;
                         break;
-                    case GaldaRixScale.Scale_1_2:
+                    case GaldaRixScale.Two:
                         targetView.Scale = 2;
                         break;
-                    case GaldaRixScale.Scale_1_4:
+                    case GaldaRixScale.Four:
                         targetView.Scale = 4;
                         break;
-                    case GaldaRixScale.Scale_1_5:
+                    case GaldaRixScale.MetricFive:
                         targetView.Scale = 5;
                         break;
-                    case GaldaRixScale.Scale_1_8:
+                    case GaldaRixScale.Eight:
                         targetView.Scale = 8;
                         break;
-                    case GaldaRixScale.Scale_1_10:
+                    case GaldaRixScale.MetricTen:
                         targetView.Scale = 10;
                         break;
-                    case GaldaRixScale.Scale_1_12:
+                    case GaldaRixScale.Twelve:
                         targetView.Scale = 12;
                         break;
-                    case GaldaRixScale.Scale_1_16:
+                    case GaldaRixScale.Sixteen:
                         targetView.Scale = 16;
                         break;
-                    case GaldaRixScale.Scale_1_20:
+                    case GaldaRixScale.MetricTwenty:
                         targetView.Scale = 20;
                         break;
-                    case GaldaRixScale.Scale_1_24:
+                    case GaldaRixScale.Twentyfour:
                         targetView.Scale = 24;
                         break;
-                    case GaldaRixScale.Scale_1_25:
+                    case GaldaRixScale.MetricTwentyFive:
                         targetView.Scale = 25;
                         break;
-                    case GaldaRixScale.Scale_1_32:
+                    case GaldaRixScale.Thirtytwo:
                         targetView.Scale = 32;
                         break;
-                    case GaldaRixScale.Scale_1_48:
+                    case GaldaRixScale.FortyEight:
                         targetView.Scale = 48;
                         break;
-                    case GaldaRixScale.Scale_1_50:
+                    case GaldaRixScale.MetricFifty:
                         targetView.Scale = 50;
                         break;
-                    case GaldaRixScale.Scale_1_64:
+                    case GaldaRixScale.SixtyFour:
                         targetView.Scale = 64;
                         break;
-                    case GaldaRixScale.Scale_1_96:
+                    case GaldaRixScale.NinetySix:
                         targetView.Scale = 96;
                         break;
-                    // Scale_1_96b gives the same ratio as Scale_1_96.
-                    case GaldaRixScale.Scale_1_96b:
-                        targetView.Scale = 96;
+                    case GaldaRixScale.MetricOneHundred:
+                        targetView.Scale = 100;
                         break;
-                    case GaldaRixScale.Scale_1_120:
+                    case GaldaRixScale.OneHundredTwenty:
                         targetView.Scale = 120;
                         break;
-                    case GaldaRixScale.Scale_1_128:
+                    case GaldaRixScale.OneHundredTwentyEight:
                         targetView.Scale = 128;
                         break;
-                    case GaldaRixScale.Scale_1_192:
+                    case GaldaRixScale.OneHundredNinetyTwo:
                         targetView.Scale = 192;
                         break;
-                    case GaldaRixScale.Scale_1_200:
+                    case GaldaRixScale.MetricTwoHundred:
                         targetView.Scale = 200;
                         break;
-                    case GaldaRixScale.Scale_1_240:
+                    case GaldaRixScale.TwoHundredForty:
                         targetView.Scale = 240;
                         break;
-                    case GaldaRixScale.Scale_1_256:
+                    case GaldaRixScale.TwoHundredFiftySix:
                         targetView.Scale = 256;
                         break;
-                    case GaldaRixScale.Scale_1_360:
+                    case GaldaRixScale.ThreeHundredSixty:
                         targetView.Scale = 360;
                         break;
-                    case GaldaRixScale.Scale_1_384:
+                    case GaldaRixScale.ThreeHundredEightyFour:
                         targetView.Scale = 384;
                         break;
-                    case GaldaRixScale.Scale_1_480:
+                    case GaldaRixScale.FourHundredEighty:
                         targetView.Scale = 480;
                         break;
-                    case GaldaRixScale.Scale_1_500:
+                    case GaldaRixScale.MetricFiveHundred:
                         targetView.Scale = 500;
                         break;
-                    case GaldaRixScale.Scale_1_600:
+                    case GaldaRixScale.SixHundred:
                         targetView.Scale = 600;
                         break;
-                    case GaldaRixScale.Scale_1_720:
+                    case GaldaRixScale.SevenHundredTwenty:
                         targetView.Scale = 720;
                         break;
-                    case GaldaRixScale.Scale_1_768:
+                    case GaldaRixScale.SevenHundredSixtyEight:
                         targetView.Scale = 768;
                         break;
-                    case GaldaRixScale.Scale_1_960:
+                    case GaldaRixScale.NineHundredSixty:
                         targetView.Scale = 960;
                         break;
-                    case GaldaRixScale.Scale_1_1000:
+                    case GaldaRixScale.MetricOneThousand:
                         targetView.Scale = 1000;
                         break;
-                    case GaldaRixScale.Scale_1_1200:
+                    case GaldaRixScale.TwelveHundred:
                         targetView.Scale = 1200;
                         break;
-                    case GaldaRixScale.Scale_1_1920:
+                    case GaldaRixScale.NineteenHundredTwenty:
                         targetView.Scale = 1920;
                         break;
-                    case GaldaRixScale.Scale_1_2000:
+                    case GaldaRixScale.MetricTwentyHundred:
                         targetView.Scale = 2000;
                         break;
-                    case GaldaRixScale.Scale_1_2400:
+                    case GaldaRixScale.TwentyFourHundred:
                         targetView.Scale = 2400;
                         break;
-                    case GaldaRixScale.Scale_1_3600:
+                    case GaldaRixScale.ThirtySixHundred:
                         targetView.Scale = 3600;
                         break;
-                    case GaldaRixScale.Scale_1_4800:
+                    case GaldaRixScale.FortyEightHundred:
                         targetView.Scale = 4800;
                         break;
-                    case GaldaRixScale.Scale_1_5000:
+                    case GaldaRixScale.MetricFifyHundred:
                         targetView.Scale = 5000;
                         break;
                 }
@@ -1452,18 +1452,18 @@ namespace GaldaRix.FamilyBrowser.Model
                 // left as they are.
                 if (GaldarixSettings.BIMetageneralSettings.ProjectVisibily)
                 {
-                    if (targetView.TemporaryViewModes.IsModeAvailable(TemporaryViewMode.FamilyPreviewMode) &&
-                    targetView.TemporaryViewModes.IsValidState(PreviewFamilyVisibilityMode.ProjectParameters))
+                    if (targetView.TemporaryViewModes.IsModeAvailable(TemporaryViewMode.PreviewFamilyVisibility) &&
+                    targetView.TemporaryViewModes.IsValidState(PreviewFamilyVisibilityMode.On))
                     {
-                        targetView.TemporaryViewModes.PreviewFamilyVisibility = PreviewFamilyVisibilityMode.ProjectParameters;
+                        targetView.TemporaryViewModes.PreviewFamilyVisibility = PreviewFamilyVisibilityMode.On;
                     }
                 }
                 else
                 {
-                    if (targetView.TemporaryViewModes.IsModeAvailable(TemporaryViewMode.FamilyPreviewMode) &&
-                    targetView.TemporaryViewModes.IsValidState(PreviewFamilyVisibilityMode.Default))
+                    if (targetView.TemporaryViewModes.IsModeAvailable(TemporaryViewMode.PreviewFamilyVisibility) &&
+                    targetView.TemporaryViewModes.IsValidState(PreviewFamilyVisibilityMode.Off))
                     {
-                        targetView.TemporaryViewModes.PreviewFamilyVisibility = PreviewFamilyVisibilityMode.Default;
+                        targetView.TemporaryViewModes.PreviewFamilyVisibility = PreviewFamilyVisibilityMode.Off;
                     }
 
                 }
@@ -1539,7 +1539,7 @@ namespace GaldaRix.FamilyBrowser.Model
                 {
                     // Non-3D families get temporary hiding, while 3D families get permanent hiding
                     // in the view. ForceHideWhenNotHidden then covers anything still visible.
-                    if (GaldaRixCategoryInfo.GetGaldaRixCategoryType(GetOwnerFamilyCategoryId(targetView.Document)) != GaldaRixCategoryType.ThreeDimension)
+                    if (GaldaRixCategoryInfo.GetGaldaRixCategoryType(GetOwnerFamilyCategoryId(targetView.Document)) != GaldaRixCategoryType.ThreeD)
                     {
                         targetView.HideElementsTemporary(ids);
                     }
@@ -1572,7 +1572,7 @@ namespace GaldaRix.FamilyBrowser.Model
                         .Where(c => (c.LineStyle as GraphicsStyle).GraphicsStyleCategory.Id.IntegerValue == (int)BuiltInCategory.OST_InvisibleLines)
                         .Select(e => e.Id).ToList();                    
 
-                    if (GaldaRixCategoryInfo.GetGaldaRixCategoryType(targetView.Document.OwnerFamily.FamilyCategory.Id.IntegerValue) != GaldaRixCategoryType.ThreeDimension)
+                    if (GaldaRixCategoryInfo.GetGaldaRixCategoryType(targetView.Document.OwnerFamily.FamilyCategory.Id.IntegerValue) != GaldaRixCategoryType.ThreeD)
                     {
                         targetView.HideElementsTemporary(invisibleLineIds);
                     }
@@ -1601,7 +1601,7 @@ namespace GaldaRix.FamilyBrowser.Model
 
                     if (ids.Count > 0)
                     {
-                        if (GaldaRixCategoryInfo.GetGaldaRixCategoryType(GetOwnerFamilyCategoryId(targetView.Document)) != GaldaRixCategoryType.ThreeDimension)
+                        if (GaldaRixCategoryInfo.GetGaldaRixCategoryType(GetOwnerFamilyCategoryId(targetView.Document)) != GaldaRixCategoryType.ThreeD)
                         {
                             targetView.HideElementsTemporary(ids);
                         }
@@ -1644,7 +1644,7 @@ namespace GaldaRix.FamilyBrowser.Model
                     {
                         if (GaldarixSettings.BIMetageneralSettings.HideCalculationPoint)
                         {
-                            if (GaldaRixCategoryInfo.GetGaldaRixCategoryType(GetOwnerFamilyCategoryId(targetView.Document)) != GaldaRixCategoryType.ThreeDimension)
+                            if (GaldaRixCategoryInfo.GetGaldaRixCategoryType(GetOwnerFamilyCategoryId(targetView.Document)) != GaldaRixCategoryType.ThreeD)
                             {
                                 targetView.HideElementsTemporary(calcPointIds);
                             }
@@ -1776,7 +1776,7 @@ namespace GaldaRix.FamilyBrowser.Model
 
                 // Batch runs and 3D families change category visibility permanently. Interactive
                 // non-3D runs only hide temporarily and never unhide categories.
-                if (batchContext || categoryType == GaldaRixCategoryType.ThreeDimension)
+                if (batchContext || categoryType == GaldaRixCategoryType.ThreeD)
                 {
                     try
                     {

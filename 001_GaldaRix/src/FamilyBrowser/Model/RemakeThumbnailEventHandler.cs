@@ -1,7 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
-using GaldaRix.FamilyBrowser.Model.Controls;
-using GaldaRix.FamilyBrowser.Model.PreviewImageModel.StructuredStorage;
+using GaldaRix.Controls;
+using Filemanager;
 using Notification.Wpf;
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Threading;
-using Utils;
+using static GaldaRix.FamilyBrowser.Model.Utils;
 using Application = Autodesk.Revit.ApplicationServices.Application;
 using Document = Autodesk.Revit.DB.Document;
 using Path = System.IO.Path;

@@ -10,7 +10,7 @@ namespace GaldaRix.FamilyBrowser.Model
     using System.Windows.Media.Imaging;
 
     using GaldaRix.FamilyBrowser.Model.PreviewImageModel;
-    using GaldaRix.FamilyBrowser.Model.PreviewImageModel.StructuredStorage;
+    using Filemanager;
 
     using Autodesk.Revit.UI;
     using Autodesk.Revit.DB;

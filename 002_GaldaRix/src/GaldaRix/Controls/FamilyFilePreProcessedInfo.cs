@@ -6,7 +6,6 @@ using GaldaRix.Controls;
 using System.Drawing;
 using Filemanager;
 using System.Linq;
-using Utils;
 using GaldaRix.Properties;
 
 namespace GaldaRix.Controls
@@ -193,6 +192,14 @@ namespace GaldaRix.Controls
             }
             return result;
         }//简单解释：得到族文件，并判断其是否具有可保存性
+
+        /// <summary>
+        /// The one-file form of CreateFamilyFileInfoList: null for a missing, non-.rfa or backup file.
+        /// </summary>
+        public static FamilyFilePreProcessedInfo CreateFamilyFileInfo(string targetFile, int targetCurrentRevitVersion, bool processReadOnlyFiles = false)
+        {
+            return CreateFamilyFileInfoList(new[] { targetFile }, targetCurrentRevitVersion, processReadOnlyFiles).FirstOrDefault();
+        }
 
         /// <summary>
         /// Treats a file as a backup when its name, without the extension, ends in a dot followed

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using WT.RevitUtils;
 using GaldaRix.Controls;
 using GaldaRix.Managers;
 using GaldaRix.ThumbnailMaker.ViewModel;
@@ -237,7 +236,7 @@ namespace GaldaRix.Managers
                 }
             }
 
-            using (PreviewManager previewManager = new PreviewManager(previewIntegration : false))
+            using (PreviewManager previewManager = new PreviewManager(loadFromCloud: false))
             {
                 string ss = @"\";
 
@@ -299,9 +298,9 @@ namespace GaldaRix.Managers
                 bool isFileOpened = OpenedFamilyDocuments?.Contains(currentFamilyDoc.PathName) == true;
 
                 previewManager.Execute(currentFamilyDoc, currentPath,
-                    createImages: true,
-                    saveDocument: true,
-                    settingsNotStored: isFileOpened);
+                    batchContext: true,
+                    canUseInternalOverrideSettings: true,
+                    isDocumentOpen: isFileOpened);
 
                 //Removes backup files if they exist
                 DeleteBackUpFilesIfNeeded(currentFamilyDoc, currentPath);

@@ -355,5 +355,23 @@ namespace GaldaRix.Properties {
         ///   Looks up a localized string similar to Default transaction..
         /// </summary>
         internal const string TransactionDefault = "Default transaction.";
+
+
+        /// <summary>
+        ///   Looks up a localized string similar to The view {0} has the preview view's name but was not made by GaldaRix; rename it and try again..
+        /// </summary>
+        internal const string GaldaRixViewActiveError = "The view {0} has the preview view's name but was not made by GaldaRix; rename it and try again.";
+
+
+        /// <summary>
+        ///   Looks up a localized string similar to The active view is the old preview view and no other view could be made active..
+        /// </summary>
+        internal const string SwitchToNonGaldaRixView = "The active view is the old preview view and no other view could be made active.";
+
+
+        /// <summary>
+        ///   Looks up a localized string similar to No preview view could be made for this family..
+        /// </summary>
+        internal const string ViewInvalidOrNull = "No preview view could be made for this family.";
     }
 }

@@ -249,7 +249,7 @@ namespace GaldaRix.Settings
 
                 // Each Custom node adds one override and nothing is de-duplicated, so two nodes
                 // with the same categories both stay in the list.
-                List<XmlNode> custom3dNodes = threedNode.GetNodeListByName("Custom");
+                IList<XmlNode> custom3dNodes = threedNode.GetNodeListByName("Custom");
 
                 foreach (XmlNode customNode in custom3dNodes)
                 {

@@ -1,3 +1,4 @@
+using Filemanager;
 using System.IO.Packaging;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows;
