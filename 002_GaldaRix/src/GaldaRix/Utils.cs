@@ -18,7 +18,7 @@ namespace GaldaRix
             /// </summary>
             public static BitmapSource ConvertBitmapSource(string targetResourceName)
             {
-                string packPath = "pack://application:,,,/PrisaLia;component/ThumbnailMaker/GaldaRix/Resources/";
+                string packPath = "pack://application:,,,/GaldaRix;component/ThumbnailMaker/GaldaRix/Resources/";
                 var metaPackPath = packPath + targetResourceName;
                 Uri resourceURI = new Uri(metaPackPath, UriKind.Absolute);
                 return new BitmapImage(resourceURI);

@@ -203,7 +203,7 @@ namespace GaldaRix.FamilyBrowser.Model
 				// failed without calling the preview manager.
 				if (currentFamilyDoc.IsReadOnly || currentFamilyDoc.IsReadOnlyFile)
 				{
-					ConverToFailedFile(currentFamilyFileInfo, "Resources.FileReadOnly");
+					ConverToFailedFile(currentFamilyFileInfo, Properties.Resources.FileReadOnly);
 					return;
 				}
 

@@ -273,7 +273,7 @@ namespace GaldaRix.FamilyBrowser.Model
 			{
 				if (currentFamilyDoc.IsReadOnly || currentFamilyDoc.IsReadOnlyFile)
 				{
-					ConverToFailedFile(currentFamilyFileInfo, "Resources.FileReadOnly");
+					ConverToFailedFile(currentFamilyFileInfo, Properties.Resources.FileReadOnly);
 					return;
 				}
 

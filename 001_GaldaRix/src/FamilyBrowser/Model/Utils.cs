@@ -35,7 +35,7 @@ namespace GaldaRix.FamilyBrowser.Model
             /// </summary>
             public static BitmapSource ConvertBitmapSource(string targetResourceName)
             {
-                return new BitmapImage(new Uri($"pack://application:,,,/GaldaRix_ThumbnailMaker;component/ThumbnailMaker/GaldaRix/Resources/{targetResourceName}", UriKind.Absolute));
+                return new BitmapImage(new Uri($"pack://application:,,,/GaldaRix;component/ThumbnailMaker/GaldaRix/Resources/{targetResourceName}", UriKind.Absolute));
             }
 
             /// <summary>

@@ -1,0 +1,42 @@
+using System.IO;
+using Xunit;
+
+namespace GaldaRix.Tests
+{
+    public class FamilyFileRulesTests
+    {
+        private static string FamilyText(string category)
+        {
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".rfa");
+            File.WriteAllText(path, "<entry><A:part>\n<A:product-version>2024</A:product-version>\n</A:part>" +
+                "<category><term>2014-03-30T12:18:01+07:00</term><scheme>Revit 2024</scheme></category>" +
+                $"<category><term>{category}</term><scheme>adsk:revit:grouping</scheme></category></entry>");
+            return path;
+        }
+
+        [Fact]
+        public void VersionAndCategoryAreReadFromTheFamilyText()
+        {
+            var furniture = FamilyText("Furniture");
+            var genericModels = FamilyText("Generic Models");
+
+            Assert.Equal(2024, Utils.RevitVersion.GetRevitVersionReadingStringFile(furniture));
+            Assert.Equal("Furniture", Utils.RevitVersion.GetRevitCategoryReadingStringFile(furniture));
+            // A name with a 'd' misses the first pattern and is found by the second.
+            Assert.Equal("Generic Models", Utils.RevitVersion.GetRevitCategoryReadingStringFile(genericModels));
+            File.Delete(furniture);
+            File.Delete(genericModels);
+        }
+
+        [Fact]
+        public void FileWithoutVersionOrCategoryGivesMinusOneAndNull()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".rfa");
+            File.WriteAllText(path, "<entry><A:product-version>x</A:product-version></entry>");
+
+            Assert.Equal(-1, Utils.RevitVersion.GetRevitVersionReadingStringFile(path));
+            Assert.Null(Utils.RevitVersion.GetRevitCategoryReadingStringFile(path));
+            File.Delete(path);
+        }
+    }
+}
