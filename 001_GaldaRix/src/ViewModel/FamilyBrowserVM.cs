@@ -865,7 +865,7 @@ namespace GaldaRix.ViewModel
 			{
 				// Items are matched by FolderPath, which holds the hierarchy path assigned during
 				// the scan.
-				var removeItems = FamilyFilter.Where(x => x.FolderPath.Equals(selectedItem.HierarchyPath)).ToList();
+				var removeItems = FamilyFilter.Where(x => x.FolderPath == selectedItem.HierarchyPath).ToList();
 				foreach (var item in removeItems)
 				{
 					FamilyFilter.Remove(item);
@@ -1040,7 +1040,7 @@ namespace GaldaRix.ViewModel
 						}
 						else
 						{
-							newFamilyInfo.Category = SelectedFolder.FolderName;
+							newFamilyInfo.Category = selectedFolder.FolderName;
 						}
 						selectedFolder.FilePaths.Add(newFamilyInfo);
 
@@ -1263,7 +1263,7 @@ namespace GaldaRix.ViewModel
 				if (folder.FolderName == "Favorites")
 				{
 					string jsonFavorite = FamilyBrowserSettings.Default.FavoriteFiles;
-					if (!string.IsNullOrEmpty(json))
+					if (!string.IsNullOrEmpty(jsonFavorite))
 					{
 						var asd = new ObservableCollection<WTFamilyInfo>();
 						asd = JsonConvert.DeserializeObject<ObservableCollection<WTFamilyInfo>>(jsonFavorite);

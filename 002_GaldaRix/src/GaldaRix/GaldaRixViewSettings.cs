@@ -17,7 +17,9 @@ public class GaldaRixViewSettings : ObservableObject
     private int skyColorValue;
     private int horizonColorValue;
     private int groundColorValue;
-    private bool isBackgroundApplicable;
+    // Starts true: the default view type, TopFrontRight, is the field's own default and 3D, so
+    // its setter returns early and does not set this.
+    private bool isBackgroundApplicable = true;
 
     public GaldaRixViewSettings()
     {

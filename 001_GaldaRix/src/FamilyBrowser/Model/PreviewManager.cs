@@ -84,6 +84,8 @@ namespace GaldaRix.FamilyBrowser.Model
                 return Result.Failed;
             }
 
+            this.batchContext = batchContext;
+
             View targetView = null;
             var categoryId = GetOwnerFamilyCategoryId(targetFamilyDocument);
 
@@ -373,8 +375,8 @@ namespace GaldaRix.FamilyBrowser.Model
                         view3D.SaveOrientationAndLock(); 
                     }
                 }
-                // return to the default behavior ////////
-                if (targetView is View3D unlockableView3D && 
+                // With Lock3dView off, a view left locked by an earlier run is unlocked.
+                else if (targetView is View3D unlockableView3D && 
                     unlockableView3D.CanBeLocked())
                 {
                     unlockableView3D.Unlock();

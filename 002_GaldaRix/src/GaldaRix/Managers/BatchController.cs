@@ -194,7 +194,7 @@ namespace GaldaRix.Managers
         {
             if (!File.Exists(currentFamilyFileInfo.FileName))
             {
-                ConverToFailedFile(currentFamilyFileInfo, "Resources.FileDoesNotExists");
+                ConverToFailedFile(currentFamilyFileInfo, Properties.Resources.FileDoesNotExists);
                 return;
             }
 
@@ -225,7 +225,7 @@ namespace GaldaRix.Managers
                     // Windows path length limit.
                     if (currentPath.Count() + fileName.Count() > 250)
                     {
-                        ConverToFailedFile(currentFamilyFileInfo, "Resources.DestinationDirectoryExceedsLimit");
+                        ConverToFailedFile(currentFamilyFileInfo, Properties.Resources.DestinationDirectoryExceedsLimit);
                         return;
                     }
 
@@ -289,7 +289,7 @@ namespace GaldaRix.Managers
                 // location never writes the source.
                 if (!PreBatchVm.RadioSaveNewLocationIsCheck && (currentFamilyDoc.IsReadOnly || currentFamilyDoc.IsReadOnlyFile))
                 {
-                    ConverToFailedFile(currentFamilyFileInfo, "Resources.FileReadOnly");
+                    ConverToFailedFile(currentFamilyFileInfo, Properties.Resources.FileReadOnly);
                     return;
                 }
 
@@ -315,6 +315,7 @@ namespace GaldaRix.Managers
                 ProcessedFileInfo.Image = storage.GetBitmapFromStorage();
 
                 ProcessedFileInfo.Processed = true;
+                ProcessedFileInfo.ShowUpgraded = showUpgraded ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
                 ProcessedFileInfo.IsOverriddernSettingUsed=previewManager.GaldarixSettings?.IsOverride == true;
 
