@@ -16,5 +16,13 @@ namespace GaldaRix.FamilyBrowser.UIView
             // Theme resources are applied after InitializeComponent has loaded the XAML.
             GaldaRix.ThemeManager.ThemeManager.SetResource(this.Resources);
         }
+
+        // The source project stays open while the window is; closing the window closes it. A
+        // window closed before a project was opened into it has nothing to close.
+        private void ImportViewsWindow_Closed(object sender, System.EventArgs e)
+        {
+            if (DataContext is ViewModel.ImportViewsVM viewModel && viewModel.RevitSourceDocument != null)
+                viewModel.CloseWindowCmd.Execute(null);
+        }
     }
 }
