@@ -30,6 +30,7 @@ namespace GaldaRix
     {
         public static FamilyBrowserUI DockPanel;
         public static FamilyBrowserVM FamilyBrowserVM;
+        internal static GaldaRixRibbonContainer ThumbnailMakerRibbon;
 
         public Result OnShutdown(UIControlledApplication application)
         {
@@ -70,6 +71,10 @@ namespace GaldaRix
             // The icon is an embedded resource named "GaldaRix.Icons." plus the file name, e.g.
             // "GaldaRix.Icons.familyBrowser.png".
             pushbtn1.LargeImage = NewBitmapImage("familyBrowser.png");
+
+            // The Thumbnail Maker's panel; of its buttons only Batch has a command in this add-in.
+            ThumbnailMakerRibbon = new GaldaRixRibbonContainer { GaldaRixPanel = application.CreateRibbonPanel("Thumbnail Maker") };
+            ThumbnailMakerRibbon.Batch = ThumbnailMakerRibbon.GaldaRixPanel.AddPushButton<ThumbnailMaker.Actions.BatchAction>("Batch");
 
             // ThemeManager
             var themeManager = ThemeManager.ThemeManager.Instance;
