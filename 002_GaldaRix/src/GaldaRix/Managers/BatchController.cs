@@ -293,8 +293,8 @@ namespace GaldaRix.Managers
                     return;
                 }
 
-                // Settings are not stored for families the user already has open, so those open
-                // documents are not changed under them.
+                // A family the user already has open is saved in place (isDocumentOpen), not
+                // saved as a new file.
                 bool isFileOpened = OpenedFamilyDocuments?.Contains(currentFamilyDoc.PathName) == true;
 
                 previewManager.Execute(currentFamilyDoc, currentPath,
