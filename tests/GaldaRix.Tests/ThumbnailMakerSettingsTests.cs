@@ -83,6 +83,24 @@ namespace GaldaRix.Tests
         }
 
         [Fact]
+        public void UnknownCategoriesAreDroppedAndTheExpansionIsClampedOnLoad()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
+            XMLSaveManager.SaveXmlSettings(CustomSettings(), path);
+            var xml = File.ReadAllText(path)
+                .Replace($"{(int)BuiltInCategory.OST_Windows}", "12345, abc")
+                .Replace("Expansion=\"150\"", "Expansion=\"500\"");
+            File.WriteAllText(path, xml);
+
+            var loader = new XMLLoadManager();
+            loader.InitializeSettings(path);
+
+            Assert.Equal(BuiltInCategory.OST_Doors, Assert.Single(loader.GaldaRixSettings.GaldaRix3DoverrideSettingsList[0].AppliedCategories));
+            Assert.Equal(200, loader.GaldaRixSettings.BIMetageneralSettings.ViewExpansion);
+            File.Delete(path);
+        }
+
+        [Fact]
         public void FirstLoadCreatesTheConfigAndTheDefaultSettingsFile()
         {
             var folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
