@@ -60,7 +60,8 @@ namespace Autodesk.Revit.UI
     {
         public class BuiltInDockablePanes
         {
-            public static DockablePaneId ProjectBrowser { get; } = new DockablePaneId(new Guid("b2fc5e82-9c5c-4a4b-9e2a-8e6f0c5b3f1a"));
+            // The stand-in's own id for Revit's Project Browser pane.
+            public static DockablePaneId ProjectBrowser { get; } = new DockablePaneId(new Guid("00000000-0000-0000-0000-000000000001"));
         }
     }
 
