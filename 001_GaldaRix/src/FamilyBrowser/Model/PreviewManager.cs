@@ -1449,8 +1449,7 @@ namespace GaldaRix.FamilyBrowser.Model
         {
             try
             {
-                // This switches the family preview mode between project parameters and default,
-                // but only when the mode and state are available for this view. Other views are
+                // This switches the family preview visibility mode on or off, but only when the mode and state are available for this view. Other views are
                 // left as they are.
                 if (GaldarixSettings.BIMetageneralSettings.ProjectVisibily)
                 {
