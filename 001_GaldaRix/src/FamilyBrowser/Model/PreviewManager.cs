@@ -1449,8 +1449,8 @@ namespace GaldaRix.FamilyBrowser.Model
         {
             try
             {
-                // This switches the family preview visibility mode on or off, but only when the mode and state are available for this view. Other views are
-                // left as they are.
+                // This switches the family preview visibility on or off, but only when the mode and
+                // state are available for this view. Other views are left as they are.
                 if (GaldarixSettings.BIMetageneralSettings.ProjectVisibily)
                 {
                     if (targetView.TemporaryViewModes.IsModeAvailable(TemporaryViewMode.PreviewFamilyVisibility) &&
