@@ -70,9 +70,10 @@ namespace Filemanager
             }
             for (int start = 0; start + PngSignature.Length <= data.Length; start++)
             {
-                if (data.Skip(start).Take(PngSignature.Length).SequenceEqual(PngSignature))
+                if (PngSignature.Select((b, i) => data[start + i] == b).All(same => same))
                 {
-                    png = data.Skip(start).ToArray();
+                    png = new byte[data.Length - start];
+                    Array.Copy(data, start, png, 0, png.Length);
                     return;
                 }
             }
