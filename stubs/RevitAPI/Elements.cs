@@ -217,7 +217,7 @@ namespace Autodesk.Revit.DB
 
     public class Categories : CategoryNameMap
     {
-        internal Categories(Document document)
+        internal Categories()
         {
             foreach (BuiltInCategory bic in Enum.GetValues(typeof(BuiltInCategory)))
                 if (bic != BuiltInCategory.INVALID)
