@@ -24,7 +24,7 @@ namespace GaldaRix
 {
     /// <summary>
     /// Revit entry point: at startup it loads UI libraries, adds the Family Browser button and
-    /// registers the dockable pane; shutdown does nothing.
+    /// registers the dockable pane; shutdown saves the pane's folders and favourites.
     /// </summary>
     public class Ribbon : IExternalApplication
     {
@@ -34,6 +34,8 @@ namespace GaldaRix
 
         public Result OnShutdown(UIControlledApplication application)
         {
+            // The pane is not unloaded when Revit closes, so its folders and favourites are saved here.
+            FamilyBrowserVM?.CloseWindow();
             return Result.Succeeded;
         }
 

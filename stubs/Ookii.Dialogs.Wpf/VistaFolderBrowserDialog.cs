@@ -1,5 +1,6 @@
 // Small working replacement for Ookii.Dialogs.Wpf's folder dialog, written from the add-in's calls;
-// it hands the work on to the framework's folder browser dialog.
+// it hands the work on to the framework's folder browser dialog. RootFolder is kept but not handed
+// on: the framework's dialog would show nothing outside it, and the user must reach any folder.
 using System;
 using System.Windows.Forms;
 
@@ -13,7 +14,7 @@ namespace Ookii.Dialogs.Wpf
 
         public bool? ShowDialog()
         {
-            using (var dialog = new FolderBrowserDialog { Description = Description, RootFolder = RootFolder, SelectedPath = SelectedPath })
+            using (var dialog = new FolderBrowserDialog { Description = Description, SelectedPath = SelectedPath })
             {
                 if (dialog.ShowDialog() != DialogResult.OK)
                     return false;

@@ -49,6 +49,7 @@ namespace GaldaRix.ViewModel
 	public class FamilyBrowserVM : INotifyPropertyChanged
 	{
 		private int AppVersion;
+		private bool isFolderListRead;
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool _isDarkMode = true;
 		public bool IsDarkMode
@@ -806,9 +807,9 @@ namespace GaldaRix.ViewModel
 			RemakeSingleThumbnailEvent.Raise();
 		}
 		/// <summary>
-		/// Reads item.IsFavorite as the new state: true adds the item, false removes it. The
-		/// Favorites folder is created on first use at index 0, and a path already listed is not
-		/// added twice.
+		/// Reads item.IsFavorite as the new state: true adds the item, false removes the entry with
+		/// its path. The Favorites folder is created on first use at index 0, and a path already
+		/// listed is not added twice.
 		/// </summary>
 		private void AddFavoriteItem(WTFamilyInfo item)
 		{
@@ -830,11 +831,14 @@ namespace GaldaRix.ViewModel
 			}
 			else
 			{
-				FavoriteFolder.FilePaths.Remove(item);
+				// Favourites read back from the settings are other objects than the ones shown in
+				// their own folder, so the entry is found by its path.
+				var favoriteItem = FavoriteFolder.FilePaths.FirstOrDefault(x => x.FilePath == item.FilePath);
+				FavoriteFolder.FilePaths.Remove(favoriteItem);
 				// When Favorites is the folder on screen, the item also leaves the visible list.
 				if (SelectedFolder == FavoriteFolder)
 				{
-					FamilyFilter.Remove(item);
+					FamilyFilter.Remove(favoriteItem);
 				}
 			}
 		}
@@ -958,9 +962,9 @@ namespace GaldaRix.ViewModel
 				var selectedFolderFiles2 = Directory.GetFiles(selectedFolder.FolderPath, "*.rvt");
 				var allFolderFiles = selectedFolderFiles.Concat(selectedFolderFiles2).ToArray();
 
-				// Drops every file whose name without extension ends in four digits preceded by
-				// any character. Both "Door.0003" and "Panel1234" are excluded.
-				allFolderFiles = allFolderFiles.Where(filePath => !System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileNameWithoutExtension(filePath), @".\d{4}$")).ToArray();
+				// Drops Revit's backup files, whose name without extension ends in a dot and four
+				// digits: "Door.0003" is excluded, "Panel1234" is kept.
+				allFolderFiles = allFolderFiles.Where(filePath => !System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileNameWithoutExtension(filePath), @"\.\d{4}$")).ToArray();
 
 				var folderName = Path.GetFileName(selectedFolder.FolderPath);
 
@@ -1225,10 +1229,12 @@ namespace GaldaRix.ViewModel
 		}
 		/// <summary>
 		/// Folders are saved as JSON in one setting, while the files in Favorites are saved
-		/// separately in FavoriteFiles.
+		/// separately in FavoriteFiles. Nothing is saved before LoadedWindow has read them, so an
+		/// unread list never overwrites the saved one.
 		/// </summary>
 		public void CloseWindow()
 		{
+			if (!isFolderListRead) return;
 			var allFolderInfo = new List<WTSaveFolderInfo>();
 			foreach (var item in FolderPaths)
 			{
@@ -1246,10 +1252,13 @@ namespace GaldaRix.ViewModel
 		}
 		/// <summary>
 		/// Rebuilds the folder list from settings, keeping saved order. Saved folders that no
-		/// longer exist on disk are left out, and the trees are built without file lists.
+		/// longer exist on disk are left out, and the trees are built without file lists. The pane
+		/// is loaded again each time Revit shows it, but the settings are read only the first time.
 		/// </summary>
 		public void LoadedWindow()
 		{
+			if (isFolderListRead) return;
+			isFolderListRead = true;
 			FolderPaths.Clear();
 			string json = FamilyBrowserSettings.Default.FolderInfomations;
 			ObservableCollection<WTSaveFolderInfo> allFolderInfoSaved = new ObservableCollection<WTSaveFolderInfo>();

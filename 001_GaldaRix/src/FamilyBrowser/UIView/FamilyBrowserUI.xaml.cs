@@ -30,7 +30,8 @@ namespace GaldaRix.FamilyBrowser.UIView
             data.FrameworkElement = this;
         }
 
-        // Folders and favourites are restored when the pane is shown and saved when it goes.
+        // Folders and favourites are read the first time the pane is shown, and saved when it goes
+        // and when Revit shuts down (Ribbon.OnShutdown).
         private void FamilyBrowserUI_Loaded(object sender, RoutedEventArgs e) => ViewModel?.LoadedWindow();
 
         private void FamilyBrowserUI_Unloaded(object sender, RoutedEventArgs e) => ViewModel?.CloseWindow();
@@ -58,7 +59,7 @@ namespace GaldaRix.FamilyBrowser.UIView
             var moved = dragStart - e.GetPosition(null);
             if (Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance)
                 return;
-            var item = FindListViewItem(e.OriginalSource as DependencyObject);
+            var item = FindParent<ListViewItem>(e.OriginalSource as DependencyObject);
             if (!(item?.DataContext is WTFamilyInfo family))
                 return;
 
@@ -86,11 +87,20 @@ namespace GaldaRix.FamilyBrowser.UIView
             }
         }
 
-        private static ListViewItem FindListViewItem(DependencyObject element)
+        // A TreeView does not select on right-click; the entry is selected first, so its menu acts
+        // on the folder that was clicked.
+        private void FolderTree_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            while (element != null && !(element is ListViewItem))
+            var item = FindParent<TreeViewItem>(e.OriginalSource as DependencyObject);
+            if (item != null)
+                item.IsSelected = true;
+        }
+
+        private static T FindParent<T>(DependencyObject element) where T : DependencyObject
+        {
+            while (element != null && !(element is T))
                 element = VisualTreeHelper.GetParent(element);
-            return element as ListViewItem;
+            return element as T;
         }
     }
 }
