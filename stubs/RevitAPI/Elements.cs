@@ -304,24 +304,62 @@ namespace Autodesk.Revit.DB
 
     public class CopyPasteOptions : IDisposable
     {
+        internal IDuplicateTypeNamesHandler DuplicateTypeNamesHandler { get; private set; }
+        public void SetDuplicateTypeNamesHandler(IDuplicateTypeNamesHandler handler) => DuplicateTypeNamesHandler = handler;
         public void Dispose() { }
+    }
+
+    public interface IDuplicateTypeNamesHandler
+    {
+        DuplicateTypeAction OnDuplicateTypeNamesFound(DuplicateTypeNamesHandlerArgs args);
+    }
+
+    public enum DuplicateTypeAction { UseDestinationTypes = 1, Abort = 2 }
+
+    /// <summary>Revit's names the types found; the add-in reads nothing of it.</summary>
+    public class DuplicateTypeNamesHandlerArgs
+    {
+        internal DuplicateTypeNamesHandlerArgs() { }
     }
 
     public static class ElementTransformUtils
     {
-        /// <summary>Copies the elements, with the elements a copied view owns, into another document; returns the copies' ids.</summary>
+        /// <summary>Copies the elements into another document and returns the copies' ids. As in Revit, no
+        /// view-specific element can be copied this way: a copied view comes without its lines, text and
+        /// detail items.</summary>
         public static ICollection<ElementId> CopyElements(Document sourceDocument, ICollection<ElementId> elementsToCopy,
             Document destinationDocument, Transform transform, CopyPasteOptions options)
         {
-            var copies = new List<ElementId>();
-            foreach (var id in elementsToCopy)
-            {
-                var copy = CopyOne(sourceDocument.GetElement(id), destinationDocument, ElementId.InvalidElementId);
-                foreach (var owned in sourceDocument.Elements.Where(e => e.OwnerViewId == id))
-                    CopyOne(owned, destinationDocument, copy.Id);
-                copies.Add(copy.Id);
-            }
-            return copies;
+            var elements = GetElements(sourceDocument, elementsToCopy);
+            if (elements.Any(e => e.ViewSpecific))
+                throw new Exceptions.ArgumentException("Some of the elements cannot be copied, because they are view-specific.");
+            return Paste(elements, destinationDocument, ElementId.InvalidElementId, options);
+        }
+
+        /// <summary>Copies elements of a view into a view of another document; the view-specific copies belong to that view.</summary>
+        public static ICollection<ElementId> CopyElements(View sourceView, ICollection<ElementId> elementsToCopy,
+            View destinationView, Transform additionalTransform, CopyPasteOptions options)
+        {
+            return Paste(GetElements(sourceView.Document, elementsToCopy), destinationView.Document, destinationView.Id, options);
+        }
+
+        private static List<Element> GetElements(Document document, ICollection<ElementId> ids)
+        {
+            if (ids.Count == 0)
+                throw new Exceptions.ArgumentException("The given element id set is empty.");
+            return ids.Select(id => document.GetElement(id) ?? throw new Exceptions.ArgumentException("An element to copy is not in the document.")).ToList();
+        }
+
+        /// <summary>A type whose name the destination already has is not copied again: the destination's type is
+        /// kept, or the handler cancels the paste (without a handler Revit asks in its Duplicate Types dialog,
+        /// whose OK keeps the destination's types, as here).</summary>
+        private static ICollection<ElementId> Paste(List<Element> elements, Document destination, ElementId viewId, CopyPasteOptions options)
+        {
+            var duplicates = elements.Where(e => e is ElementType && new FilteredElementCollector(destination).OfClass(e.GetType())
+                .Any(d => d.Name == e.Name && d.Category?.Id == e.Category?.Id)).ToList();
+            if (duplicates.Any() && options?.DuplicateTypeNamesHandler?.OnDuplicateTypeNamesFound(new DuplicateTypeNamesHandlerArgs()) == DuplicateTypeAction.Abort)
+                throw new Exceptions.InvalidOperationException("The paste was cancelled.");
+            return elements.Except(duplicates).Select(e => CopyOne(e, destination, e.ViewSpecific ? viewId : ElementId.InvalidElementId).Id).ToList();
         }
 
         private static Element CopyOne(Element element, Document destination, ElementId ownerViewId)

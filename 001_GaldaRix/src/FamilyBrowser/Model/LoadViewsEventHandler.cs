@@ -8,10 +8,12 @@ namespace GaldaRix.FamilyBrowser.Model
 {
     /// <summary>
     /// Runs on Revit's API thread when Import Views' Load is pressed: copies the ticked drafting
-    /// views and schedules of the source project into the open project, and rebuilds the ticked
-    /// sheets with their title block and their views at the same places, in one transaction.
+    /// views, with their content, and schedules of the source project into the open project, and
+    /// rebuilds the ticked sheets with their title block and their drafting views at the same places,
+    /// in one transaction. A type whose name is already in the project is not copied: the project's
+    /// type is used, without Revit's Duplicate Types dialog.
     /// </summary>
-    public class LoadViewsEventHandler : IExternalEventHandler
+    public class LoadViewsEventHandler : IExternalEventHandler, IDuplicateTypeNamesHandler
     {
         void IExternalEventHandler.Execute(UIApplication app)
         {
@@ -24,9 +26,8 @@ namespace GaldaRix.FamilyBrowser.Model
             using (Transaction t = new Transaction(target, "Import Views"))
             {
                 t.Start();
-                var views = ticked.Where(x => x.ViewType != WTViewType.SheetView).Select(x => x.ViewId).ToList();
-                if (views.Any())
-                    Copy(source, views, target);
+                foreach (var view in ticked.Where(x => x.ViewType != WTViewType.SheetView))
+                    CopyView(source, view.ViewId, target);
                 foreach (var sheet in ticked.Where(x => x.ViewType == WTViewType.SheetView))
                     RebuildSheet(source, GetSheetInfo(source, sheet), target);
                 t.Commit();
@@ -45,25 +46,68 @@ namespace GaldaRix.FamilyBrowser.Model
             return new WTViewSheetInfo(sheet.Name, sheet.ViewId, viewports, titleBlock?.GetTypeId() ?? ElementId.InvalidElementId);
         }
 
-        private static void RebuildSheet(Document source, WTViewSheetInfo info, Document target)
+        /// <summary>
+        /// Only drafting views can be copied between projects: a viewport showing a view of another
+        /// kind is left off the rebuilt sheet.
+        /// </summary>
+        private void RebuildSheet(Document source, WTViewSheetInfo info, Document target)
         {
-            var titleBlockType = info.TypeId == ElementId.InvalidElementId ? ElementId.InvalidElementId : Copy(source, new List<ElementId> { info.TypeId }, target).First();
+            var titleBlockType = info.TypeId == ElementId.InvalidElementId ? ElementId.InvalidElementId : CopyType(source, info.TypeId, target);
             ViewSheet sheet = ViewSheet.Create(target, titleBlockType);
             sheet.Name = info.ViewSheetName;
             foreach (var viewportInfo in info.ViewportsInfo)
             {
-                var view = Copy(source, new List<ElementId> { viewportInfo.ViewId }, target).First();
+                if (((View)source.GetElement(viewportInfo.ViewId)).ViewType != ViewType.DraftingView)
+                    continue;
+                var view = CopyView(source, viewportInfo.ViewId, target);
                 Viewport viewport = Viewport.Create(target, sheet.Id, view, viewportInfo.ViewSheetCoordiate);
-                viewport.ChangeTypeId(Copy(source, new List<ElementId> { viewportInfo.ViewportTypeId }, target).First());
+                viewport.ChangeTypeId(CopyType(source, viewportInfo.ViewportTypeId, target));
                 viewport.LabelLineLength = viewportInfo.LabelLineLength;
                 viewport.LabelOffset = viewportInfo.LabelOffset;
             }
         }
 
-        private static ICollection<ElementId> Copy(Document source, ICollection<ElementId> ids, Document target)
+        /// <summary>
+        /// Revit copies a view between documents without its view-specific elements, so a drafting
+        /// view's lines, text, regions and detail items are then copied from view to view.
+        /// </summary>
+        private ElementId CopyView(Document source, ElementId viewId, Document target)
         {
-            return ElementTransformUtils.CopyElements(source, ids, target, Transform.Identity, new CopyPasteOptions());
+            var view = (View)source.GetElement(viewId);
+            var copy = Copy(source, new List<ElementId> { viewId }, target).Select(target.GetElement).OfType<View>().First();
+            if (view.ViewType == ViewType.DraftingView)
+            {
+                var content = new FilteredElementCollector(source, viewId).WhereElementIsNotElementType()
+                    .Where(e => e.OwnerViewId == viewId).Select(e => e.Id).ToList();
+                if (content.Any())
+                    ElementTransformUtils.CopyElements(view, content, copy, Transform.Identity, CopyOptions());
+            }
+            return copy.Id;
         }
+
+        /// <summary>The project's type of the same name is used where there is one; otherwise the type is copied.</summary>
+        private ElementId CopyType(Document source, ElementId typeId, Document target)
+        {
+            var type = source.GetElement(typeId);
+            var projectType = new FilteredElementCollector(target).OfClass(type.GetType())
+                .FirstOrDefault(e => e.Name == type.Name && e.Category?.Id == type.Category?.Id);
+            return projectType?.Id ?? Copy(source, new List<ElementId> { typeId }, target).First();
+        }
+
+        private ICollection<ElementId> Copy(Document source, ICollection<ElementId> ids, Document target)
+        {
+            return ElementTransformUtils.CopyElements(source, ids, target, Transform.Identity, CopyOptions());
+        }
+
+        private CopyPasteOptions CopyOptions()
+        {
+            var options = new CopyPasteOptions();
+            options.SetDuplicateTypeNamesHandler(this);
+            return options;
+        }
+
+        // Types of the same name that a copy brings along (a view's type) are the project's own.
+        DuplicateTypeAction IDuplicateTypeNamesHandler.OnDuplicateTypeNamesFound(DuplicateTypeNamesHandlerArgs args) => DuplicateTypeAction.UseDestinationTypes;
 
         string IExternalEventHandler.GetName() => nameof(LoadViewsEventHandler);
     }

@@ -34,7 +34,8 @@ namespace GaldaRix.FamilyBrowser.UIView
                 {
                     sendDataGrid.Columns.RemoveAt(1);
                 }
-                object objectSource = sendDataGrid.Items.SourceCollection;
+                // The grid's default view over ListTypes (an ObservableCollection) is a ListCollectionView.
+                object objectSource = CollectionViewSource.GetDefaultView(sendDataGrid.ItemsSource);
                 ListCollectionView listCollectionView = objectSource as ListCollectionView;
 
                 if (listCollectionView != null)
@@ -80,9 +81,8 @@ namespace GaldaRix.FamilyBrowser.UIView
         }
 
         /// <summary>
-        /// A left press toggles row selection and marks the event handled, so the grid's own click
-        /// selection never runs. Clicking a row adds it to or removes it from the selection without
-        /// Ctrl.
+        /// A left press on a row ticks or unticks its type and marks the event handled, so the grid's
+        /// own click selection and the tick box's edit mode never run; Load reads only IsChecked.
         /// </summary>
         private void DataGridRowPreviewMouseDownHandler(object sender, MouseButtonEventArgs e)
         {
@@ -91,7 +91,8 @@ namespace GaldaRix.FamilyBrowser.UIView
                 DataGridRow row = GetVisualParentByType((FrameworkElement)e.OriginalSource, typeof(DataGridRow)) as DataGridRow;
                 if (row != null)
                 {
-                    row.IsSelected = !row.IsSelected;
+                    var type = (Model.WTFamilyType)row.Item;
+                    type.IsChecked = !type.IsChecked;
                     e.Handled = true;
                 }
             }
