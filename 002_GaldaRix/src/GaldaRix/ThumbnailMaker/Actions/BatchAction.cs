@@ -6,6 +6,7 @@ using Autodesk.Revit.DB;
 using CommunityToolkit.Mvvm.Input;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Windows;
 using WinForms = System.Windows.Forms;
 
 namespace GaldaRix.ThumbnailMaker.Actions
@@ -108,8 +109,9 @@ namespace GaldaRix.ThumbnailMaker.Actions
             vm.GridPreviewFilesVisible = vm.IsShowGridPreviewFiles = context == BatchContext.PreviewFiles;
             vm.GridProcessingFilesVisible = vm.IsShowGridProcessing = context == BatchContext.Processing;
             vm.BtnBackIsVisible = context != BatchContext.ChooseMode;
-            vm.BtnBackIsEnabled = context == BatchContext.PreviewFiles;
-            vm.BtnBackContent = "Back";
+            // While processing, Back is the Cancel of the run.
+            vm.BtnBackIsEnabled = context == BatchContext.PreviewFiles || context == BatchContext.Processing;
+            vm.BtnBackContent = context == BatchContext.Processing ? "Cancel" : "Back";
             vm.BtnNextContent = context == BatchContext.PreviewFiles ? "Run" : "Next";
         }
 
@@ -123,6 +125,15 @@ namespace GaldaRix.ThumbnailMaker.Actions
             switch (vm.currentContext)
             {
                 case BatchContext.ChooseMode:
+                    // Step 1 goes on only with the folders its choices need.
+                    string missingFolder = vm.RadioBatchIsCheck && !Directory.Exists(vm.SourceFamilyFolder) ? Properties.Resources.DirectoryNotSelected
+                        : vm.RadioSaveNewLocationIsCheck && !Directory.Exists(vm.TargetFamilyFolder) ? Properties.Resources.DestinationDirectoryInvalid
+                        : null;
+                    if (missingFolder != null)
+                    {
+                        MessageBox.Show(missingFolder, "Thumbnail Maker");
+                        break;
+                    }
                     ShowStep(vm, BatchContext.PreviewFiles);
                     ListFamilies(vm);
                     break;
@@ -138,7 +149,7 @@ namespace GaldaRix.ThumbnailMaker.Actions
                     controller.UpgradeNecessaryFiles();
                     controller.ProcessRegularFiles();
                     vm.BatchController = controller;
-                    vm.BtnBackIsEnabled = true;
+                    vm.TxtProcessingText = vm.ProcessCancelled ? "Cancelled." : "Done.";
                     break;
                 case BatchContext.Finished:
                     dialog.Close();
@@ -146,10 +157,18 @@ namespace GaldaRix.ThumbnailMaker.Actions
             }
         }
 
-        /// <summary>A step back from the file list, or a new batch after the summary.</summary>
+        /// <summary>
+        /// A step back from the file list, or a new batch after the summary. While processing it
+        /// cancels: the click is taken between files, where the controller stops at ProcessCancelled.
+        /// </summary>
         void GoBack_Invoke(object obj)
         {
             var vm = (PreBatchViewModel)obj;
+            if (vm.currentContext == BatchContext.Processing)
+            {
+                vm.ProcessCancelled = true;
+                return;
+            }
             ShowStep(vm, BatchContext.ChooseMode);
             vm.BtnNextIsEnabled = true;
             vm.ProcessCancelled = false;

@@ -941,6 +941,13 @@ public partial class PreBatchViewModel : ObservableObject
 			if (_RadioOpenedIsCheck != value)
 			{
 				_RadioOpenedIsCheck = value;
+				// Families open in Revit are saved in place: the new-folder choice goes with the
+				// folder source only.
+				if (value)
+				{
+					RadioSaveNewLocationIsCheck = false;
+					RadioSaveOverWriteIsCheck = true;
+				}
 				OnPropertyChanged("RadioOpenedIsCheck");
 			}
 		}
