@@ -30,7 +30,6 @@ namespace GaldaRix
     {
         public static FamilyBrowserUI DockPanel;
         public static FamilyBrowserVM FamilyBrowserVM;
-        internal static GaldaRixRibbonContainer ThumbnailMakerRibbon;
 
         public Result OnShutdown(UIControlledApplication application)
         {
@@ -75,8 +74,8 @@ namespace GaldaRix
             pushbtn1.LargeImage = NewBitmapImage("familyBrowser.png");
 
             // The Thumbnail Maker's panel; of its buttons only Batch has a command in this add-in.
-            ThumbnailMakerRibbon = new GaldaRixRibbonContainer { GaldaRixPanel = application.CreateRibbonPanel("Thumbnail Maker") };
-            ThumbnailMakerRibbon.Batch = ThumbnailMakerRibbon.GaldaRixPanel.AddPushButton<ThumbnailMaker.Actions.BatchAction>("Batch");
+            var thumbnailMakerRibbon = new GaldaRixRibbonContainer { GaldaRixPanel = application.CreateRibbonPanel("Thumbnail Maker") };
+            thumbnailMakerRibbon.Batch = thumbnailMakerRibbon.GaldaRixPanel.AddPushButton<ThumbnailMaker.Actions.BatchAction>("Batch");
 
             // ThemeManager
             var themeManager = ThemeManager.ThemeManager.Instance;

@@ -28,9 +28,6 @@ namespace Autodesk.Revit.ApplicationServices
 
         public Document OpenDocumentFile(ModelPath modelPath, OpenOptions openOptions) => OpenDocumentFile(modelPath.CentralPath);
 
-        /// <summary>Stand-in: lets the host report failures, as Revit does when a transaction ends.</summary>
-        public void RaiseFailuresProcessing(FailuresProcessingEventArgs args) => FailuresProcessing?.Invoke(this, args);
-
         public void Dispose() { }
     }
 }

@@ -39,10 +39,9 @@ namespace Autodesk.Revit.DB
         /// <summary>Stand-in: the view that owns a view-specific element.</summary>
         public ElementId OwnerViewId { get; set; } = ElementId.InvalidElementId;
         public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
-        /// <summary>Stand-in: the element's type and its box, set by the host.</summary>
-        public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
-        public BoundingBoxXYZ BoundingBox { get; set; }
-        public Dictionary<BuiltInParameter, Parameter> Parameters { get; } = new Dictionary<BuiltInParameter, Parameter>();
+        internal ElementId TypeId { get; set; } = ElementId.InvalidElementId;
+        internal BoundingBoxXYZ BoundingBox { get; set; }
+        internal Dictionary<BuiltInParameter, Parameter> Parameters { get; } = new Dictionary<BuiltInParameter, Parameter>();
 
         public ElementId GetTypeId() => TypeId;
 
@@ -108,7 +107,7 @@ namespace Autodesk.Revit.DB
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(SymbolIds);
     }
 
-    public class FamilySymbol : ElementType { public Family Family { get; set; } }
+    public class FamilySymbol : ElementType { internal Family Family { get; set; } }
 
     public class FamilyManager
     {
@@ -125,10 +124,9 @@ namespace Autodesk.Revit.DB
 
     public class FamilyType
     {
-        public FamilyType(string name) { Name = name; }
+        internal FamilyType(string name) { Name = name; }
         public string Name { get; }
-        /// <summary>Stand-in: the type's parameter values, set by the host.</summary>
-        public Dictionary<FamilyParameter, object> Values { get; } = new Dictionary<FamilyParameter, object>();
+        internal Dictionary<FamilyParameter, object> Values { get; } = new Dictionary<FamilyParameter, object>();
 
         public double? AsDouble(FamilyParameter familyParameter) => Values.TryGetValue(familyParameter, out var v) ? (double?)Convert.ToDouble(v) : null;
         public int? AsInteger(FamilyParameter familyParameter) => Values.TryGetValue(familyParameter, out var v) ? (int?)Convert.ToInt32(v) : null;
@@ -138,14 +136,13 @@ namespace Autodesk.Revit.DB
 
     public class FamilyTypeSet : IEnumerable
     {
-        public List<FamilyType> Items { get; } = new List<FamilyType>();
-        public int Size => Items.Count;
+        internal List<FamilyType> Items { get; } = new List<FamilyType>();
         public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
     }
 
     public class FamilyParameter
     {
-        public FamilyParameter(string name, StorageType storageType, ForgeTypeId unitTypeId = null)
+        internal FamilyParameter(string name, StorageType storageType, ForgeTypeId unitTypeId = null)
         {
             Definition = new Definition(name);
             StorageType = storageType;
@@ -160,13 +157,13 @@ namespace Autodesk.Revit.DB
 
     public class FamilyParameterSet : IEnumerable
     {
-        public List<FamilyParameter> Items { get; } = new List<FamilyParameter>();
+        internal List<FamilyParameter> Items { get; } = new List<FamilyParameter>();
         public IEnumerator GetEnumerator() => Items.GetEnumerator();
     }
 
     public class Definition
     {
-        public Definition(string name) { Name = name; }
+        internal Definition(string name) { Name = name; }
         public string Name { get; }
     }
 
@@ -174,7 +171,7 @@ namespace Autodesk.Revit.DB
 
     public class Parameter
     {
-        public Parameter(StorageType storageType, object value) { StorageType = storageType; Value = value; }
+        internal Parameter(StorageType storageType, object value) { StorageType = storageType; Value = value; }
         public StorageType StorageType { get; }
         private object Value { get; }
         public int AsInteger() => Value is int i ? i : 0;
@@ -188,7 +185,7 @@ namespace Autodesk.Revit.DB
     {
         private readonly HashSet<ElementId> hiddenIn = new HashSet<ElementId>();
 
-        public Category(ElementId id, string name, CategoryType categoryType = CategoryType.Model)
+        internal Category(ElementId id, string name, CategoryType categoryType = CategoryType.Model)
         {
             Id = id;
             Name = name;
@@ -425,9 +422,8 @@ namespace Autodesk.Revit.DB
 
     public class FailureMessageAccessor : IDisposable
     {
-        public FailureMessageAccessor(FailureSeverity severity) { Severity = severity; }
+        internal FailureMessageAccessor(FailureSeverity severity) { Severity = severity; }
         internal FailureSeverity Severity { get; }
-        public FailureSeverity GetSeverity() => Severity;
         public void Dispose() { }
     }
 
@@ -437,7 +433,7 @@ namespace Autodesk.Revit.DB
     public class FailuresAccessor : IDisposable
     {
         private readonly List<FailureMessageAccessor> messages;
-        public FailuresAccessor(IEnumerable<FailureMessageAccessor> messages) { this.messages = messages.ToList(); }
+        internal FailuresAccessor(IEnumerable<FailureMessageAccessor> messages) { this.messages = messages.ToList(); }
         public IList<FailureMessageAccessor> GetFailureMessages() => messages.ToList();
         public FailureSeverity GetSeverity() => messages.Count == 0 ? FailureSeverity.None : messages.Max(m => m.Severity);
         public void DeleteWarning(FailureMessageAccessor failure) => messages.Remove(failure);
@@ -454,8 +450,8 @@ namespace Autodesk.Revit.DB.Events
     public class FailuresProcessingEventArgs : RevitAPIPreEventArgs
     {
         private readonly FailuresAccessor accessor;
-        public FailuresProcessingEventArgs(FailuresAccessor accessor) { this.accessor = accessor; }
-        public FailureProcessingResult ProcessingResult { get; private set; }
+        internal FailuresProcessingEventArgs(FailuresAccessor accessor) { this.accessor = accessor; }
+        private FailureProcessingResult ProcessingResult { get; set; }
         public FailuresAccessor GetFailuresAccessor() => accessor;
         public void SetProcessingResult(FailureProcessingResult result) => ProcessingResult = result;
     }

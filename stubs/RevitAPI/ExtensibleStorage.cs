@@ -11,18 +11,16 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         private static readonly List<Schema> Registered = new List<Schema>();
         internal readonly Dictionary<string, Field> Fields;
 
-        internal Schema(Guid guid, string name, Dictionary<string, Field> fields)
+        internal Schema(Guid guid, Dictionary<string, Field> fields)
         {
             GUID = guid;
-            SchemaName = name;
             Fields = fields;
         }
 
         public Guid GUID { get; }
-        public string SchemaName { get; }
 
         public static IList<Schema> ListSchemas() { lock (Registered) return Registered.ToList(); }
-        public static Schema Lookup(Guid guid) => ListSchemas().FirstOrDefault(s => s.GUID == guid);
+        internal static Schema Lookup(Guid guid) => ListSchemas().FirstOrDefault(s => s.GUID == guid);
         public Field GetField(string fieldName) => Fields.TryGetValue(fieldName, out var f) ? f : null;
 
         internal static Schema Register(Schema schema)
@@ -48,8 +46,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             ValueType = valueType;
         }
 
-        public string FieldName { get; }
-        public Type ValueType { get; }
+        internal string FieldName { get; }
+        internal Type ValueType { get; }
         public void Dispose() { }
     }
 
@@ -62,16 +60,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public class SchemaBuilder : IDisposable
     {
         private readonly Guid guid;
-        private string name;
         private readonly Dictionary<string, Field> fields = new Dictionary<string, Field>();
 
         public SchemaBuilder(Guid guid) { this.guid = guid; }
 
-        public SchemaBuilder SetSchemaName(string name)
-        {
-            this.name = name;
-            return this;
-        }
+        public SchemaBuilder SetSchemaName(string name) => this;
 
         public SchemaBuilder SetDocumentation(string documentation) => this;
 
@@ -81,7 +74,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             return new FieldBuilder();
         }
 
-        public Schema Finish() => Schema.Register(new Schema(guid, name, fields));
+        public Schema Finish() => Schema.Register(new Schema(guid, fields));
         public void Dispose() { }
     }
 
@@ -96,7 +89,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         public Entity(Guid guid) : this(Schema.Lookup(guid) ?? throw new Exceptions.ArgumentException("No schema has this GUID.")) { }
 
-        public Schema Schema { get; }
+        internal Schema Schema { get; }
 
         public bool IsValid() => Schema != null;
 

@@ -26,8 +26,6 @@ namespace Autodesk.Revit.DB
     {
         internal HashSet<ElementId> HiddenElementIds { get; } = new HashSet<ElementId>();
         internal HashSet<ElementId> HiddenCategoryIds { get; } = new HashSet<ElementId>();
-        /// <summary>Stand-in: what HideElementTemporary and HideCategoryTemporary hid.</summary>
-        public HashSet<ElementId> TemporaryHiddenIds { get; } = new HashSet<ElementId>();
 
         /// <summary>Stand-in: the view's kind, set by the host.</summary>
         public ViewType ViewType { get; set; }
@@ -48,8 +46,6 @@ namespace Autodesk.Revit.DB
         public XYZ RightDirection { get; set; } = new XYZ(1, 0, 0);
         public TemporaryViewModes TemporaryViewModes { get; } = new TemporaryViewModes();
         private ViewDisplayModel displayModel = new ViewDisplayModel();
-        /// <summary>Stand-in: the background SetBackground gave.</summary>
-        public ViewDisplayBackground Background { get; private set; }
 
         public ElementId Duplicate(ViewDuplicateOption duplicateOption)
         {
@@ -68,7 +64,8 @@ namespace Autodesk.Revit.DB
         public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
         public ViewDisplayModel GetViewDisplayModel() => displayModel;
         public void SetViewDisplayModel(ViewDisplayModel viewDisplayModel) => displayModel = viewDisplayModel;
-        public void SetBackground(ViewDisplayBackground background) => Background = background;
+        // Revit draws the background and the temporary hiding; the stand-in draws nothing.
+        public void SetBackground(ViewDisplayBackground background) { }
         public bool AreGraphicsOverridesAllowed() => !IsTemplate;
         public bool CanCategoryBeHidden(ElementId elementId) => true;
         public bool CanModifyDetailLevel() => true;
@@ -81,9 +78,9 @@ namespace Autodesk.Revit.DB
 
         public void HideElements(ICollection<ElementId> elementIdSet) => HiddenElementIds.UnionWith(elementIdSet);
         public void UnhideElements(ICollection<ElementId> elementIdSet) => HiddenElementIds.ExceptWith(elementIdSet);
-        public void HideElementTemporary(ElementId elementId) => TemporaryHiddenIds.Add(elementId);
-        public void HideElementsTemporary(ICollection<ElementId> elementIds) => TemporaryHiddenIds.UnionWith(elementIds);
-        public void HideCategoryTemporary(ElementId elementId) => TemporaryHiddenIds.Add(elementId);
+        public void HideElementTemporary(ElementId elementId) { }
+        public void HideElementsTemporary(ICollection<ElementId> elementIds) { }
+        public void HideCategoryTemporary(ElementId elementId) { }
     }
 
     public class TableView : View { }
@@ -117,7 +114,7 @@ namespace Autodesk.Revit.DB
     public class Viewport : Element
     {
         public ElementId ViewId { get; set; }
-        public XYZ BoxCenter { get; set; } = XYZ.Zero;
+        internal XYZ BoxCenter { get; set; } = XYZ.Zero;
         public double LabelLineLength { get; set; }
         public XYZ LabelOffset { get; set; } = XYZ.Zero;
         public XYZ GetBoxCenter() => BoxCenter;
@@ -131,7 +128,6 @@ namespace Autodesk.Revit.DB
     public class View3D : View
     {
         private XYZ forward = new XYZ(-1, 1, -1).Normalize();
-        public bool IsLocked { get; private set; }
 
         public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
         {
@@ -142,8 +138,9 @@ namespace Autodesk.Revit.DB
         public void OrientTo(XYZ forwardDirection) => forward = forwardDirection.Normalize();
         public bool CanBeLocked() => true;
         public void SaveOrientation() { }
-        public void SaveOrientationAndLock() => IsLocked = true;
-        public void Unlock() => IsLocked = false;
+        // The stand-in draws nothing, so a locked orientation changes nothing.
+        public void SaveOrientationAndLock() { }
+        public void Unlock() { }
     }
 
     public class ViewOrientation3D
@@ -174,14 +171,7 @@ namespace Autodesk.Revit.DB
 
     public class ViewDisplayBackground : IDisposable
     {
-        public Color SkyColor { get; private set; }
-        public Color HorizonColor { get; private set; }
-        public Color GroundColor { get; private set; }
-
-        public static ViewDisplayBackground CreateGradient(Color skyColor, Color horizonColor, Color groundColor)
-        {
-            return new ViewDisplayBackground { SkyColor = skyColor, HorizonColor = horizonColor, GroundColor = groundColor };
-        }
+        public static ViewDisplayBackground CreateGradient(Color skyColor, Color horizonColor, Color groundColor) => new ViewDisplayBackground();
 
         public void Dispose() { }
     }
@@ -262,7 +252,7 @@ namespace Autodesk.Revit.DB
     public class Transform
     {
         public static Transform Identity => new Transform();
-        public XYZ Origin { get; set; } = XYZ.Zero;
+        internal XYZ Origin { get; set; } = XYZ.Zero;
         public XYZ OfPoint(XYZ point) => point.Add(Origin);
     }
 
@@ -300,7 +290,7 @@ namespace Autodesk.Revit.DB
 
     public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
     {
-        public List<GeometryObject> Objects { get; } = new List<GeometryObject>();
+        internal List<GeometryObject> Objects { get; } = new List<GeometryObject>();
         public IEnumerator<GeometryObject> GetEnumerator() => Objects.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -308,20 +298,20 @@ namespace Autodesk.Revit.DB
     public class GeometryInstance : GeometryObject
     {
         public Transform Transform { get; set; } = Transform.Identity;
-        public GeometryElement SymbolGeometry { get; set; } = new GeometryElement();
+        internal GeometryElement SymbolGeometry { get; set; } = new GeometryElement();
         public GeometryElement GetInstanceGeometry(Transform transform) => SymbolGeometry;
     }
 
     public class Solid : GeometryObject
     {
-        public BoundingBoxXYZ Box { get; set; } = new BoundingBoxXYZ();
+        internal BoundingBoxXYZ Box { get; set; } = new BoundingBoxXYZ();
         public BoundingBoxXYZ GetBoundingBox() => Box;
     }
 
     public class Curve : GeometryObject
     {
         private readonly XYZ[] ends;
-        public Curve(XYZ start, XYZ end) { ends = new[] { start, end }; }
+        internal Curve(XYZ start, XYZ end) { ends = new[] { start, end }; }
         public XYZ GetEndPoint(int index) => ends[index];
     }
 

@@ -69,17 +69,16 @@ namespace Autodesk.Revit.UI
     {
         private static readonly HashSet<DockablePaneId> Shown = new HashSet<DockablePaneId>();
 
-        public DockablePane(DockablePaneId id) { Id = id; }
-        public DockablePaneId Id { get; }
-        public bool IsShown() => Shown.Contains(Id);
-        public void Show() => Shown.Add(Id);
-        public void Hide() => Shown.Remove(Id);
+        private readonly DockablePaneId id;
+        public DockablePane(DockablePaneId id) { this.id = id; }
+        public bool IsShown() => Shown.Contains(id);
+        public void Show() => Shown.Add(id);
+        public void Hide() => Shown.Remove(id);
         public void Dispose() { }
     }
 
     public class RibbonItem
     {
-        public string Name { get; set; }
         public string ItemText { get; set; }
     }
 
@@ -91,28 +90,20 @@ namespace Autodesk.Revit.UI
     public class PushButton : RibbonButton
     {
         /// <summary>Stand-in: the command the button runs, as its PushButtonData named it.</summary>
-        public string AssemblyName { get; set; }
         public string ClassName { get; set; }
     }
 
-    public class PulldownButton : RibbonButton
-    {
-        public IList<PushButton> Items { get; } = new List<PushButton>();
-    }
+    public class PulldownButton : RibbonButton { }
 
     public class PushButtonData
     {
         public PushButtonData(string name, string text, string assemblyName, string className)
         {
-            Name = name;
             Text = text;
-            AssemblyName = assemblyName;
             ClassName = className;
         }
 
-        public string Name { get; }
         public string Text { get; set; }
-        public string AssemblyName { get; }
         public string ClassName { get; }
     }
 
@@ -120,12 +111,11 @@ namespace Autodesk.Revit.UI
     {
         internal RibbonPanel(string name) { Name = name; }
         public string Name { get; }
-        /// <summary>Stand-in: the buttons added to the panel.</summary>
-        public IList<RibbonItem> Items { get; } = new List<RibbonItem>();
+        private IList<RibbonItem> Items { get; } = new List<RibbonItem>();
 
         public RibbonItem AddItem(PushButtonData data)
         {
-            var button = new PushButton { Name = data.Name, ItemText = data.Text, AssemblyName = data.AssemblyName, ClassName = data.ClassName };
+            var button = new PushButton { ItemText = data.Text, ClassName = data.ClassName };
             Items.Add(button);
             return button;
         }
@@ -188,15 +178,14 @@ namespace Autodesk.Revit.UI
 
         public Document Document { get; }
         public View ActiveView { get => Document.ActiveView; set => Document.ActiveView = value; }
-        /// <summary>Stand-in: the type the user was last asked to place.</summary>
-        public ElementType PlacementType { get; private set; }
 
         public IList<UIView> GetOpenUIViews()
         {
             return Document.ActiveView == null ? new List<UIView>() : new List<UIView> { new UIView(Document.ActiveView.Id) };
         }
 
-        public void PostRequestForElementTypePlacement(ElementType elementType) => PlacementType = elementType;
+        /// <summary>Revit lets the user place the type in a view; the stand-in has no view to place it in.</summary>
+        public void PostRequestForElementTypePlacement(ElementType elementType) { }
         public void Dispose() { }
     }
 

@@ -26,7 +26,7 @@ namespace ricaun.Revit.UI.StatusBar
         public RevitProgressBar SetCurrentOperation(string currentOperation)
         {
             this.currentOperation = currentOperation;
-            Refresh(false);
+            Refresh();
             return this;
         }
 
@@ -53,7 +53,7 @@ namespace ricaun.Revit.UI.StatusBar
             {
                 if (cancelled)
                     break;
-                Refresh(true);
+                Refresh();
                 action(item);
                 Increment();
             }
@@ -65,15 +65,13 @@ namespace ricaun.Revit.UI.StatusBar
             this.value += value;
             if (this.value > maximum)
                 maximum = this.value;
-            Refresh(true);
+            Refresh();
             return this;
         }
 
-        /// <summary>The window opens with the first step; until then only the texts are kept.</summary>
-        private void Refresh(bool open)
+        /// <summary>The window opens when the operation is set or the first step runs.</summary>
+        private void Refresh()
         {
-            if (window == null && !open)
-                return;
             if (window == null)
                 Open();
             label.Text = $"{currentOperation} {value}/{maximum}";

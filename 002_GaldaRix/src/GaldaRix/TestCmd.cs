@@ -22,9 +22,9 @@ namespace GaldaRix
             
         
             RevitApp.Init(commandData);
-            SettingsDialog w = new GaldaRix.ThumbnailMaker.View.SettingsDialog();
-            // Show is modeless, so Execute returns Succeeded while the window is still open.
-            w.Show();
+            // SettingAction builds the window's view model and shows it modally, so Execute returns
+            // once the window is closed.
+            new ThumbnailMaker.Actions.SettingAction();
            
            
             return Result.Succeeded;

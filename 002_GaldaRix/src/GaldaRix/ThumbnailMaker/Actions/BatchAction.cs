@@ -105,9 +105,9 @@ namespace GaldaRix.ThumbnailMaker.Actions
         void ShowStep(PreBatchViewModel vm, BatchContext context)
         {
             vm.currentContext = context;
-            vm.GridChooseVisible = vm.IsShowGridChoose = context == BatchContext.ChooseMode;
-            vm.GridPreviewFilesVisible = vm.IsShowGridPreviewFiles = context == BatchContext.PreviewFiles;
-            vm.GridProcessingFilesVisible = vm.IsShowGridProcessing = context == BatchContext.Processing;
+            vm.GridChooseVisible = context == BatchContext.ChooseMode;
+            vm.GridPreviewFilesVisible = context == BatchContext.PreviewFiles;
+            vm.GridProcessingFilesVisible = context == BatchContext.Processing;
             vm.BtnBackIsVisible = context != BatchContext.ChooseMode;
             // While processing, Back is the Cancel of the run.
             vm.BtnBackIsEnabled = context == BatchContext.PreviewFiles || context == BatchContext.Processing;
