@@ -451,9 +451,9 @@ namespace Autodesk.Revit.DB.Events
     {
         private readonly FailuresAccessor accessor;
         internal FailuresProcessingEventArgs(FailuresAccessor accessor) { this.accessor = accessor; }
-        private FailureProcessingResult ProcessingResult { get; set; }
         public FailuresAccessor GetFailuresAccessor() => accessor;
-        public void SetProcessingResult(FailureProcessingResult result) => ProcessingResult = result;
+        // Revit goes on with the transaction as the result says; the stand-in raises no failures to act on.
+        public void SetProcessingResult(FailureProcessingResult result) { }
     }
 }
 
