@@ -946,7 +946,7 @@ namespace GaldaRix
         {
             //Getting predefined view 
             var element = new FilteredElementCollector(targetFamilyDocument)
-                .OfCategory(BuiltInCategory.OST_Viewers)
+                .OfCategory(BuiltInCategory.OST_Views)
                 .OfClass(typeof(View))
                 .Where(v => v.Name == GaldarixSettings.BIMetageneralSettings.CustomViewName).FirstOrDefault();
 
@@ -978,10 +978,10 @@ namespace GaldaRix
 
             if (result == null)
             {
-                // As a last resort any viewer view is returned without renaming.
+                // As a last resort any view is returned without renaming.
                 result =
                         new FilteredElementCollector(targetFamilyDocument)
-                            .OfCategory(BuiltInCategory.OST_Viewers)
+                            .OfCategory(BuiltInCategory.OST_Views)
                             .OfClass(typeof(View))
                             .ToList().FirstOrDefault() as View;
             }
@@ -999,7 +999,7 @@ namespace GaldaRix
             // Only an existing elevation facing the requested direction can be used; if none
             // exists, the run fails.
             View element = new FilteredElementCollector(targetFamilyDocument)
-                .OfCategory(BuiltInCategory.OST_Viewers)
+                .OfCategory(BuiltInCategory.OST_Views)
                 .OfClass(typeof(View))
                 .Cast<View>()
                 .Where(v => v.ViewType == ViewType.Elevation && v.ViewDirection.IsAlmostEqualTo(viewDiretion)).ToList().FirstOrDefault();
@@ -1041,7 +1041,7 @@ namespace GaldaRix
 
             var element =
                 new FilteredElementCollector(targetFamilyDocument)
-                .OfCategory(BuiltInCategory.OST_Viewers)
+                .OfCategory(BuiltInCategory.OST_Views)
                 .OfClass(typeof(View3D))
                 .Where(v => v.Name == GaldarixSettings.BIMetageneralSettings.CustomViewName)
             .ToList().FirstOrDefault();
@@ -1104,7 +1104,7 @@ namespace GaldaRix
             IList<View> galdarixViews = new List<View>();
 
             IList<View> views = new FilteredElementCollector(targetFamilyDocument)
-                                                            .OfCategory(BuiltInCategory.OST_Viewers)
+                                                            .OfCategory(BuiltInCategory.OST_Views)
                                                             .OfClass(typeof(View))
                                                             .Cast<View>()
                                                             .ToList();
@@ -1133,7 +1133,7 @@ namespace GaldaRix
             //Getting previously defined views
 
             IList<View> existingViews = new FilteredElementCollector(targetFamilyDocument)
-                                                            .OfCategory(BuiltInCategory.OST_Viewers)
+                                                            .OfCategory(BuiltInCategory.OST_Views)
                                                             .OfClass(typeof(View))
                                                             .Cast<View>()
                                                             .ToList();

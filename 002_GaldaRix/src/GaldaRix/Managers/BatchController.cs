@@ -100,6 +100,11 @@ namespace GaldaRix.Managers
 
                 foreach (var currentFamilyFileInfo in FilesToRun.Where(f=>f.IsAllowed))
                 {
+                    if (PreBatchVm.ProcessCancelled)
+                    {
+                        break;
+                    }
+
                     // Files that are skipped still advance the progress counter below, so the
                     // count stays aligned with the list.
                     if (currentFamilyFileInfo.WillBeProcessed)
@@ -108,10 +113,6 @@ namespace GaldaRix.Managers
                     }
 
                     PreBatchVm.UpdateFamilyFileStatus(++cnt, Dialog);
-                    if (PreBatchVm.ProcessCancelled)
-                    {
-                        break;
-                    }
                 }
 
                 // JobCompleted is also reached after a cancel, because the break only leaves the
