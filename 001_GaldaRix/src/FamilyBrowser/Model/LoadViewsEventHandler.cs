@@ -69,7 +69,8 @@ namespace GaldaRix.FamilyBrowser.Model
 
         /// <summary>
         /// Revit copies a view between documents without its view-specific elements, so a drafting
-        /// view's lines, text, regions and detail items are then copied from view to view.
+        /// view's lines, text, regions and detail items are then copied from view to view. Elements
+        /// without a category (the view's extents and revision table) are made by Revit for the new view.
         /// </summary>
         private ElementId CopyView(Document source, ElementId viewId, Document target)
         {
@@ -78,7 +79,7 @@ namespace GaldaRix.FamilyBrowser.Model
             if (view.ViewType == ViewType.DraftingView)
             {
                 var content = new FilteredElementCollector(source, viewId).WhereElementIsNotElementType()
-                    .Where(e => e.OwnerViewId == viewId).Select(e => e.Id).ToList();
+                    .Where(e => e.OwnerViewId == viewId && e.Category != null).Select(e => e.Id).ToList();
                 if (content.Any())
                     ElementTransformUtils.CopyElements(view, content, copy, Transform.Identity, CopyOptions());
             }

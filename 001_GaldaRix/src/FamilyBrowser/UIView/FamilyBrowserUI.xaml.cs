@@ -87,13 +87,17 @@ namespace GaldaRix.FamilyBrowser.UIView
             }
         }
 
-        // A TreeView does not select on right-click; the entry is selected first, so its menu acts
-        // on the folder that was clicked.
-        private void FolderTree_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        // A TreeView does not select on right-click, and a click on the entry it already shows
+        // selected raises no SelectedItemChanged (after Add folder another folder is current). So a
+        // click on an entry selects it and hands its folder on, and the list and menu act on it.
+        private void FolderEntry_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            var item = FindParent<TreeViewItem>(e.OriginalSource as DependencyObject);
+            var entry = (FrameworkElement)sender;
+            var item = FindParent<TreeViewItem>(entry);
             if (item != null)
                 item.IsSelected = true;
+            if (entry.DataContext is WTFolderInfo folder)
+                ViewModel.SelectedFolder = folder;
         }
 
         private static T FindParent<T>(DependencyObject element) where T : DependencyObject
