@@ -89,7 +89,7 @@ namespace Autodesk.Revit.DB
         public void Dispose() { }
     }
 
-    public class ElementType : Element { }
+    public class ElementType : Element { public virtual string FamilyName => null; }
     public class Instance : Element { }
     public class FamilyInstance : Instance { }
     public class CombinableElement : Element { }
@@ -107,7 +107,7 @@ namespace Autodesk.Revit.DB
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(SymbolIds);
     }
 
-    public class FamilySymbol : ElementType { internal Family Family { get; set; } }
+    public class FamilySymbol : ElementType { internal Family Family { get; set; } public override string FamilyName => Family?.Name; }
 
     public class FamilyManager
     {
@@ -347,13 +347,13 @@ namespace Autodesk.Revit.DB
             return ids.Select(id => document.GetElement(id) ?? throw new Exceptions.ArgumentException("An element to copy is not in the document.")).ToList();
         }
 
-        /// <summary>A type whose name the destination already has is not copied again: the destination's type is
+        /// <summary>A type whose family and name the destination already has is not copied again: the destination's type is
         /// kept, or the handler cancels the paste (without a handler Revit asks in its Duplicate Types dialog,
         /// whose OK keeps the destination's types, as here).</summary>
         private static ICollection<ElementId> Paste(List<Element> elements, Document destination, ElementId viewId, CopyPasteOptions options)
         {
             var duplicates = elements.Where(e => e is ElementType && new FilteredElementCollector(destination).OfClass(e.GetType())
-                .Any(d => d.Name == e.Name && d.Category?.Id == e.Category?.Id)).ToList();
+                .Any(d => d.Name == e.Name && ((ElementType)d).FamilyName == ((ElementType)e).FamilyName && d.Category?.Id == e.Category?.Id)).ToList();
             if (duplicates.Any() && options?.DuplicateTypeNamesHandler?.OnDuplicateTypeNamesFound(new DuplicateTypeNamesHandlerArgs()) == DuplicateTypeAction.Abort)
                 throw new Exceptions.InvalidOperationException("The paste was cancelled.");
             return elements.Except(duplicates).Select(e => CopyOne(e, destination, e.ViewSpecific ? viewId : ElementId.InvalidElementId).Id).ToList();
@@ -368,7 +368,16 @@ namespace Autodesk.Revit.DB
             copy.OwnerViewId = ownerViewId;
             if (element is View view)
                 ((View)copy).ViewType = view.ViewType;
-            return destination.Create(copy);
+            destination.Create(copy);
+            // A copied family type joins the destination's family of that name, made when missing.
+            if (element is FamilySymbol symbol && symbol.Family != null)
+            {
+                var family = new FilteredElementCollector(destination).OfClass(typeof(Family)).FirstOrDefault(f => f.Name == symbol.FamilyName) as Family
+                    ?? destination.Create(new Family { Name = symbol.FamilyName, FamilyCategory = copy.Category });
+                ((FamilySymbol)copy).Family = family;
+                family.SymbolIds.Add(copy.Id);
+            }
+            return copy;
         }
     }
 

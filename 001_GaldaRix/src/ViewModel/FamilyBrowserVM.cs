@@ -843,7 +843,8 @@ namespace GaldaRix.ViewModel
 			}
 		}
 		/// <summary>
-		/// The check state is flipped before branching, so the branches act on the new state.
+		/// The check state is flipped before branching, so the branches act on the new state. A
+		/// ticked folder adds only the families that the name filter lets through.
 		/// </summary>
 		private void ToggleCheckBox(WTFolderInfo selectedItem)
 		{
@@ -854,6 +855,7 @@ namespace GaldaRix.ViewModel
 			{
 				foreach (var item in selectedItem.FilePaths)
 				{
+					if (!String.IsNullOrWhiteSpace(FilterText) && !item.Name.ToLower().Contains(FilterText.ToLower())) { continue; }
 					if (!IsFilterByCategory)
 					{
 						item.Category = "Ungroup";
@@ -969,10 +971,12 @@ namespace GaldaRix.ViewModel
 				var folderName = Path.GetFileName(selectedFolder.FolderPath);
 
 				// Hierarchy paths are relative to the loaded root: the root gives null, its child
-				// "Doors" gives "Doors", and a grandchild "Single" gives "Doors\Single".
+				// "Doors" gives "Doors", and a grandchild "Single" gives "Doors\Single". The folder
+				// the scan starts from keeps its own path from the tree, so a sub-folder's files
+				// match its chips.
 				if (isMainFolder)
 				{
-					parentFolderPath = null;
+					parentFolderPath = selectedFolder.HierarchyPath;
 				}
 				else
 				{
@@ -992,9 +996,10 @@ namespace GaldaRix.ViewModel
 					var cachedData = Cache.Get(filePath) as WTFamilyInfo;
 					if (cachedData != null)
 					{
-						// A cached object is reused across scans, so its FolderPath is overwritten
-						// with this scan's hierarchy path.
+						// A cached object is reused across scans, so its FolderPath and Category
+						// are overwritten with this scan's hierarchy path and grouping.
 						cachedData.FolderPath = parentFolderPath;
+						cachedData.Category = !IsFilterByCategory ? "Ungroup" : selectedFolder.FolderName;
 						selectedFolder.FilePaths.Add(cachedData);
 						Ribbon.DockPanel.Dispatcher.Invoke(() =>
 						{

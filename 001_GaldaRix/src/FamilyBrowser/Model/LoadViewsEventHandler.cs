@@ -86,12 +86,12 @@ namespace GaldaRix.FamilyBrowser.Model
             return copy.Id;
         }
 
-        /// <summary>The project's type of the same name is used where there is one; otherwise the type is copied.</summary>
+        /// <summary>The project's type of the same family and name is used where there is one; otherwise the type is copied.</summary>
         private ElementId CopyType(Document source, ElementId typeId, Document target)
         {
-            var type = source.GetElement(typeId);
-            var projectType = new FilteredElementCollector(target).OfClass(type.GetType())
-                .FirstOrDefault(e => e.Name == type.Name && e.Category?.Id == type.Category?.Id);
+            var type = (ElementType)source.GetElement(typeId);
+            var projectType = new FilteredElementCollector(target).OfClass(type.GetType()).Cast<ElementType>()
+                .FirstOrDefault(e => e.Name == type.Name && e.FamilyName == type.FamilyName && e.Category?.Id == type.Category?.Id);
             return projectType?.Id ?? Copy(source, new List<ElementId> { typeId }, target).First();
         }
 
