@@ -433,6 +433,7 @@ namespace Autodesk.Revit.DB
     {
         internal FailureMessageAccessor(FailureSeverity severity) { Severity = severity; }
         internal FailureSeverity Severity { get; }
+        public FailureSeverity GetSeverity() => Severity;
         public void Dispose() { }
     }
 
@@ -444,7 +445,6 @@ namespace Autodesk.Revit.DB
         private readonly List<FailureMessageAccessor> messages;
         internal FailuresAccessor(IEnumerable<FailureMessageAccessor> messages) { this.messages = messages.ToList(); }
         public IList<FailureMessageAccessor> GetFailureMessages() => messages.ToList();
-        public FailureSeverity GetSeverity() => messages.Count == 0 ? FailureSeverity.None : messages.Max(m => m.Severity);
         public void DeleteWarning(FailureMessageAccessor failure) => messages.Remove(failure);
         public void ResolveFailure(FailureMessageAccessor failure) => messages.Remove(failure);
         public void Dispose() { }

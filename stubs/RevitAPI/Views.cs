@@ -297,9 +297,8 @@ namespace Autodesk.Revit.DB
 
     public class GeometryInstance : GeometryObject
     {
-        public Transform Transform { get; set; } = Transform.Identity;
         internal GeometryElement SymbolGeometry { get; set; } = new GeometryElement();
-        public GeometryElement GetInstanceGeometry(Transform transform) => SymbolGeometry;
+        public GeometryElement GetInstanceGeometry() => SymbolGeometry;
     }
 
     public class Solid : GeometryObject

@@ -5,10 +5,10 @@ namespace GaldaRix.Tests
 {
     public class FamilyFileRulesTests
     {
-        private static string FamilyText(string category)
+        private static string FamilyText(string category, string productVersion = "2024")
         {
             var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".rfa");
-            File.WriteAllText(path, "<entry><A:part>\n<A:product-version>2024</A:product-version>\n</A:part>" +
+            File.WriteAllText(path, $"<entry><A:part>\n<A:product-version>{productVersion}</A:product-version>\n</A:part>" +
                 "<category><term>2014-03-30T12:18:01+07:00</term><scheme>Revit 2024</scheme></category>" +
                 $"<category><term>{category}</term><scheme>adsk:revit:grouping</scheme></category></entry>");
             return path;
@@ -26,6 +26,16 @@ namespace GaldaRix.Tests
             Assert.Equal("Generic Models", Utils.RevitVersion.GetRevitCategoryReadingStringFile(genericModels));
             File.Delete(furniture);
             File.Delete(genericModels);
+        }
+
+        [Fact]
+        public void BuildVersionStringsGiveTheirBuildDate()
+        {
+            var path = FamilyText("Furniture", "20190306_1515(x64)");
+
+            Assert.Equal(20190306, Utils.RevitVersion.GetRevitVersionReadingStringFile(path));
+            Assert.Equal(20190305, Utils.RevitVersion.GetRevitVersionFromBuildVersionString("20190305_1515(x64)"));
+            File.Delete(path);
         }
 
         [Fact]

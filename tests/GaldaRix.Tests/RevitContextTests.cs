@@ -44,6 +44,16 @@ namespace GaldaRix.Tests
                 Assert.True(storage.GetGaldaRixView(preview));
             using (var storage = new GaldaRixStorage())
                 Assert.False(storage.GetGaldaRixView(userView));
+
+            // A storage that has read an unmarked view can still mark one.
+            using (var t = new Transaction(family, "Mark again"))
+            using (var storage = new GaldaRixStorage())
+            {
+                t.Start();
+                Assert.False(storage.GetGaldaRixView(userView));
+                storage.SetGaldaRixView(preview, true);
+                t.Commit();
+            }
         }
     }
 }

@@ -6,7 +6,7 @@ namespace GaldaRix;
 
 /// <summary>
 /// Two integer encodings are used here: the packed form red + green*256 + blue*65536, and
-/// System.Drawing ARGB values from ToColorValue.
+/// System.Drawing RGB values (red in bits 16 to 23, no alpha) from ToColorValue.
 /// </summary>
 public class ColorUtils
 {
@@ -167,9 +167,8 @@ public class ColorUtils
     /// <returns></returns>
     public static int ToColorValue(int red, int green, int blue)
     {
-        // The result includes alpha 255, so it is negative, e.g. white gives -1, the same as the
-        // invalid marker.
-        return System.Drawing.Color.FromArgb(red, green, blue).ToArgb();
+        // The alpha byte is dropped, so white gives 16777215 and never the invalid marker -1.
+        return System.Drawing.Color.FromArgb(red, green, blue).ToArgb() & 0xFFFFFF;
     }
 
     /// <summary>

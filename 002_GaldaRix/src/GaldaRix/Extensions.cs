@@ -144,24 +144,34 @@ namespace GaldaRix
 
         /// <summary>
         /// Only solids and geometry instances add to the outline. Other geometry objects are
-        /// skipped.
+        /// skipped. Returns null when the element has no geometry in the view, or none of these.
         /// </summary>
         public static BoundingBoxXYZ GetGeometryBoundingBox(this Element element, View view)
         {
             GeometryElement elementGeometry =
                 element.get_Geometry(new Options() { View = view });
-            Outline outline = new Outline(XYZ.Zero, XYZ.Zero);
+            if (elementGeometry == null)
+            {
+                return null;
+            }
+            // The first box found starts the outline, so it fits the geometry alone.
+            Outline outline = null;
 
             foreach (GeometryObject obj in elementGeometry)
             {
                 if (obj is Solid)
                 {
-                    Support.GetOutline(obj as Solid, outline);
+                    outline = Support.GetOutline(obj as Solid, outline);
                 }
                 else if (obj is GeometryInstance)
                 {
-                    Support.GetOutline(obj as GeometryInstance, outline);
+                    outline = Support.GetOutline(obj as GeometryInstance, outline);
                 }
+            }
+
+            if (outline == null)
+            {
+                return null;
             }
 
             return new BoundingBoxXYZ()

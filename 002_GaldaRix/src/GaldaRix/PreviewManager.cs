@@ -199,6 +199,7 @@ namespace GaldaRix
                     catch { }
                 }
 
+                ICollection<ElementId> familyViewIds = new FilteredElementCollector(targetFamilyDocument).OfClass(typeof(View)).ToElementIds();
                 planViewForPreview = SetupView(targetFamilyDocument, categoryType, currentGaldarixViewSettings);
 
                 if (planViewForPreview == null)
@@ -225,8 +226,10 @@ namespace GaldaRix
 
                 using (Managers.GaldaRixStorage storageManager = new Managers.GaldaRixStorage())
                 {
-                    // The marker lets later runs find this view and delete it.
-                    storageManager.SetGaldaRixView(planViewForPreview, true);
+                    // The marker lets later runs find this view and delete it, so only a view
+                    // made by this run gets it; a view of the family's own that was reused stays.
+                    if (!familyViewIds.Contains(planViewForPreview.Id))
+                        storageManager.SetGaldaRixView(planViewForPreview, true);
                 }
 
                 trans.Commit();
@@ -401,8 +404,10 @@ namespace GaldaRix
                 }
 
                 // direction stays null for view types not listed above, such as FloorPlan or the
-                // elevations. Those reach here only if the view is a View3D.
-                view3D.OrientTo(direction);
+                // elevations. Those reach here only if the view is a View3D, which then keeps its
+                // orientation.
+                if (direction != null)
+                    view3D.OrientTo(direction);
 
                 try
                 {

@@ -76,9 +76,9 @@ namespace GaldaRix
         {
             if (geoInstance != null)
             {
-                // Passing the instance transform yields geometry already placed in model
-                // coordinates.
-                foreach (GeometryObject geoObject in geoInstance.GetInstanceGeometry(geoInstance.Transform))
+                // The instance geometry comes already placed in model coordinates, so no
+                // transform is applied on top of it.
+                foreach (GeometryObject geoObject in geoInstance.GetInstanceGeometry())
                 {
                     Solid geoSolid = geoObject as Solid;
                     if (geoSolid != null)

@@ -105,8 +105,8 @@ namespace GaldaRix
         public static class RevitVersion
         {
             /// <summary>
-            /// Keeps only the digits before the first '(' and parses them; "20190305_1515(x64)"
-            /// gives 20190305, not 2019. Returns -1 when no digits parse.
+            /// Keeps only the digits before the first '_' or '(' and parses them;
+            /// "20190305_1515(x64)" gives 20190305, not 2019. Returns 0 when no digits parse.
             /// </summary>
             public static int GetRevitVersionFromBuildVersionString(string targetBuildVersion)
             {
@@ -122,7 +122,7 @@ namespace GaldaRix
                 //2019: 20180302_1515(x64)
                 //2020: 20190305_1515(x64)
                 //2021: 20200319_1515(x64)
-                string subVersion = targetBuildVersion.Split('(').ElementAt(0);
+                string subVersion = targetBuildVersion.Split('_', '(').ElementAt(0);
                 if (!string.IsNullOrWhiteSpace(subVersion))
                 {
                     subVersion = subVersion.Trim();
@@ -139,7 +139,6 @@ namespace GaldaRix
                             }
                         }
 
-                        // A long digit run can overflow int; TryParse then leaves the result at 0.
                         int.TryParse(checkVerion, out rvtVersion);
                     }
                 }
@@ -240,9 +239,10 @@ namespace GaldaRix
                             if (line.Contains(propertyString))
                             {
                                 int index = line.IndexOf(propertyString);
-                                // Throws when fewer than ten characters follow the tag; the catch
-                                // turns that into -1.
-                                string productVersion = line.Substring(index + propertyString.Length, 10);
+                                // Eight characters hold the date of a build string, or a year and
+                                // the start of the closing tag. Throws when fewer follow the tag;
+                                // the catch turns that into -1.
+                                string productVersion = line.Substring(index + propertyString.Length, 8);
                                 string checkVerion = string.Empty;
                                 foreach (char c in productVersion)
                                 {
@@ -254,7 +254,7 @@ namespace GaldaRix
                                     }
                                 }
 
-                                // Parse throws when the ten characters hold no digits; that also
+                                // Parse throws when the eight characters hold no digits; that also
                                 // ends in -1.
                                 return int.Parse(checkVerion);
                             }

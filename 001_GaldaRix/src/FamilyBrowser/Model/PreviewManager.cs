@@ -215,6 +215,7 @@ namespace GaldaRix.FamilyBrowser.Model
                 }
                     
                     
+                var familyViewIds = new FilteredElementCollector(targetFamilyDocument).OfClass(typeof(View)).ToElementIds();
                 targetView = SetupView(targetFamilyDocument, categoryType, currentViewSettings);
 
                 if (targetView == null)
@@ -241,11 +242,13 @@ namespace GaldaRix.FamilyBrowser.Model
              
                 previewSettings.ForceViewUpdate(true);
 
-                // The new view is marked so that the next run finds it in GetGaldaRixViews and
-                // deletes it before building a fresh one.
+                // A view made by this run is marked so that the next run finds it in
+                // GetGaldaRixViews and deletes it before building a fresh one. A view of the
+                // family's own that was reused is left unmarked, so it stays.
                 using (GaldaRix.Managers.GaldaRixStorage storage = new Managers.GaldaRixStorage())
                 {
-                    storage.SetGaldaRixView(targetView, true);
+                    if (!familyViewIds.Contains(targetView.Id))
+                        storage.SetGaldaRixView(targetView, true);
                 }
                 
                 transaction.Commit();
@@ -447,9 +450,10 @@ namespace GaldaRix.FamilyBrowser.Model
                 }
 
 
-                // For a view type with no case here, newViewDiretion stays null when it is passed
-                // to OrientTo.
-                targetView3D.OrientTo(newViewDiretion);
+                // For a view type with no case here, newViewDiretion stays null and the view keeps
+                // its orientation.
+                if (newViewDiretion != null)
+                    targetView3D.OrientTo(newViewDiretion);
                 try
                 {
                     // SaveOrientation can fail, for example when the view is locked. The failure

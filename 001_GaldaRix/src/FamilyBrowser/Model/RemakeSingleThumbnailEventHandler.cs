@@ -238,7 +238,7 @@ namespace GaldaRix.FamilyBrowser.Model
 
 		private void DeleteBackUpFilesIfNeeded(Document currentFamilyDoc, string currentPath)
 		{
-			var filesToDelete = Directory.GetFiles(currentPath).Where(x => x.Contains(Path.GetFileNameWithoutExtension(currentFamilyDoc.PathName)) && FamilyFilePreProcessedInfo.IsBackUpFile(x));
+			var filesToDelete = Directory.GetFiles(currentPath).Where(x => Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(x)) == Path.GetFileNameWithoutExtension(currentFamilyDoc.PathName) && FamilyFilePreProcessedInfo.IsBackUpFile(x));
 
 			foreach (var file in filesToDelete)
 			{
@@ -247,12 +247,12 @@ namespace GaldaRix.FamilyBrowser.Model
 		}
 
 		/// <summary>
-		/// Deletes every file in the folder whose name contains the family name and which
-		/// IsBackUpFile accepts; a short name can match backups of other families that contain it.
+		/// Deletes the family's own backups in the folder: files that IsBackUpFile accepts and
+		/// whose name less its two suffixes ("Door.0001.rfa" gives "Door") is the family name.
 		/// </summary>
 		private void DeleteBackUpFilesIfNeeded(string pathName, string currentPath)
 		{
-			var filesToDelete = Directory.GetFiles(currentPath).Where(x => x.Contains(Path.GetFileNameWithoutExtension(pathName)) && FamilyFilePreProcessedInfo.IsBackUpFile(x));
+			var filesToDelete = Directory.GetFiles(currentPath).Where(x => Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(x)) == Path.GetFileNameWithoutExtension(pathName) && FamilyFilePreProcessedInfo.IsBackUpFile(x));
 
 			foreach (var file in filesToDelete)
 			{
@@ -277,9 +277,11 @@ namespace GaldaRix.FamilyBrowser.Model
 			FailuresAccessor failuresAccessor = e.GetFailuresAccessor();
 			IList<FailureMessageAccessor> failureMessages = failuresAccessor.GetFailureMessages();
 
+			// Continue stands unless an error below is resolved, which asks for the commit.
+			e.SetProcessingResult(FailureProcessingResult.Continue);
 			foreach (FailureMessageAccessor failureMessageAccessor in failureMessages)
 			{
-				if (failuresAccessor.GetSeverity() == FailureSeverity.Warning)
+				if (failureMessageAccessor.GetSeverity() == FailureSeverity.Warning)
 				{
 					failuresAccessor.DeleteWarning(failureMessageAccessor);
 				}
@@ -289,10 +291,6 @@ namespace GaldaRix.FamilyBrowser.Model
 					e.SetProcessingResult(FailureProcessingResult.ProceedWithCommit);
 				}
 			}
-
-			// This final call overrides any ProceedWithCommit set in the loop, so the result is
-			// always Continue.
-			e.SetProcessingResult(FailureProcessingResult.Continue);
 		}
 
 

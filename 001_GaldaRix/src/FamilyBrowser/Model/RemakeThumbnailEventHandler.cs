@@ -306,7 +306,7 @@ namespace GaldaRix.FamilyBrowser.Model
 
 		private void DeleteBackUpFilesIfNeeded(Document currentFamilyDoc, string currentPath)
 		{
-			var filesToDelete = Directory.GetFiles(currentPath).Where(x => x.Contains(Path.GetFileNameWithoutExtension(currentFamilyDoc.PathName)) && FamilyFilePreProcessedInfo.IsBackUpFile(x));
+			var filesToDelete = Directory.GetFiles(currentPath).Where(x => Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(x)) == Path.GetFileNameWithoutExtension(currentFamilyDoc.PathName) && FamilyFilePreProcessedInfo.IsBackUpFile(x));
 
 			foreach (var file in filesToDelete)
 			{
@@ -316,7 +316,7 @@ namespace GaldaRix.FamilyBrowser.Model
 
 		private void DeleteBackUpFilesIfNeeded(string pathName, string currentPath)
 		{
-			var filesToDelete = Directory.GetFiles(currentPath).Where(x => x.Contains(Path.GetFileNameWithoutExtension(pathName)) && FamilyFilePreProcessedInfo.IsBackUpFile(x));
+			var filesToDelete = Directory.GetFiles(currentPath).Where(x => Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(x)) == Path.GetFileNameWithoutExtension(pathName) && FamilyFilePreProcessedInfo.IsBackUpFile(x));
 
 			foreach (var file in filesToDelete)
 			{
@@ -333,17 +333,19 @@ namespace GaldaRix.FamilyBrowser.Model
 		}
 
 		/// <summary>
-		/// Deletes warnings and resolves errors during upgrade, then always returns Continue
-		/// because the last SetProcessingResult call wins.
+		/// Deletes warnings and resolves errors during upgrade; a resolved error asks for the
+		/// commit, otherwise the result is Continue.
 		/// </summary>
 		private void App_FailuresProcessing(object sender, FailuresProcessingEventArgs e)
 		{
 			FailuresAccessor failuresAccessor = e.GetFailuresAccessor();
 			IList<FailureMessageAccessor> failureMessages = failuresAccessor.GetFailureMessages();
 
+			// Continue stands unless an error below is resolved, which asks for the commit.
+			e.SetProcessingResult(FailureProcessingResult.Continue);
 			foreach (FailureMessageAccessor failureMessageAccessor in failureMessages)
 			{
-				if (failuresAccessor.GetSeverity() == FailureSeverity.Warning)
+				if (failureMessageAccessor.GetSeverity() == FailureSeverity.Warning)
 				{
 					failuresAccessor.DeleteWarning(failureMessageAccessor);
 				}
@@ -353,8 +355,6 @@ namespace GaldaRix.FamilyBrowser.Model
 					e.SetProcessingResult(FailureProcessingResult.ProceedWithCommit);
 				}
 			}
-
-			e.SetProcessingResult(FailureProcessingResult.Continue);
 		}
 
 

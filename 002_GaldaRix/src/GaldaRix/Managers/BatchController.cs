@@ -148,9 +148,11 @@ namespace GaldaRix.Managers
         private void App_FailuresProcessing(object sender, FailuresProcessingEventArgs e)
         {
             FailuresAccessor fa = e.GetFailuresAccessor();
+            // Continue stands unless an error below is resolved, which asks for the commit.
+            e.SetProcessingResult(FailureProcessingResult.Continue);
             foreach (FailureMessageAccessor failure in fa.GetFailureMessages())
             {
-                if (fa.GetSeverity() == FailureSeverity.Warning)
+                if (failure.GetSeverity() == FailureSeverity.Warning)
                 {
                     fa.DeleteWarning(failure);
                 }
@@ -161,9 +163,6 @@ namespace GaldaRix.Managers
                     e.SetProcessingResult(FailureProcessingResult.ProceedWithCommit);
                 }
             }
-            // This runs after the loop and overwrites the ProceedWithCommit set for any error, so
-            // the result is always Continue.
-            e.SetProcessingResult(FailureProcessingResult.Continue);
         }
 
         #endregion Events
@@ -340,12 +339,11 @@ namespace GaldaRix.Managers
 
         void DeleteBackUpFilesIfNeeded(Document currentFamilyDoc, string currentPath)
         {
-            // Backups are removed only when overwriting in place with backups turned off. The
-            // match is on a substring of the file name, so a family whose name contains another
-            // family's name can pick up that family's backups too.
+            // Backups are removed only when overwriting in place with backups turned off. Only
+            // this family's own backups match: "Door.0001.rfa" less its two suffixes is "Door".
             if (PreBatchVm.RadioSaveOverWriteIsCheck && !PreBatchVm.IsBackUp)
             {
-                var backupFiles = Directory.GetFiles(currentPath).Where(x => x.Contains(Path.GetFileNameWithoutExtension(currentFamilyDoc.PathName)) && FamilyFilePreProcessedInfo.IsBackUpFile(x));
+                var backupFiles = Directory.GetFiles(currentPath).Where(x => Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(x)) == Path.GetFileNameWithoutExtension(currentFamilyDoc.PathName) && FamilyFilePreProcessedInfo.IsBackUpFile(x));
                 foreach (var backupFile in backupFiles)
                 {
                     File.Delete(backupFile);

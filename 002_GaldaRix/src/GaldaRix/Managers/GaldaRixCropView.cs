@@ -1,5 +1,6 @@
 using Autodesk.Revit.DB;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GaldaRix.Managers
 {
@@ -22,9 +23,9 @@ namespace GaldaRix.Managers
 
             double crop_sz = GetCropViewSize(view);
 
-            // For example, a size of 10 with a value of 110 gives 11, which is used as a
-            // half-width, so the crop spans 22.
-            crop_sz = crop_sz * (crop_expand_perc / 100.0);
+            // The size is a full side, halved here for the half-width: a size of 10 with a value of
+            // 110 gives 5.5, so the crop spans 11.
+            crop_sz = crop_sz / 2 * (crop_expand_perc / 100.0);
 
             List<XYZ> pts = new List<XYZ>();
 
@@ -91,22 +92,12 @@ namespace GaldaRix.Managers
             }
 
             Plane currentPlaneForView = Plane.CreateByNormalAndOrigin(view.ViewDirection, view.Origin);
-            // Create a plane in the view direction at the origin point of the model
-            Outline outline = new Outline(all_pts[0], all_pts[0]);
-            foreach (XYZ point in all_pts)
-            {
-                outline.AddPoint(point);
-            }
             XYZ center = all_pts.GetCentroid().Project(currentPlaneForView); // it is more accurate to find the center by the points
 
-            // get the size of the 3D outline so we can adjust the section box
-            XYZ pointOnPlaneMin = outline.MinimumPoint.Project(currentPlaneForView);
-            XYZ pointOnPlaneMax = outline.MaximumPoint.Project(currentPlaneForView);
-
-            // Sizes are measured along the view axes between projected outline corners. This can
-            // come out smaller than the true extent, or negative, when the view is oblique.
-            double sizeUp = (pointOnPlaneMax.Subtract(pointOnPlaneMin)).DotProduct(view.UpDirection);
-            double sizeRight = (pointOnPlaneMax.Subtract(pointOnPlaneMin)).DotProduct(view.RightDirection);
+            // Sizes are the spread of all points along the view axes, so they hold for an oblique
+            // view too.
+            double sizeUp = all_pts.Max(p => p.DotProduct(view.UpDirection)) - all_pts.Min(p => p.DotProduct(view.UpDirection));
+            double sizeRight = all_pts.Max(p => p.DotProduct(view.RightDirection)) - all_pts.Min(p => p.DotProduct(view.RightDirection));
 
             // Get the max side to make a square
             double maxSide = sizeUp > sizeRight ? sizeUp : sizeRight;

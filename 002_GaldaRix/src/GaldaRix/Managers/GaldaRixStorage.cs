@@ -52,12 +52,12 @@ namespace GaldaRix.Managers
         {
             if (this.galdarixIDSchema != null && this.galdarixEntity != null && this.galdarixFieldView != null)
             {
-                // The cached entity is replaced by the one read from the view, so later Set calls
-                // reuse that entity.
-                this.galdarixEntity = targetView.GetEntity(galdarixIDSchema);
+                // Read into its own entity: a view without the marker gives an invalid one, which
+                // must not replace the entity that later Set calls write.
+                Entity storedEntity = targetView.GetEntity(galdarixIDSchema);
 
-                if (galdarixEntity != null && galdarixEntity.IsValid())
-                    return galdarixEntity.Get<bool>("isGaldaRixFieldView");
+                if (storedEntity != null && storedEntity.IsValid())
+                    return storedEntity.Get<bool>("isGaldaRixFieldView");
             }
 
             return false;

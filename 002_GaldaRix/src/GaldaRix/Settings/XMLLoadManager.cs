@@ -110,13 +110,6 @@ namespace GaldaRix.Settings
                 // fallback below.
                 if (e is WebException && ((WebException)e).Status == WebExceptionStatus.ProtocolError)
                 {
-                    // Refresh data
-                    XMLSaveManager xmlSaveManager = new();
-                    // Here result is still the fresh instance from the top, since the failed load
-                    // never assigned it, so the local XML file is rewritten with default settings
-                    // before the retry.
-                    XMLSaveManager.SaveXmlSettings(result, galdarixXMLFile);
-
                     // Rest of data
                     try
                     {
@@ -125,6 +118,11 @@ namespace GaldaRix.Settings
 
                         result = xmlLoadManager.GaldaRixSettings;
                         result.IsCloudFile = true;
+
+                        // Refresh data: as above, the local copy is replaced only by settings
+                        // that loaded, so a failed retry leaves it for the local fallback below.
+                        XMLSaveManager xmlSaveManager = new();
+                        XMLSaveManager.SaveXmlSettings(result, galdarixXMLFile);
                         return result;
                     }
                     catch (Exception) { }
