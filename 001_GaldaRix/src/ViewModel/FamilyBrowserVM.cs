@@ -182,9 +182,10 @@ namespace GaldaRix.ViewModel
 			FamilyFilter.Clear();
 			if (SelectedFolder == null) return;
 
-			// Waiting on a cancelled task throws AggregateException, which is swallowed here
-			// because cancellation is expected.
-			if (FilterTask != null && FilterTask.Status == TaskStatus.Running)
+			// A run still queued or running is cancelled and waited for. Waiting on a cancelled
+			// task throws AggregateException, which is swallowed here because cancellation is
+			// expected.
+			if (FilterTask != null && !FilterTask.IsCompleted)
 			{
 				FilterCancellationTokenSource.Cancel();
 				try
@@ -900,9 +901,9 @@ namespace GaldaRix.ViewModel
 			else
 			{
 				// The insert index counts the leading entries whose name sorts before the new one,
-				// ignoring case. With [Favorites, Doors, Walls], adding "Zeta" gives 3. Adding
-				// "Anchors" gives 0, which is moved to 1 so Favorites stays first.
-				var index = FolderPaths.TakeWhile(f => String.Compare(f.FolderName, newFolder.FolderName, StringComparison.OrdinalIgnoreCase) < 0).Count();
+				// ignoring case, with Favorites always counted. With [Favorites, Doors, Walls],
+				// adding "Zeta" gives 3, "Eagles" 2 and "Anchors" 1, so Favorites stays first.
+				var index = FolderPaths.TakeWhile(f => f == FavoriteFolder || String.Compare(f.FolderName, newFolder.FolderName, StringComparison.OrdinalIgnoreCase) < 0).Count();
 				if (FavoriteFolder != null)
 				{
 					if (index == 0)
@@ -1210,6 +1211,10 @@ namespace GaldaRix.ViewModel
 			{
 				FolderPaths.Remove(item);
 				SelectedFolder = FolderPaths.FirstOrDefault();
+			}
+			else
+			{
+				FolderPaths.Remove(item);
 			}
 		}
 		private void ExpandAll(WTFolderInfo item)

@@ -2,11 +2,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
+using System.Windows.Shapes;
 
 namespace GaldaRix.FamilyBrowser.UIView
 {
     /// <summary>
-    /// Hosts one element as its visual child and shifts it by offset during a drag.
+    /// Hosts a picture of the dragged element as its visual child and shifts it by offset during a
+    /// drag; the element itself stays in its own parent.
     /// </summary>
     public class DragAdorner : Adorner
     {
@@ -15,7 +17,13 @@ namespace GaldaRix.FamilyBrowser.UIView
 
         public DragAdorner(UIElement adornedElement, Point offset) : base(adornedElement)
         {
-            adorningElement = adornedElement;//被拖动的视图
+            adorningElement = new Rectangle//被拖动的视图
+            {
+                Width = adornedElement.RenderSize.Width,
+                Height = adornedElement.RenderSize.Height,
+                Fill = new VisualBrush(adornedElement),
+            };
+            AddVisualChild(adorningElement);
             this.offset = offset;
             IsHitTestVisible = false;
         }

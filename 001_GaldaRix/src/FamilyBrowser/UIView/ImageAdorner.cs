@@ -19,6 +19,8 @@ namespace GaldaRix.FamilyBrowser.UIView
             // new Uri(string) needs an absolute URI and throws UriFormatException otherwise.
             BitmapImage bitmapImage = new BitmapImage(new Uri(imgSource));
             _image = new Image { Source = bitmapImage };
+            // Never placed in a layout, so it is arranged here at the bitmap's size for OnRender.
+            _image.Arrange(new Rect(new Size(bitmapImage.Width, bitmapImage.Height)));
         }
 
         protected override void OnRender(DrawingContext drawingContext)

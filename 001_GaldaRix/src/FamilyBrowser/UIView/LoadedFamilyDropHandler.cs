@@ -45,9 +45,8 @@ namespace GaldaRix.FamilyBrowser.UIView
         {
             string ext = Path.GetExtension(FamilyPath);//获取族文件扩展名
 
-            // The comparison is case-sensitive, so an extension such as ".RFA" takes the project
-            // branch.
-            if(ext == ".rfa")
+            // The comparison ignores case, so an extension such as ".RFA" is a family too.
+            if(ext.Equals(".rfa", StringComparison.OrdinalIgnoreCase))
             {
                 ObservableCollection<Dictionary<string, object>> listTypes=new ObservableCollection<Dictionary<string, object>>();
                 ObservableCollection<Dictionary<string, object>> listFamilyTypesParams = null;
@@ -56,7 +55,7 @@ namespace GaldaRix.FamilyBrowser.UIView
                 if (fileDoc != null)
                 {
                     // A type catalogue is a .txt file with the same name next to the .rfa.
-                    string listTypeTextPath = FamilyPath.Replace(".rfa", ".txt");
+                    string listTypeTextPath = Path.ChangeExtension(FamilyPath, ".txt");
                     if(File.Exists(listTypeTextPath))
                     {
                         listFamilyTypesParams=GetDataFromTxt(listTypeTextPath);//获取关联的txt文件中的族类型参数信息
@@ -66,9 +65,10 @@ namespace GaldaRix.FamilyBrowser.UIView
                     foreach(FamilyType t in manager.Types)//获取族中每一族类型
                     {
                         Dictionary<string, object> listTypePro = new Dictionary<string, object>();
-                        // When there is a catalogue, its columns decide which keys every family
-                        // type gets, with values read from the family parameter of the same name.
-                        if (listFamilyTypesParams != null)
+                        // When there is a catalogue with rows, its columns decide which keys every
+                        // family type gets, with values read from the family parameter of the same
+                        // name; a column with no such parameter gets no value.
+                        if (listFamilyTypesParams?.Count > 0)
                         {
                             List<string> keysList = listFamilyTypesParams.First().Keys.ToList();
                             foreach (string k in keysList)
@@ -80,7 +80,8 @@ namespace GaldaRix.FamilyBrowser.UIView
                                 }
                                 else
                                 {
-                                    listTypePro.Add(k, famParamValue[t.Name][k]);
+                                    famParamValue[t.Name].TryGetValue(k, out object value);
+                                    listTypePro.Add(k, value);
                                 }
                             }
                         }

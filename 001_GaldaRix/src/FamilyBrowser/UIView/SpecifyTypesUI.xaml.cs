@@ -38,7 +38,8 @@ namespace GaldaRix.FamilyBrowser.UIView
                 object objectSource = CollectionViewSource.GetDefaultView(sendDataGrid.ItemsSource);
                 ListCollectionView listCollectionView = objectSource as ListCollectionView;
 
-                if (listCollectionView != null)
+                // An empty list has no item to take headers from, so it keeps only the checkbox column.
+                if (listCollectionView != null && listCollectionView.Count > 0)
                 {
                     // Column headers are taken from the first item only, so every item is expected
                     // to carry the same ParamValue keys. The cast fails unless the source holds
