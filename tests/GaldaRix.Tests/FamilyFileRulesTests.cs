@@ -35,6 +35,9 @@ namespace GaldaRix.Tests
 
             Assert.Equal(20190306, Utils.RevitVersion.GetRevitVersionReadingStringFile(path));
             Assert.Equal(20190305, Utils.RevitVersion.GetRevitVersionFromBuildVersionString("20190305_1515(x64)"));
+            // The Family Browser's own copy of these rules.
+            Assert.Equal(20190306, FamilyBrowser.Model.Utils.RevitVersion.GetRevitVersionReadingStringFile(path));
+            Assert.Equal(20190305, FamilyBrowser.Model.Utils.RevitVersion.GetRevitVersionFromBuildVersionString("20190305_1515(x64)"));
             File.Delete(path);
         }
 

@@ -641,14 +641,14 @@ namespace GaldaRix.ViewModel
 
 		/// <summary>
 		/// Favorites has no folder on disk, so it is filtered in memory instead of being scanned.
-		/// Any running scan is cancelled and awaited first, so two tasks never fill FamilyFilter at
-		/// once.
+		/// Any scan still queued or running is cancelled and awaited first, so two tasks never fill
+		/// FamilyFilter at once.
 		/// </summary>
 		private void OnSelectedFolderChanged()
 		{
 			if (SelectedFolder != null)
 			{
-				if (SelectFolderTask != null && SelectFolderTask.Status == TaskStatus.Running)
+				if (SelectFolderTask != null && !SelectFolderTask.IsCompleted)
 				{
 					SelectFolderCancellationTokenSource.Cancel();
 					try
@@ -663,7 +663,7 @@ namespace GaldaRix.ViewModel
 
 				if (SelectedFolder != FavoriteFolder)
 				{
-					if (FilterTask != null && FilterTask.Status == TaskStatus.Running)
+					if (FilterTask != null && !FilterTask.IsCompleted)
 					{
 						FilterCancellationTokenSource.Cancel();
 						try

@@ -132,14 +132,15 @@ namespace GaldaRix.FamilyBrowser.Model
         public static class RevitVersion
         {
             /// <summary>
-            /// Returns Revit version based on build version string.
+            /// Returns Revit version based on build version string: the digits before the first '_'
+            /// or '(', so "20190305_1515(x64)" gives 20190305.
             /// </summary>
             /// <param name="targetBuildVersion"></param>
             /// <returns></returns>
             public static int GetRevitVersionFromBuildVersionString(string targetBuildVersion)
             {
                 int version = -1;
-                string s = targetBuildVersion.Split('(').ElementAt(0);
+                string s = targetBuildVersion.Split('_', '(').ElementAt(0);
                 if (!string.IsNullOrWhiteSpace(s))
                 {
                     s = s.Trim();
@@ -233,7 +234,9 @@ namespace GaldaRix.FamilyBrowser.Model
                             if (line.Contains(compare))
                             {
                                 int index = line.IndexOf(compare);
-                                string str = line.Substring(index + compare.Length, 10);
+                                // Eight characters hold the date of a build string such as
+                                // "20190306_1515(x64)", or a year and the start of the closing tag.
+                                string str = line.Substring(index + compare.Length, 8);
 
                                 string num = string.Empty;
                                 foreach (char c in str)
