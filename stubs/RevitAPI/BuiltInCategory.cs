@@ -29,7 +29,7 @@ namespace Autodesk.Revit.DB
         OST_TextNotes = -2000300,
         OST_CLines = -2000530,
         OST_ReferencePoints = -2000710,
-        // The add-in's name for the calculation point; 001 writes the same id as the literal -2000925.
+        // The add-in's name for the calculation point; the Family Browser writes the same id as the literal -2000925.
         OST_CalcPoints = -2000925,
         OST_RailingSupport = -2000948,
         OST_RailingTermination = -2000949,
