@@ -65,13 +65,13 @@ namespace GaldaRix
             catch (Exception e) { MessageBox.Show(e.ToString()); }
 
             //Create ribbon panel.
-            RibbonPanel ribbonPanel1 = application.CreateRibbonPanel("Family Browser");
+            RibbonPanel familyBrowserPanel = application.CreateRibbonPanel("Family Browser");
 
             //Create new PushButtonData and add to panel.
-            PushButton pushbtn1 = ribbonPanel1.AddPushButton<FamilyBrowserCmd>("Family Browser");
+            PushButton familyBrowserButton = familyBrowserPanel.AddPushButton<FamilyBrowserCmd>("Family Browser");
             // The icon is an embedded resource named "GaldaRix.Icons." plus the file name, e.g.
             // "GaldaRix.Icons.familyBrowser.png".
-            pushbtn1.LargeImage = NewBitmapImage("familyBrowser.png");
+            familyBrowserButton.LargeImage = NewBitmapImage("familyBrowser.png");
 
             // The Thumbnail Maker's panel; of its buttons only Batch has a command in this add-in.
             var thumbnailMakerRibbon = new GaldaRixRibbonContainer { GaldaRixPanel = application.CreateRibbonPanel("Thumbnail Maker") };

@@ -961,9 +961,9 @@ namespace GaldaRix.ViewModel
 		{
 			if (selectedFolder.IsChecked == true)
 			{
-				var selectedFolderFiles = Directory.GetFiles(selectedFolder.FolderPath, "*.rfa");
-				var selectedFolderFiles2 = Directory.GetFiles(selectedFolder.FolderPath, "*.rvt");
-				var allFolderFiles = selectedFolderFiles.Concat(selectedFolderFiles2).ToArray();
+				var familyFiles = Directory.GetFiles(selectedFolder.FolderPath, "*.rfa");
+				var projectFiles = Directory.GetFiles(selectedFolder.FolderPath, "*.rvt");
+				var allFolderFiles = familyFiles.Concat(projectFiles).ToArray();
 
 				// Drops Revit's backup files, whose name without extension ends in a dot and four
 				// digits: "Door.0003" is excluded, "Panel1234" is kept.
@@ -1284,13 +1284,12 @@ namespace GaldaRix.ViewModel
 					string jsonFavorite = FamilyBrowserSettings.Default.FavoriteFiles;
 					if (!string.IsNullOrEmpty(jsonFavorite))
 					{
-						var asd = new ObservableCollection<WTFamilyInfo>();
-						asd = JsonConvert.DeserializeObject<ObservableCollection<WTFamilyInfo>>(jsonFavorite);
+						var favoriteItems = JsonConvert.DeserializeObject<ObservableCollection<WTFamilyInfo>>(jsonFavorite);
 						var itemsToRemove = new List<WTFamilyInfo>();
 						// Each favourite's thumbnail is read again from its file. Entries whose
 						// file is gone are dropped, after the loop so the collection is not
 						// modified while being enumerated.
-						foreach (var item in asd)
+						foreach (var item in favoriteItems)
 						{
 							if (File.Exists(item.FilePath))
 							{
@@ -1308,9 +1307,9 @@ namespace GaldaRix.ViewModel
 						}
 						foreach (var item in itemsToRemove)
 						{
-							asd.Remove(item);
+							favoriteItems.Remove(item);
 						}
-						WTFolderInfo favorite = new WTFolderInfo("Favorites", null, null, asd.ToList(), null);
+						WTFolderInfo favorite = new WTFolderInfo("Favorites", null, null, favoriteItems.ToList(), null);
 
 						// Favorites is placed first whatever its position in the saved list.
 						FolderPaths.Insert(0, favorite);

@@ -14,7 +14,7 @@ namespace GaldaRix.FamilyBrowser.Model
 {
     internal class PreviewManager : IDisposable
     {
-        private const BuiltInCategory ConnectorCategory = (BuiltInCategory)(-2007000);
+        private const BuiltInCategory ConnectorCategory = BuiltInCategory.OST_ConnectorElem;
         private const BuiltInCategory CalculationPointCategory = (BuiltInCategory)(-2000925);
 
         private GaldaRixCategoryType categoryType;
@@ -28,19 +28,19 @@ namespace GaldaRix.FamilyBrowser.Model
         {
             // Settings loaded here are replaced at once by the constructor argument in the second
             // constructor.
-            SetDefaulOptions(loadFromCloud);
+            SetDefaultOptions(loadFromCloud);
         }
 
         public PreviewManager(GaldaRixSettings settings)
         {
-            SetDefaulOptions(false);
+            SetDefaultOptions(false);
             GaldarixSettings = settings;
             // AutoSave is forced on for this constructor on the given settings object, which the
             // caller also holds.
             GaldarixSettings.BIMetageneralSettings.AutoSave = true;
         }
 
-        private void SetDefaulOptions(bool loadFromCloud)
+        private void SetDefaultOptions(bool loadFromCloud)
         {
             ImageExportOptions = new ImageExportOptions();
 
@@ -409,51 +409,51 @@ namespace GaldaRix.FamilyBrowser.Model
                 double fy = Math.Abs(forward.Y);
                 double fz = Math.Abs(forward.Z);
 
-                XYZ newViewDiretion = null;
+                XYZ newViewDirection = null;
 
                 switch (currentViewSettings.GaldarixViewType)
                 {
                     // A negative Z points the view downward, so the model is seen from above. The
                     // IsoBot cases use positive Z and look up from below.
                     case GaldaRixViewType.TopFrontRight:
-                        newViewDiretion = new XYZ(-fx, fy, -fz);
+                        newViewDirection = new XYZ(-fx, fy, -fz);
                         break;
 
                     case GaldaRixViewType.TopRightBack:
-                        newViewDiretion = new XYZ(-fx, -fy, -fz);
+                        newViewDirection = new XYZ(-fx, -fy, -fz);
                         break;
 
                     case GaldaRixViewType.TopBackLeft:
-                        newViewDiretion = new XYZ(fx, -fy, -fz);
+                        newViewDirection = new XYZ(fx, -fy, -fz);
                         break;
 
                     case GaldaRixViewType.TopLeftFront:
-                        newViewDiretion = new XYZ(fx, fy, -fz);
+                        newViewDirection = new XYZ(fx, fy, -fz);
                         break;
 
 
                     case GaldaRixViewType.BottomFrontRight:
-                        newViewDiretion = new XYZ(-fx, fy, fz);
+                        newViewDirection = new XYZ(-fx, fy, fz);
                         break;
 
                     case GaldaRixViewType.BottomRightBack:
-                        newViewDiretion = new XYZ(-fx, -fy, fz);
+                        newViewDirection = new XYZ(-fx, -fy, fz);
                         break;
 
                     case GaldaRixViewType.BottomBackLeft:
-                        newViewDiretion = new XYZ(fx, -fy, fz);
+                        newViewDirection = new XYZ(fx, -fy, fz);
                         break;
 
                     case GaldaRixViewType.BottomLeftFront:
-                        newViewDiretion = new XYZ(fx, fy, fz);
+                        newViewDirection = new XYZ(fx, fy, fz);
                         break;
                 }
 
 
-                // For a view type with no case here, newViewDiretion stays null and the view keeps
+                // For a view type with no case here, newViewDirection stays null and the view keeps
                 // its orientation.
-                if (newViewDiretion != null)
-                    targetView3D.OrientTo(newViewDiretion);
+                if (newViewDirection != null)
+                    targetView3D.OrientTo(newViewDirection);
                 try
                 {
                     // SaveOrientation can fail, for example when the view is locked. The failure
@@ -790,13 +790,13 @@ namespace GaldaRix.FamilyBrowser.Model
                     ElementClassFilter classFilter = new ElementClassFilter(typeof(GenericForm));
 
                     // GenericForm elements with IsSolid false are the void forms.
-                    var voidElments = new FilteredElementCollector(targetFamilyDocument).WherePasses(classFilter).Cast<GenericForm>().Where(e => !e.IsSolid).ToList();
+                    var voidElements = new FilteredElementCollector(targetFamilyDocument).WherePasses(classFilter).Cast<GenericForm>().Where(e => !e.IsSolid).ToList();
 
-                    if (voidElments.Count > 0)
+                    if (voidElements.Count > 0)
                     {
                         IList<ElementId> voidIds = new List<ElementId>();
 
-                        foreach (var v in voidElments)
+                        foreach (var v in voidElements)
                             voidIds.Add(v.Id);
 
                         targetView.HideElements(voidIds);
@@ -808,13 +808,13 @@ namespace GaldaRix.FamilyBrowser.Model
                 {
                     ElementClassFilter classFilter = new ElementClassFilter(typeof(GenericForm));
 
-                    var voidElments = new FilteredElementCollector(targetFamilyDocument).WherePasses(classFilter).Cast<GenericForm>().Where(e => !e.IsSolid).ToList();
+                    var voidElements = new FilteredElementCollector(targetFamilyDocument).WherePasses(classFilter).Cast<GenericForm>().Where(e => !e.IsSolid).ToList();
 
-                    if (voidElments.Count > 0)
+                    if (voidElements.Count > 0)
                     {
                         IList<ElementId> voidIds = new List<ElementId>();
 
-                        foreach (var v in voidElments)
+                        foreach (var v in voidElements)
                             voidIds.Add(v.Id);
 
                         targetView.UnhideElements(voidIds);
@@ -1065,17 +1065,17 @@ namespace GaldaRix.FamilyBrowser.Model
                 return customViewPlan as View;
             }
 
-            var fistViewPlan = new FilteredElementCollector(targetFamilyDocument).OfClass(typeof(ViewPlan)).
+            var firstViewPlan = new FilteredElementCollector(targetFamilyDocument).OfClass(typeof(ViewPlan)).
                     Cast<View>().FirstOrDefault(); // try to duplicate the first
 
-            if (fistViewPlan != null)
+            if (firstViewPlan != null)
             {
                 try
                 {
                     // The first plan is duplicated so the original plan stays unchanged. If
                     // duplicating or renaming fails, viewPlan may be a renamed-failed copy or
                     // null.
-                    ElementId viewPlanId = fistViewPlan.Duplicate(ViewDuplicateOption.Duplicate);
+                    ElementId viewPlanId = firstViewPlan.Duplicate(ViewDuplicateOption.Duplicate);
                     viewPlan = targetFamilyDocument.GetElement(viewPlanId) as View;
                     viewPlan.Name = GaldarixSettings.BIMetageneralSettings.CustomViewName;
                 }
@@ -1100,7 +1100,7 @@ namespace GaldaRix.FamilyBrowser.Model
             return viewPlan;
         }
 
-        private View DefineElevationView(Document targetFamilyDocument, XYZ viewDiretion)
+        private View DefineElevationView(Document targetFamilyDocument, XYZ viewDirection)
         {
             View viewElev = null;
 
@@ -1113,7 +1113,7 @@ namespace GaldaRix.FamilyBrowser.Model
 
             var oViewElev = new FilteredElementCollector(targetFamilyDocument).
                 OfCategory(BuiltInCategory.OST_Views).OfClass(typeof(View)).Cast<View>()
-                .Where(v => v.ViewType == ViewType.Elevation && v.ViewDirection.IsAlmostEqualTo(viewDiretion)).FirstOrDefault();
+                .Where(v => v.ViewType == ViewType.Elevation && v.ViewDirection.IsAlmostEqualTo(viewDirection)).FirstOrDefault();
 
 
             if (oViewElev == null)
@@ -1125,8 +1125,8 @@ namespace GaldaRix.FamilyBrowser.Model
 
             try
             {
-                ElementId viewPlanId = oViewElev.Duplicate(ViewDuplicateOption.Duplicate);
-                viewElev = targetFamilyDocument.GetElement(viewPlanId) as View;
+                ElementId viewElevId = oViewElev.Duplicate(ViewDuplicateOption.Duplicate);
+                viewElev = targetFamilyDocument.GetElement(viewElevId) as View;
                 viewElev.Name = GaldarixSettings.BIMetageneralSettings.CustomViewName;
             }
             catch (Exception)
@@ -1345,15 +1345,15 @@ namespace GaldaRix.FamilyBrowser.Model
 
             try
             {
-                string catalogFielExtension = ".txt";
+                string catalogFileExtension = ".txt";
 
                 // The catalog is the ".txt" file with the same base name in the same folder. For
                 // example, C:\F\Door.rfa maps to C:\F\Door.txt.
                 string sourceCatalogFileName = Path.Combine(Path.GetDirectoryName(sourceFamilyFileName),
-                    Path.GetFileNameWithoutExtension(sourceFamilyFileName)) + catalogFielExtension;
+                    Path.GetFileNameWithoutExtension(sourceFamilyFileName)) + catalogFileExtension;
 
                 string destinationCatalogFileName = Path.Combine(Path.GetDirectoryName(destinationFamilyFileName),
-                    Path.GetFileNameWithoutExtension(destinationFamilyFileName)) + catalogFielExtension;
+                    Path.GetFileNameWithoutExtension(destinationFamilyFileName)) + catalogFileExtension;
 
                 // Copy the type catalog next to the new family file:
                 if (File.Exists(sourceCatalogFileName))
@@ -1586,7 +1586,7 @@ namespace GaldaRix.FamilyBrowser.Model
                         targetView.HideElements(invisibleLineIds);
                     }
 
-                    ForceHideWhenNotHidden(targetView, invisibleLineIds?.ToList());
+                    ForceHideWhenNotHidden(targetView, invisibleLineIds);
                 }
             }
             catch
@@ -1750,28 +1750,28 @@ namespace GaldaRix.FamilyBrowser.Model
 
                 IList<Autodesk.Revit.DB.Category> categoriesToHide = new List<Autodesk.Revit.DB.Category>();
 
-                IList<Autodesk.Revit.DB.Category> catagoriesToUnhide = new List<Autodesk.Revit.DB.Category>();
+                IList<Autodesk.Revit.DB.Category> categoriesToUnhide = new List<Autodesk.Revit.DB.Category>();
 
 
                 if (GaldarixSettings.BIMetageneralSettings.HideDimensions)
-                    categoriesToHide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId((int)BuiltInCategory.OST_Dimensions)));
+                    categoriesToHide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_Dimensions)));
                 else
-                    catagoriesToUnhide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId((int)BuiltInCategory.OST_Dimensions)));
+                    categoriesToUnhide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_Dimensions)));
 
                 if (GaldarixSettings.BIMetageneralSettings.HideRefPlanes)
-                    categoriesToHide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId((int)BuiltInCategory.OST_CLines)));
+                    categoriesToHide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_CLines)));
                 else
-                    catagoriesToUnhide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId((int)BuiltInCategory.OST_CLines)));
+                    categoriesToUnhide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_CLines)));
 
                 if (GaldarixSettings.BIMetageneralSettings.HideRefLines)
-                    categoriesToHide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId((int)BuiltInCategory.OST_ReferenceLines)));
+                    categoriesToHide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferenceLines)));
                 else
-                    catagoriesToUnhide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId((int)BuiltInCategory.OST_ReferenceLines)));
+                    categoriesToUnhide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferenceLines)));
 
                 if (GaldarixSettings.BIMetageneralSettings.HideRefPoints)
-                    categoriesToHide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId((int)BuiltInCategory.OST_ReferencePoints)));
+                    categoriesToHide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferencePoints)));
                 else
-                    catagoriesToUnhide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId((int)BuiltInCategory.OST_ReferencePoints)));
+                    categoriesToUnhide.Add(Autodesk.Revit.DB.Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferencePoints)));
 
 
                 // Always hide level:
@@ -1786,7 +1786,7 @@ namespace GaldaRix.FamilyBrowser.Model
                     try
                     {
                         SetHiddenCategories(targetView, categoriesToHide, true);
-                        SetHiddenCategories(targetView, catagoriesToUnhide, false);
+                        SetHiddenCategories(targetView, categoriesToUnhide, false);
                     }
                     catch (Exception)
                     {

@@ -53,7 +53,7 @@ namespace GaldaRix.FamilyBrowser.Model
 				{
 					// Paths of open family documents are kept so the preview manager is told when
 					// the file it regenerates is already open in Revit.
-					Document doc = (Document)item as Document;
+					Document doc = (Document)item;
 
 					if (doc.IsFamilyDocument)
 					{
@@ -163,11 +163,11 @@ namespace GaldaRix.FamilyBrowser.Model
 				{
 					if (!currentFamilyFileInfo.CanBeProcessed)
 					{
-						ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+						ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
 					}
 					else if (!currentFamilyFileInfo.WillBeProcessed)
 					{
-						ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+						ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
 					}
 					else
 					{
@@ -187,7 +187,7 @@ namespace GaldaRix.FamilyBrowser.Model
 						catch (Exception ex)
 						{
 							currentFamilyFileInfo.CantBeProcessedReason = ex.Message;
-							ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+							ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
 						}
 					}
 				}
@@ -203,7 +203,7 @@ namespace GaldaRix.FamilyBrowser.Model
 				// failed without calling the preview manager.
 				if (currentFamilyDoc.IsReadOnly || currentFamilyDoc.IsReadOnlyFile)
 				{
-					ConverToFailedFile(currentFamilyFileInfo, Properties.Resources.FileReadOnly);
+					ConvertToFailedFile(currentFamilyFileInfo, Properties.Resources.FileReadOnly);
 					return;
 				}
 
@@ -231,7 +231,7 @@ namespace GaldaRix.FamilyBrowser.Model
 			catch (Exception ex)
 			{
 				currentFamilyFileInfo.CantBeProcessedReason = ex.Message;
-				ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+				ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
 			}
 		}
 
@@ -260,7 +260,7 @@ namespace GaldaRix.FamilyBrowser.Model
 			}
 		}
 
-		private void ConverToFailedFile(FamilyFilePreProcessedInfo currentFamilyFileInfo, string failedReason)
+		private void ConvertToFailedFile(FamilyFilePreProcessedInfo currentFamilyFileInfo, string failedReason)
 		{
 			FamilyFileProcessedInfo familyInfo = (FamilyFileProcessedInfo)currentFamilyFileInfo;
 

@@ -57,7 +57,7 @@ namespace GaldaRix.FamilyBrowser.Model
 			{
 				foreach (var item in openedDocuments)
 				{
-					Document doc = (Document)item as Document;
+					Document doc = (Document)item;
 
 					if (doc.IsFamilyDocument)
 					{
@@ -235,11 +235,11 @@ namespace GaldaRix.FamilyBrowser.Model
 				{
 					if (!currentFamilyFileInfo.CanBeProcessed)
 					{
-						ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+						ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
 					}
 					else if (!currentFamilyFileInfo.WillBeProcessed)
 					{
-						ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+						ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
 					}
 					else
 					{
@@ -259,7 +259,7 @@ namespace GaldaRix.FamilyBrowser.Model
 						catch (Exception ex)
 						{
 							currentFamilyFileInfo.CantBeProcessedReason = ex.Message;
-							ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+							ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
 						}
 					}
 				}
@@ -273,7 +273,7 @@ namespace GaldaRix.FamilyBrowser.Model
 			{
 				if (currentFamilyDoc.IsReadOnly || currentFamilyDoc.IsReadOnlyFile)
 				{
-					ConverToFailedFile(currentFamilyFileInfo, Properties.Resources.FileReadOnly);
+					ConvertToFailedFile(currentFamilyFileInfo, Properties.Resources.FileReadOnly);
 					return;
 				}
 
@@ -299,7 +299,7 @@ namespace GaldaRix.FamilyBrowser.Model
 			catch (Exception ex)
 			{
 				currentFamilyFileInfo.CantBeProcessedReason = ex.Message;
-				ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+				ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
 			}
 		}
 
@@ -324,7 +324,7 @@ namespace GaldaRix.FamilyBrowser.Model
 			}
 		}
 
-		private void ConverToFailedFile(FamilyFilePreProcessedInfo currentFamilyFileInfo, string failedReason)
+		private void ConvertToFailedFile(FamilyFilePreProcessedInfo currentFamilyFileInfo, string failedReason)
 		{
 			FamilyFileProcessedInfo familyInfo = (FamilyFileProcessedInfo)currentFamilyFileInfo;
 

@@ -94,27 +94,26 @@ namespace GaldaRix.FamilyBrowser.Model
             var inCatalog = SpecifyTypesSingleton.Instance.ViewModel.ListTypes.Where(x => x.GroupName == "Types In Catalog").ToList();
             if (inCatalog.Any(x => x.IsChecked))
             {
-                foreach (WTFamilyType family in inCatalog.Where(x => x.IsChecked))
+                foreach (WTFamilyType type in inCatalog.Where(x => x.IsChecked))
                 {
                     using (var tran = new Transaction(WT.Revit.RevitApp.Doc, "Add"))
                     {
                         tran.Start();
                         FamilySymbol symbol;
-                        var typeName = family.ParamValue["Type Name"].ToString();
+                        var typeName = type.ParamValue["Type Name"].ToString();
                         // Doubled quotes in the catalog name are collapsed to single quotes before
                         // the name is passed to the load call.
                         typeName = typeName.Replace("\"\"", "\"");
-                        var result = WT.Revit.RevitApp.Doc.LoadFamilySymbol(SpecifyTypesSingleton.Instance.ViewModel.FamilyPath, typeName, new LoadFamilyOpts(), out symbol);
+                        WT.Revit.RevitApp.Doc.LoadFamilySymbol(SpecifyTypesSingleton.Instance.ViewModel.FamilyPath, typeName, new LoadFamilyOpts(), out symbol);
                         tran.Commit();
                     }
                 }
             }
 
             // Hiding and showing the Project Browser makes it redraw with the newly loaded types.
-            var db = DockablePanes.BuiltInDockablePanes.ProjectBrowser;
-            var dp = new DockablePane(db);
-            dp.Hide();
-            dp.Show();
+            var projectBrowser = new DockablePane(DockablePanes.BuiltInDockablePanes.ProjectBrowser);
+            projectBrowser.Hide();
+            projectBrowser.Show();
             SpecifyTypesSingleton.Show();
             MessageBox.Show("Successfully loaded family types into the project");
         }

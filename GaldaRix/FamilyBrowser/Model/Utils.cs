@@ -113,19 +113,19 @@ namespace GaldaRix.FamilyBrowser.Model
                     }
                 }
 
-                BitmapSource thubnailSource;
+                BitmapSource thumbnailSource;
                 // Set the thumbnail
                 if (returnBitmap != null)
                 {
-                    thubnailSource = Convert(returnBitmap);
+                    thumbnailSource = Convert(returnBitmap);
                 }
                 else
                 {
-                    thubnailSource = ConvertBitmapSource("previewError.png");
+                    thumbnailSource = ConvertBitmapSource("previewError.png");
                 }
 
                 // When the fallback image is not a BitmapImage this cast gives null.
-                return thubnailSource as BitmapImage;
+                return thumbnailSource as BitmapImage;
             }
         }
 
@@ -178,20 +178,20 @@ namespace GaldaRix.FamilyBrowser.Model
                         string read = sr.ReadToEnd();
                         Regex regex0 = new Regex(@"(?:\<category\>\<term\>)(?:[^\^\\d\{2\}\:\\d\{2\}\:\\d\{2\}]*)(?:\<\/term\>\<scheme\>)", RegexOptions.Compiled);
 
-                        var matche0 = regex0.Matches(read);
-                        if (matche0.Count > 0)
+                        var matches0 = regex0.Matches(read);
+                        if (matches0.Count > 0)
                         {
-                            var searchResult = matche0[0].Value;
+                            var searchResult = matches0[0].Value;
                             category = searchResult.Replace("<category><term>", "").Replace("</term><scheme>", "");
                         }
                         else
                         {
                             Regex regex1 = new Regex(@"(?:\<category\>\<term\>)(?:[^0\-9]*)(?:\<\/term\>\<scheme\>)", RegexOptions.Compiled);
 
-                            var matche1 = regex1.Matches(read);
-                            if (matche1.Count > 0)
+                            var matches1 = regex1.Matches(read);
+                            if (matches1.Count > 0)
                             {
-                                var searchResult = matche1[0].Value;
+                                var searchResult = matches1[0].Value;
                                 category = searchResult.Replace("<category><term>", "").Replace("</term><scheme>", "");
                             }
                             else

@@ -20,7 +20,7 @@ namespace GaldaRix.FamilyBrowser.Model
         /// <summary>
         /// Files start ticked, so a new entry is shown until its folder is unticked.
         /// </summary>
-        private bool m_IsChecked = true;
+        private bool m_IsFolderChecked = true;
         private string m_FolderPath;
         private bool m_IsFavorite;
 
@@ -86,19 +86,15 @@ namespace GaldaRix.FamilyBrowser.Model
                 }
             }
         }
-        /// <summary>
-        /// Backed by m_IsChecked but raises the change under IsFolderChecked, which is the name
-        /// bindings must use.
-        /// </summary>
         [JsonIgnore]
         public bool IsFolderChecked
         {
-            get => m_IsChecked;
+            get => m_IsFolderChecked;
             set
             {
-                if (m_IsChecked != value)
+                if (m_IsFolderChecked != value)
                 {
-                    m_IsChecked = value;
+                    m_IsFolderChecked = value;
                     NotifyPropertyChanged(nameof(IsFolderChecked));
                 }
             }

@@ -94,19 +94,19 @@ namespace GaldaRix.FamilyBrowser.UIView
                         listTypes = new ObservableCollection<Dictionary<string, object>>(listTypes.OrderBy(d => d.ContainsKey("Type Name") ? d["Type Name"] : null));
                     }
 
-                    foreach(Dictionary<string,object> _dic in listTypes)
+                    foreach(Dictionary<string,object> typeValues in listTypes)
                     {
                         // Family types are added before catalogue rows, each under its own group
                         // label.
-                        AllListTypes.Add(new WTFamilyType("Types In Family", _dic));
+                        AllListTypes.Add(new WTFamilyType("Types In Family", typeValues));
                     }
                      
 
                     if (listFamilyTypesParams!=null)
                     {
-                        foreach (Dictionary<string, object> _dic in listFamilyTypesParams)
+                        foreach (Dictionary<string, object> typeValues in listFamilyTypesParams)
                         {
-                            AllListTypes.Add(new WTFamilyType("Types In Catalog", _dic));
+                            AllListTypes.Add(new WTFamilyType("Types In Catalog", typeValues));
                         }
                     }
                     
@@ -341,13 +341,13 @@ namespace GaldaRix.FamilyBrowser.UIView
                         case StorageType.Double:
                             var units = UnitUtils.GetAllUnits();
                             // First throws if no unit matches the parameter's unit id.
-                            var v = units.First(x => x.TypeId == param.GetUnitTypeId().TypeId);//显示值的单位
+                            var unit = units.First(x => x.TypeId == param.GetUnitTypeId().TypeId);//显示值的单位
                             // value is returned in decimal feet by default
                             if (item.AsDouble(param) != null)
                             {
                                 // Internal lengths are feet and are converted to the parameter's
                                 // unit, e.g. 3.0 with millimetres gives 914.4.
-                                paramWithValues.Add(param.Definition.Name, UnitUtils.ConvertFromInternalUnits(item.AsDouble(param).Value, v));
+                                paramWithValues.Add(param.Definition.Name, UnitUtils.ConvertFromInternalUnits(item.AsDouble(param).Value, unit));
                             }
                             else
                             {
@@ -404,8 +404,8 @@ namespace GaldaRix.FamilyBrowser.UIView
                     // Only the part before the first "##" is kept as the key, e.g.
                     // "Width##length##millimeters" becomes "Width". A repeated name throws
                     // ArgumentException from Add.
-                    string[] spilit=pro.Split(new string[] { "##"}, System.StringSplitOptions.None);
-                    templateProDic.Add(spilit[0], null);
+                    string[] parts=pro.Split(new string[] { "##"}, System.StringSplitOptions.None);
+                    templateProDic.Add(parts[0], null);
                 }
             }
             catch (IndexOutOfRangeException)
@@ -432,13 +432,13 @@ namespace GaldaRix.FamilyBrowser.UIView
                     return null;
                 }
 
-                int num = 0;
+                int column = 0;
                 // Values are assigned by position, relying on key order matching the header column
                 // order.
                 foreach (string key in proDic.Keys.ToList())
                 {
-                    proDic[key] = proValues[num];
-                    num++;
+                    proDic[key] = proValues[column];
+                    column++;
                 }
                 listTypes.Add(proDic);
             }

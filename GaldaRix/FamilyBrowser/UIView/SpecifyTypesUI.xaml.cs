@@ -35,8 +35,7 @@ namespace GaldaRix.FamilyBrowser.UIView
                     sendDataGrid.Columns.RemoveAt(1);
                 }
                 // The grid's default view over ListTypes (an ObservableCollection) is a ListCollectionView.
-                object objectSource = CollectionViewSource.GetDefaultView(sendDataGrid.ItemsSource);
-                ListCollectionView listCollectionView = objectSource as ListCollectionView;
+                ListCollectionView listCollectionView = CollectionViewSource.GetDefaultView(sendDataGrid.ItemsSource) as ListCollectionView;
 
                 // An empty list has no item to take headers from, so it keeps only the checkbox column.
                 if (listCollectionView != null && listCollectionView.Count > 0)

@@ -18,8 +18,7 @@ namespace GaldaRix.FamilyBrowser.ViewModel
             if (value is ReadOnlyObservableCollection<object> itemsSource)
             {
                 // Every element must be a WTFamilyType, or the Cast throws when it is enumerated.
-                ReadOnlyObservableCollection<WTFamilyType> typedItemSource = new ReadOnlyObservableCollection<WTFamilyType>(new ObservableCollection<WTFamilyType>(itemsSource.Cast<WTFamilyType>()));
-                return typedItemSource.Count(x => x.IsSearching == Visibility.Visible);
+                return itemsSource.Cast<WTFamilyType>().Count(x => x.IsSearching == Visibility.Visible);
             }
             return 0;
         }
