@@ -29,8 +29,7 @@ namespace Autodesk.Revit.DB
         OST_TextNotes = -2000300,
         OST_CLines = -2000530,
         OST_ReferencePoints = -2000710,
-        // The add-in's name for the calculation point; the Family Browser writes the same id as the literal -2000925.
-        OST_CalcPoints = -2000925,
+        OST_IOSRoomCalculationPoint = -2000925,
         OST_RailingSupport = -2000948,
         OST_RailingTermination = -2000949,
         OST_Casework = -2001000,
@@ -46,8 +45,7 @@ namespace Autodesk.Revit.DB
         OST_StructuralFoundation = -2001300,
         OST_StructuralFraming = -2001320,
         OST_StructuralColumns = -2001330,
-        // The add-in's name for the truss category Revit calls OST_StructuralTruss.
-        OST_GenericModelTruss = -2001336,
+        OST_StructuralTruss = -2001336,
         OST_SpecialityEquipment = -2001350,
         OST_StructuralStiffener = -2001354,
         OST_Planting = -2001360,
@@ -76,7 +74,6 @@ namespace Autodesk.Revit.DB
         OST_DivisionProfile = -2008165,
         OST_StructConnections = -2009030,
         OST_Truss = -2009600,
-        // The add-in's name for the category Revit calls OST_AnalyticalNodes.
-        OST_AnalyticalNode = -2009645,
+        OST_AnalyticalNodes = -2009645,
     }
 }

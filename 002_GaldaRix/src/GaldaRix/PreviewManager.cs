@@ -611,7 +611,7 @@ namespace GaldaRix
                     hiddenCtgs.Add(new ElementId(BuiltInCategory.OST_Floors));
                     hiddenCtgs.Add(new ElementId(BuiltInCategory.OST_Roofs));
                     hiddenCtgs.Add(new ElementId(BuiltInCategory.OST_Ceilings));
-                    hiddenCtgs.Add(new ElementId(BuiltInCategory.OST_AnalyticalNode));
+                    hiddenCtgs.Add(new ElementId(BuiltInCategory.OST_AnalyticalNodes));
 
                     ElementFilter filter = new LogicalOrFilter(new List<ElementFilter>()
                     {
@@ -619,7 +619,7 @@ namespace GaldaRix
                         new ElementCategoryFilter(BuiltInCategory.OST_Floors),
                         new ElementCategoryFilter(BuiltInCategory.OST_Roofs),
                         new ElementCategoryFilter(BuiltInCategory.OST_Ceilings),
-                        new ElementCategoryFilter(BuiltInCategory.OST_AnalyticalNode)
+                        new ElementCategoryFilter(BuiltInCategory.OST_AnalyticalNodes)
                     });
 
                     IList<ElementId> genericElementsToHide = new FilteredElementCollector(targetFamilyDocument)
@@ -658,7 +658,7 @@ namespace GaldaRix
                     showCtgs.Add(new ElementId(BuiltInCategory.OST_Ceilings));
                     // Analytical nodes are hidden even when host elements are shown; the filter
                     // below leaves them out of the unhide.
-                    hiddenCtgs.Add(new ElementId(BuiltInCategory.OST_AnalyticalNode));
+                    hiddenCtgs.Add(new ElementId(BuiltInCategory.OST_AnalyticalNodes));
 
                     ElementFilter filter = new LogicalOrFilter(new List<ElementFilter>()
                     {
@@ -1514,7 +1514,7 @@ namespace GaldaRix
                 if (targetView != null)
                 {
                     ICollection<ElementId> idPair = new FilteredElementCollector(targetView.Document)
-                        .OfCategory(BuiltInCategory.OST_CalcPoints)
+                        .OfCategory(BuiltInCategory.OST_IOSRoomCalculationPoint)
                         .WhereElementIsNotElementType()
                         .ToElementIds();
 

@@ -15,7 +15,7 @@ namespace GaldaRix.FamilyBrowser.Model
     internal class PreviewManager : IDisposable
     {
         private const BuiltInCategory ConnectorCategory = BuiltInCategory.OST_ConnectorElem;
-        private const BuiltInCategory CalculationPointCategory = (BuiltInCategory)(-2000925);
+        private const BuiltInCategory CalculationPointCategory = BuiltInCategory.OST_IOSRoomCalculationPoint;
 
         private GaldaRixCategoryType categoryType;
         private bool batchContext;

@@ -46,7 +46,7 @@ namespace GaldaRix.Controls
             return new List<GaldaRixCategoryInfo>()
             {
                 new GaldaRixCategoryInfo(BuiltInCategory.OST_Truss, "Structural Trusses"),
-                new GaldaRixCategoryInfo(BuiltInCategory.OST_GenericModelTruss, "Trusses")
+                new GaldaRixCategoryInfo(BuiltInCategory.OST_StructuralTruss, "Trusses")
             };
         }
         public static IList<GaldaRixCategoryInfo> GetThreeDBIMetaCategories()
