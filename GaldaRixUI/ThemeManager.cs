@@ -38,11 +38,3 @@ namespace GaldaRix.ThemeManager
         }
     }
 }
-
-namespace GaldaRix.UI
-{
-    public static class ThemeExtensions
-    {
-        public static void WSetBaseTheme(this Theme theme, BaseTheme baseTheme) => theme.SetBaseTheme(baseTheme);
-    }
-}

@@ -6,7 +6,6 @@ using GaldaRix.FamilyBrowser.Model.PreviewImageModel;
 using Filemanager;
 using GaldaRix.FamilyBrowser.Resource;
 using GaldaRix.ThemeManager;
-using GaldaRix.UI;
 
 using CommunityToolkit.Mvvm.Input;
 
@@ -75,12 +74,12 @@ namespace GaldaRix.ViewModel
 		{
 			if (IsDarkMode)
 			{
-				ThemeManager.ThemeManager.ChangeTheme(theme => theme.WSetBaseTheme(BaseTheme.Dark));
+				ThemeManager.ThemeManager.ChangeTheme(theme => theme.SetBaseTheme(BaseTheme.Dark));
 
 			}
 			else
 			{
-				ThemeManager.ThemeManager.ChangeTheme(theme => theme.WSetBaseTheme(BaseTheme.Light));
+				ThemeManager.ThemeManager.ChangeTheme(theme => theme.SetBaseTheme(BaseTheme.Light));
 			}
 		}
 		public FamilyBrowserVM()
