@@ -18,9 +18,8 @@ namespace GaldaRix
         public static XmlNode LookUpNode(this XmlNode targetNode, string targetName)
         {
             if (!targetNode.HasChildNodes) return null;
-            foreach (var node in targetNode.ChildNodes)
+            foreach (XmlNode childNode in targetNode.ChildNodes)
             {
-                var childNode = (node as XmlNode);
                 if (childNode.Name == targetName)
                 {
                     return childNode;
@@ -82,9 +81,8 @@ namespace GaldaRix
         {
             IList<XmlNode> nodes = new List<XmlNode>();
             if (!targetNode.HasChildNodes) return nodes;
-            foreach (var node in targetNode.ChildNodes)
+            foreach (XmlNode childNode in targetNode.ChildNodes)
             {
-                var childNode = (node as XmlNode);
                 if (childNode.Name == targetName)
                 {
                     nodes.Add(childNode);

@@ -22,19 +22,19 @@ namespace GaldaRix
 
         public PreviewManager(bool loadFromCloud)
         {
-            SetDefaulOptions(loadFromCloud);
+            SetDefaultOptions(loadFromCloud);
         }
 
         public PreviewManager(GaldaRixSettings settings)
         {
-            SetDefaulOptions(false);
+            SetDefaultOptions(false);
             GaldarixSettings = settings;
             // This constructor takes settings from the caller, which replace the loaded ones, and
             // it always turns AutoSave on in them.
             GaldarixSettings.BIMetageneralSettings.AutoSave = true;
         }
 
-        private void SetDefaulOptions(bool loadFromCloud)
+        private void SetDefaultOptions(bool loadFromCloud)
         {
             ImageExportOptions = new ImageExportOptions();
 
@@ -70,7 +70,7 @@ namespace GaldaRix
 
             this.batchContext = batchContext;
 
-            View planViewForPreview = null;
+            View previewView = null;
             // IntegerValue narrows the id to int before widening to long. The category check below
             // works on that value.
             long categoryId = GetOwnerFamilyCategoryId(targetFamilyDocument);
@@ -200,24 +200,24 @@ namespace GaldaRix
                 }
 
                 ICollection<ElementId> familyViewIds = new FilteredElementCollector(targetFamilyDocument).OfClass(typeof(View)).ToElementIds();
-                planViewForPreview = SetupView(targetFamilyDocument, categoryType, currentGaldarixViewSettings);
+                previewView = SetupView(targetFamilyDocument, categoryType, currentGaldarixViewSettings);
 
-                if (planViewForPreview == null)
+                if (previewView == null)
                 {
                     throw new Exception(Resources.ViewInvalidOrNull);
                 }
 
-                HideCalculationPoint(planViewForPreview);
-                HideInvisibleLines(planViewForPreview);
-                HideTextNotes(targetFamilyDocument, planViewForPreview);
-                HideSubCategories(planViewForPreview);
+                HideCalculationPoint(previewView);
+                HideInvisibleLines(previewView);
+                HideTextNotes(targetFamilyDocument, previewView);
+                HideSubCategories(previewView);
                 DocumentPreviewSettings previewSettings = targetFamilyDocument.GetDocumentPreviewSettings();
                 // The view is stored as the preview only when Revit accepts it. If not, the family
                 // keeps its previous preview and the save options use their default.
-                if (previewSettings.IsViewIdValidForPreview(planViewForPreview.Id))
+                if (previewSettings.IsViewIdValidForPreview(previewView.Id))
                 {
-                    previewSettings.PreviewViewId = planViewForPreview.Id;
-                    options.PreviewViewId = planViewForPreview.Id;
+                    previewSettings.PreviewViewId = previewView.Id;
+                    options.PreviewViewId = previewView.Id;
                 }
 
                 // This forces the preview image to regenerate from the new view when the document
@@ -228,8 +228,8 @@ namespace GaldaRix
                 {
                     // The marker lets later runs find this view and delete it, so only a view
                     // made by this run gets it; a view of the family's own that was reused stays.
-                    if (!familyViewIds.Contains(planViewForPreview.Id))
-                        storageManager.SetGaldaRixView(planViewForPreview, true);
+                    if (!familyViewIds.Contains(previewView.Id))
+                        storageManager.SetGaldaRixView(previewView, true);
                 }
 
                 trans.Commit();
@@ -253,13 +253,13 @@ namespace GaldaRix
                 {
                     targetFamilyDocument.SaveAs(newFamilyFile, options);
                 }
-                SaveExternalImage(targetFamilyDocument, newFamilyFile, planViewForPreview);
+                SaveExternalImage(targetFamilyDocument, newFamilyFile, previewView);
                 // oldPath is read before SaveAs, because SaveAs changes PathName to the new file.
                 SaveCatalogTextFile(oldPath, newFamilyFile);
             }
             else
             {
-                SaveExternalImage(targetFamilyDocument, targetFamilyDocument.PathName, planViewForPreview);
+                SaveExternalImage(targetFamilyDocument, targetFamilyDocument.PathName, previewView);
             }
 
             return Result.Succeeded;
@@ -299,13 +299,13 @@ namespace GaldaRix
                 UIDocument uiDoc = new UIDocument(targetFamilyDocument);
                 uiDoc.ActiveView = targetView;
 
-                var uiView2 = targetView.GetCorrespondingUIView();
-                if (uiView2 != null)
+                var uiView = targetView.GetCorrespondingUIView();
+                if (uiView != null)
                 {
-                    uiView2.ZoomToFit();
+                    uiView.ZoomToFit();
                     // This result is discarded; the corners used below come from the next call.
-                    uiView2.GetZoomCorners();
-                    var corners = uiView2.GetZoomCorners();
+                    uiView.GetZoomCorners();
+                    var corners = uiView.GetZoomCorners();
                     XYZ p0 = corners[0];
                     XYZ p1 = corners[1];
 
@@ -321,7 +321,7 @@ namespace GaldaRix
                     // center.
                     XYZ newP0 = p1.Add(expand.Multiply(diag));
                     XYZ newP1 = p0.Subtract(expand.Multiply(diag));
-                    uiView2.ZoomAndCenterRectangle(newP1, newP0);
+                    uiView.ZoomAndCenterRectangle(newP1, newP0);
                 }
             }
         }
@@ -422,15 +422,15 @@ namespace GaldaRix
         private View SetupView(Document targetFamilyDocument, Controls.GaldaRixCategoryType galdarixCatType,
             GaldaRixViewSettings currentGaldarixViewSettings)
         {
-            View planViewForPreview = null;
+            View previewView = null;
             CategoryType categoryType = targetFamilyDocument.OwnerFamily.FamilyCategory.CategoryType;
 
             if (categoryType == CategoryType.AnalyticalModel || categoryType == CategoryType.Model)
             {
                 if (galdarixCatType == Controls.GaldaRixCategoryType.Rebar)
                 {
-                    planViewForPreview = DefineRebar3DView(targetFamilyDocument);
-                    return planViewForPreview;
+                    previewView = DefineRebar3DView(targetFamilyDocument);
+                    return previewView;
                 }
                 if (galdarixCatType == Controls.GaldaRixCategoryType.Truss)
                 {
@@ -438,14 +438,14 @@ namespace GaldaRix
                     // shared settings object, so the change also applies to later settings reads
                     // in this run.
                     AvoidRealistic(currentGaldarixViewSettings);
-                    planViewForPreview = DefinePlanView(targetFamilyDocument);
+                    previewView = DefinePlanView(targetFamilyDocument);
                 }
                 else if (galdarixCatType == Controls.GaldaRixCategoryType.TwoD)
                 {
-                    planViewForPreview = DefinePlanView(targetFamilyDocument);
+                    previewView = DefinePlanView(targetFamilyDocument);
                     // For 2D families the view returned by HideAnnotationCategories is used
                     // directly. If DefinePlanView gave null, that is the document's first view.
-                    var view = HideAnnotationCategories(targetFamilyDocument, planViewForPreview);
+                    var view = HideAnnotationCategories(targetFamilyDocument, previewView);
                     if (view != null)
                     {
                         try
@@ -478,43 +478,43 @@ namespace GaldaRix
                     switch (currentGaldarixViewSettings.GaldarixViewType)
                     {
                         case GaldaRixViewType.TopFrontRight:
-                            planViewForPreview = Define3dView(targetFamilyDocument);
+                            previewView = Define3dView(targetFamilyDocument);
                             break;
                         case GaldaRixViewType.TopRightBack:
-                            planViewForPreview = Define3dView(targetFamilyDocument);
+                            previewView = Define3dView(targetFamilyDocument);
                             break;
                         case GaldaRixViewType.TopBackLeft:
-                            planViewForPreview = Define3dView(targetFamilyDocument);
+                            previewView = Define3dView(targetFamilyDocument);
                             break;
                         case GaldaRixViewType.TopLeftFront:
-                            planViewForPreview = Define3dView(targetFamilyDocument);
+                            previewView = Define3dView(targetFamilyDocument);
                             break;
                         case GaldaRixViewType.FloorPlan:
-                            planViewForPreview = DefinePlanView(targetFamilyDocument);
+                            previewView = DefinePlanView(targetFamilyDocument);
                             break;
                         case GaldaRixViewType.FrontElevation:
-                            planViewForPreview = DefineElevationView(targetFamilyDocument, new XYZ(0, -1, 0));
+                            previewView = DefineElevationView(targetFamilyDocument, new XYZ(0, -1, 0));
                             break;
                         case GaldaRixViewType.BackElevation:
-                            planViewForPreview = DefineElevationView(targetFamilyDocument, new XYZ(0, 1, 0));
+                            previewView = DefineElevationView(targetFamilyDocument, new XYZ(0, 1, 0));
                             break;
                         case GaldaRixViewType.RightElevation:
-                            planViewForPreview = DefineElevationView(targetFamilyDocument, new XYZ(1, 0, 0));
+                            previewView = DefineElevationView(targetFamilyDocument, new XYZ(1, 0, 0));
                             break;
                         case GaldaRixViewType.LeftElevation:
-                            planViewForPreview = DefineElevationView(targetFamilyDocument, new XYZ(-1, 0, 0));
+                            previewView = DefineElevationView(targetFamilyDocument, new XYZ(-1, 0, 0));
                             break;
                         case GaldaRixViewType.BottomFrontRight:
-                            planViewForPreview = Define3dView(targetFamilyDocument);
+                            previewView = Define3dView(targetFamilyDocument);
                             break;
                         case GaldaRixViewType.BottomRightBack:
-                            planViewForPreview = Define3dView(targetFamilyDocument);
+                            previewView = Define3dView(targetFamilyDocument);
                             break;
                         case GaldaRixViewType.BottomBackLeft:
-                            planViewForPreview = Define3dView(targetFamilyDocument);
+                            previewView = Define3dView(targetFamilyDocument);
                             break;
                         case GaldaRixViewType.BottomLeftFront:
-                            planViewForPreview = Define3dView(targetFamilyDocument);
+                            previewView = Define3dView(targetFamilyDocument);
                             break;
                     }
                 }
@@ -523,62 +523,62 @@ namespace GaldaRix
             {
                 // Annotation families use the active view, or the first view found, instead of
                 // creating one.
-                planViewForPreview = DefineSheetView(targetFamilyDocument);
-                TurnOnProjectVisibility(planViewForPreview);
-                SetScale(planViewForPreview, currentGaldarixViewSettings);
-                HideFlipControls(planViewForPreview);
-                return planViewForPreview;
+                previewView = DefineSheetView(targetFamilyDocument);
+                TurnOnProjectVisibility(previewView);
+                SetScale(previewView, currentGaldarixViewSettings);
+                HideFlipControls(previewView);
+                return previewView;
             }
             else if (galdarixCatType == Controls.GaldaRixCategoryType.Unknown)
             {
                 throw new Exception(Resources.CategoryNotSupported);
             }
 
-            if (planViewForPreview == null)
+            if (previewView == null)
             {
                 return null;
             }
 
-            SetScale(planViewForPreview, currentGaldarixViewSettings);
-            planViewForPreview.CropBoxVisible = false;
-            planViewForPreview.CropBoxActive = false;
+            SetScale(previewView, currentGaldarixViewSettings);
+            previewView.CropBoxVisible = false;
+            previewView.CropBoxActive = false;
 
-            if (planViewForPreview.CanModifyDetailLevel())
+            if (previewView.CanModifyDetailLevel())
             {
-                planViewForPreview.DetailLevel = currentGaldarixViewSettings.DetailLevel;
+                previewView.DetailLevel = currentGaldarixViewSettings.DetailLevel;
             }
 
-            if (planViewForPreview.CanModifyDisplayStyle())
+            if (previewView.CanModifyDisplayStyle())
             {
-                planViewForPreview.DisplayStyle = currentGaldarixViewSettings.DisplayStyle;
+                previewView.DisplayStyle = currentGaldarixViewSettings.DisplayStyle;
                 // Rendering is set first and then replaced with FlatColors, so the preview never
                 // keeps the Rendering style.
                 if (currentGaldarixViewSettings.DisplayStyle == DisplayStyle.Rendering)
                 {
-                    planViewForPreview.DisplayStyle = DisplayStyle.FlatColors;
+                    previewView.DisplayStyle = DisplayStyle.FlatColors;
                 }
             }
 
-            TurnOnProjectVisibility(planViewForPreview);
+            TurnOnProjectVisibility(previewView);
 
             // Any graphics style will do; it only gives a valid id for the silhouette style while
             // silhouettes are off.
             var gstyle = new FilteredElementCollector(targetFamilyDocument).OfClass(typeof(GraphicsStyle)).FirstOrDefault();
             if (gstyle != null)
             {
-                ViewDisplayModel viewModel = planViewForPreview.GetViewDisplayModel();
+                ViewDisplayModel viewModel = previewView.GetViewDisplayModel();
                 SmoothLines(viewModel);
                 viewModel.EnableSilhouettes = false;
                 viewModel.SilhouetteEdgesGStyleId = gstyle.Id;
-                planViewForPreview.SetViewDisplayModel(viewModel);
+                previewView.SetViewDisplayModel(viewModel);
             }
 
-            if (planViewForPreview.AreGraphicsOverridesAllowed())
+            if (previewView.AreGraphicsOverridesAllowed())
             {
-                EnableGradientBackground(planViewForPreview, currentGaldarixViewSettings);
-                HideFlipControls(planViewForPreview);
-                HideOrUnhideImportedCategories(planViewForPreview);
-                HideAnnotationCategories(targetFamilyDocument, planViewForPreview);
+                EnableGradientBackground(previewView, currentGaldarixViewSettings);
+                HideFlipControls(previewView);
+                HideOrUnhideImportedCategories(previewView);
+                HideAnnotationCategories(targetFamilyDocument, previewView);
 
                 IList<ElementId> hiddenCtgs = new List<ElementId>();
                 IList<ElementId> showCtgs = new List<ElementId>();
@@ -593,8 +593,8 @@ namespace GaldaRix
                     hiddenCtgs.Add(new ElementId(BuiltInCategory.OST_ConnectorElem));
                     if (hiddenElements.Count > 0)
                     {
-                        planViewForPreview.HideElements(hiddenElements);
-                        ForceHideWhenNotHidden(planViewForPreview, hiddenElements);
+                        previewView.HideElements(hiddenElements);
+                        ForceHideWhenNotHidden(previewView, hiddenElements);
                     }
                 }
                 else
@@ -602,7 +602,7 @@ namespace GaldaRix
                     showCtgs.Add(new ElementId(BuiltInCategory.OST_ConnectorElem));
                     if (hiddenElements.Count > 0)
                     {
-                        planViewForPreview.UnhideElements(hiddenElements);
+                        previewView.UnhideElements(hiddenElements);
                     }
                 }
                 if (GaldarixSettings.BIMetageneralSettings.HideHostElements)
@@ -628,8 +628,8 @@ namespace GaldaRix
 
                     if (genericElementsToHide.Count > 0)
                     {
-                        planViewForPreview.HideElements(genericElementsToHide);
-                        ForceHideWhenNotHidden(planViewForPreview, genericElementsToHide);
+                        previewView.HideElements(genericElementsToHide);
+                        ForceHideWhenNotHidden(previewView, genericElementsToHide);
                     }
 
                     Parameter catTypeParameter = targetFamilyDocument.OwnerFamily.get_Parameter(BuiltInParameter.FAMILY_ALWAYS_VERTICAL);
@@ -644,8 +644,8 @@ namespace GaldaRix
                             ElementId genericFormId = new FilteredElementCollector(targetFamilyDocument).OfClass(typeof(GenericForm)).ToElementIds().ToList().FirstOrDefault();
                             if (genericFormId != null)
                             {
-                                planViewForPreview.HideElements(new List<ElementId>() { genericFormId });
-                                ForceHideWhenNotHidden(planViewForPreview, new List<ElementId>() { genericFormId });
+                                previewView.HideElements(new List<ElementId>() { genericFormId });
+                                ForceHideWhenNotHidden(previewView, new List<ElementId>() { genericFormId });
                             }
                         }
                     }
@@ -674,7 +674,7 @@ namespace GaldaRix
 
                     if (genericElementsToShow.Count > 0)
                     {
-                        planViewForPreview.UnhideElements(genericElementsToShow);
+                        previewView.UnhideElements(genericElementsToShow);
                     }
 
                     Parameter catTypeParameter = targetFamilyDocument.OwnerFamily.get_Parameter(BuiltInParameter.FAMILY_ALWAYS_VERTICAL);
@@ -687,7 +687,7 @@ namespace GaldaRix
                             ElementId genericFormId = new FilteredElementCollector(targetFamilyDocument).OfClass(typeof(GenericForm)).ToElementIds().ToList().FirstOrDefault();
                             if (genericFormId != null)
                             {
-                                planViewForPreview.UnhideElements(new List<ElementId>() { genericFormId });
+                                previewView.UnhideElements(new List<ElementId>() { genericFormId });
                             }
                         }
                     }
@@ -706,8 +706,8 @@ namespace GaldaRix
                             toHide.Add(form.Id);
                         }
 
-                        planViewForPreview.HideElements(toHide);
-                        ForceHideWhenNotHidden(planViewForPreview, toHide);
+                        previewView.HideElements(toHide);
+                        ForceHideWhenNotHidden(previewView, toHide);
                     }
                 }
                 else
@@ -722,7 +722,7 @@ namespace GaldaRix
                             toHide.Add(form.Id);
                         }
 
-                        planViewForPreview.UnhideElements(toHide);
+                        previewView.UnhideElements(toHide);
                     }
                 }
 
@@ -737,8 +737,8 @@ namespace GaldaRix
 
                     if (lightingFixturesId.Count > 0)
                     {
-                        planViewForPreview.HideElements(lightingFixturesId);
-                        ForceHideWhenNotHidden(planViewForPreview, lightingFixturesId);
+                        previewView.HideElements(lightingFixturesId);
+                        ForceHideWhenNotHidden(previewView, lightingFixturesId);
                     }
                 }
                 else
@@ -752,7 +752,7 @@ namespace GaldaRix
 
                     if (lightingFixturesId.Count > 0)
                     {
-                        planViewForPreview.UnhideElements(lightingFixturesId);
+                        previewView.UnhideElements(lightingFixturesId);
                     }
                 }
 
@@ -760,27 +760,27 @@ namespace GaldaRix
                 // cannot be hidden in this view are skipped.
                 foreach (ElementId id in hiddenCtgs)
                 {
-                    if (planViewForPreview.CanCategoryBeHidden(id))
+                    if (previewView.CanCategoryBeHidden(id))
                     {
-                        planViewForPreview.SetCategoryHidden(id, true);
+                        previewView.SetCategoryHidden(id, true);
                     }
                 }
 
                 foreach (ElementId id in showCtgs)
                 {
-                    if (planViewForPreview.CanCategoryBeHidden(id))
+                    if (previewView.CanCategoryBeHidden(id))
                     {
-                        planViewForPreview.SetCategoryHidden(id, false);
+                        previewView.SetCategoryHidden(id, false);
                     }
                 }
             }
 
             // Orientation must come before the lock, because a locked 3D view cannot be
             // reoriented.
-            OrientViewIf3D(planViewForPreview, currentGaldarixViewSettings);
-            LockViewIf3D(planViewForPreview);
+            OrientViewIf3D(previewView, currentGaldarixViewSettings);
+            LockViewIf3D(previewView);
 
-            return planViewForPreview;
+            return previewView;
         }
 
         private static void AvoidRealistic(GaldaRixViewSettings currentGaldarixViewSettings)
@@ -994,7 +994,7 @@ namespace GaldaRix
             return result;
         }
 
-        private View DefineElevationView(Document targetFamilyDocument, XYZ viewDiretion)
+        private View DefineElevationView(Document targetFamilyDocument, XYZ viewDirection)
         {
             View result = null;
 
@@ -1007,7 +1007,7 @@ namespace GaldaRix
                 .OfCategory(BuiltInCategory.OST_Views)
                 .OfClass(typeof(View))
                 .Cast<View>()
-                .Where(v => v.ViewType == ViewType.Elevation && v.ViewDirection.IsAlmostEqualTo(viewDiretion)).ToList().FirstOrDefault();
+                .Where(v => v.ViewType == ViewType.Elevation && v.ViewDirection.IsAlmostEqualTo(viewDirection)).ToList().FirstOrDefault();
 
             if (element == null)
             {
@@ -1143,7 +1143,7 @@ namespace GaldaRix
                                                             .Cast<View>()
                                                             .ToList();
 
-            IList<ElementId> toDeleteMids = new List<ElementId>();
+            IList<ElementId> viewIdsToDelete = new List<ElementId>();
 
             using (Managers.GaldaRixStorage storageManager = new Managers.GaldaRixStorage())
             {
@@ -1160,7 +1160,7 @@ namespace GaldaRix
                     {
                         if (storageManager.GetGaldaRixView(v))
                         {
-                            toDeleteMids.Add(v.Id);
+                            viewIdsToDelete.Add(v.Id);
                         }
                     }
                 }
@@ -1168,9 +1168,9 @@ namespace GaldaRix
 
             // The active view is checked here, outside any transaction, because Revit cannot
             // delete the view that is currently active.
-            if (toDeleteMids.Count > 0 && targetFamilyDocument.ActiveView != null && toDeleteMids.Contains(targetFamilyDocument.ActiveView.Id))
+            if (viewIdsToDelete.Count > 0 && targetFamilyDocument.ActiveView != null && viewIdsToDelete.Contains(targetFamilyDocument.ActiveView.Id))
             {
-                foreach (ElementId idToDelete in toDeleteMids)
+                foreach (ElementId idToDelete in viewIdsToDelete)
                 {
                     // Only the active view blocks deletion. Switching the UI to any other viewer
                     // view lets the later transaction delete it, and the method returns at the
@@ -1372,26 +1372,26 @@ namespace GaldaRix
                 return;
             }
 
-            var cat = targetView.Document.Settings.Categories;
+            var categories = targetView.Document.Settings.Categories;
             // SubCategoriesToHide is a comma-separated list; a null or blank list hides nothing.
             string[] subCategories = GaldarixSettings.BIMetageneralSettings.SubCategoriesToHide?.Split(new char[] { ',' }) ?? new string[0];
 
             foreach (string subC in subCategories)
             {
-                string s = subC?.Trim().ToLower();
+                string subName = subC?.Trim().ToLower();
 
-                if (string.IsNullOrWhiteSpace(s))
+                if (string.IsNullOrWhiteSpace(subName))
                 {
                     continue;
                 }
 
-                foreach (Category category in cat)
+                foreach (Category category in categories)
                 {
                     foreach (Category subCategory in category.SubCategories)
                     {
                         // Matching ignores case and finds the text anywhere in the name, so "pin"
                         // also hides "Spindle".
-                        if (subCategory != null && subCategory.Name.Trim().ToLower().Contains(s)
+                        if (subCategory != null && subCategory.Name.Trim().ToLower().Contains(subName)
                                     && targetView.CanCategoryBeHidden(subCategory.Id))
                         {
                             targetView.SetCategoryHidden(subCategory.Id, true);
@@ -1458,7 +1458,7 @@ namespace GaldaRix
                         targetView.HideElements(invisibleLinesIds);
                     }
 
-                    ForceHideWhenNotHidden(targetView, invisibleLinesIds?.ToList());
+                    ForceHideWhenNotHidden(targetView, invisibleLinesIds);
                 }
             }
             catch

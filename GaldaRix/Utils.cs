@@ -18,10 +18,7 @@ namespace GaldaRix
             /// </summary>
             public static BitmapSource ConvertBitmapSource(string targetResourceName)
             {
-                string packPath = "pack://application:,,,/GaldaRix;component/ThumbnailMaker/GaldaRix/Resources/";
-                var metaPackPath = packPath + targetResourceName;
-                Uri resourceURI = new Uri(metaPackPath, UriKind.Absolute);
-                return new BitmapImage(resourceURI);
+                return new BitmapImage(new Uri("pack://application:,,,/GaldaRix;component/ThumbnailMaker/GaldaRix/Resources/" + targetResourceName, UriKind.Absolute));
             }
 
             /// <summary>
@@ -31,7 +28,7 @@ namespace GaldaRix
             public static BitmapImage Convert(Bitmap src)
             {
                 MemoryStream ms = new MemoryStream();
-                ((System.Drawing.Bitmap)src).Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
+                src.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
                 BitmapImage image = new BitmapImage();
                 image.BeginInit();
                 // Rewind after Save, otherwise the decoder starts at the end and reads nothing.
@@ -128,18 +125,18 @@ namespace GaldaRix
                     subVersion = subVersion.Trim();
                     if (!string.IsNullOrWhiteSpace(subVersion))
                     {
-                        string checkVerion = string.Empty;
+                        string versionDigits = string.Empty;
                         foreach (char c in subVersion)
                         {
-                            int checkAdd = 0;
+                            int digit = 0;
                             // Check int value
-                            if (int.TryParse(c.ToString(), out checkAdd))
+                            if (int.TryParse(c.ToString(), out digit))
                             {
-                                checkVerion += checkAdd.ToString();
+                                versionDigits += digit.ToString();
                             }
                         }
 
-                        int.TryParse(checkVerion, out rvtVersion);
+                        int.TryParse(versionDigits, out rvtVersion);
                     }
                 }
                 return rvtVersion;
@@ -157,24 +154,24 @@ namespace GaldaRix
                     using (StreamReader sr = new StreamReader(currentFile))
                     {
                         string s = sr.ReadToEnd();
-                        System.Text.RegularExpressions.Regex ex = new System.Text.RegularExpressions.Regex(
+                        System.Text.RegularExpressions.Regex regex0 = new System.Text.RegularExpressions.Regex(
                                 @"(?:\<category\>\<term\>)(?:[^\^\\d\{2\}\:\\d\{2\}\:\\d\{2\}]*)(?:\<\/term\>\<scheme\>)", System.Text.RegularExpressions.RegexOptions.Compiled);
-                        System.Text.RegularExpressions.MatchCollection m = ex.Matches(s);
+                        System.Text.RegularExpressions.MatchCollection matches0 = regex0.Matches(s);
                         // Get Revit Category
-                        if (m.Count > 0)
+                        if (matches0.Count > 0)
                         {
                             // Only the wrapping tags are stripped, so the result is the raw term
                             // text.
-                            categoryName = m[0].Value.Replace("<category><term>", "").Replace("</term><scheme>", "");
+                            categoryName = matches0[0].Value.Replace("<category><term>", "").Replace("</term><scheme>", "");
                         }
                         else
                         {
-                            System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex(
+                            System.Text.RegularExpressions.Regex regex1 = new System.Text.RegularExpressions.Regex(
                                                        @"(?:\<category\>\<term\>)(?:[^0\-9]*)(?:\<\/term\>\<scheme\>)", System.Text.RegularExpressions.RegexOptions.Compiled);
-                            System.Text.RegularExpressions.MatchCollection mm = reg.Matches(s);
-                            if (mm.Count > 0)
+                            System.Text.RegularExpressions.MatchCollection matches1 = regex1.Matches(s);
+                            if (matches1.Count > 0)
                             {
-                                categoryName = mm[0].Value.Replace("<category><term>", "").Replace("</term><scheme>", "");
+                                categoryName = matches1[0].Value.Replace("<category><term>", "").Replace("</term><scheme>", "");
 
                             }
                             else
@@ -243,20 +240,20 @@ namespace GaldaRix
                                 // the start of the closing tag. Throws when fewer follow the tag;
                                 // the catch turns that into -1.
                                 string productVersion = line.Substring(index + propertyString.Length, 8);
-                                string checkVerion = string.Empty;
+                                string versionDigits = string.Empty;
                                 foreach (char c in productVersion)
                                 {
-                                    int checkAdd = 0;
+                                    int digit = 0;
                                     // Check int value
-                                    if (int.TryParse(c.ToString(), out checkAdd))
+                                    if (int.TryParse(c.ToString(), out digit))
                                     {
-                                        checkVerion += checkAdd.ToString();
+                                        versionDigits += digit.ToString();
                                     }
                                 }
 
                                 // Parse throws when the eight characters hold no digits; that also
                                 // ends in -1.
-                                return int.Parse(checkVerion);
+                                return int.Parse(versionDigits);
                             }
                             line = sr.ReadLine();
                         }

@@ -105,16 +105,16 @@ namespace GaldaRix.Controls
                         }
                     }
 
-                    BitmapSource image2;
+                    BitmapSource previewImage;
 
                     if (currentPreview != null)
                     {
-                        image2 = Utils.Images.Convert(currentPreview);
+                        previewImage = Utils.Images.Convert(currentPreview);
                     }
                     else
                     {
                         // Files without a readable thumbnail get the legacy placeholder image.
-                        image2 = Utils.Images.ConvertBitmapSource("previewLegacy.png");
+                        previewImage = Utils.Images.ConvertBitmapSource("previewLegacy.png");
                     }
 
                     bool canBeProcessed = false;
@@ -169,7 +169,7 @@ namespace GaldaRix.Controls
                         cantBeProcessedCause = CantBeProcessedCause.ReadOnlyFile;
                     }
 
-                    FamilyFilePreProcessedInfo currentPreProcessedInfo = new FamilyFilePreProcessedInfo(image2, false, targetFile, revitCategory);
+                    FamilyFilePreProcessedInfo currentPreProcessedInfo = new FamilyFilePreProcessedInfo(previewImage, false, targetFile, revitCategory);
                     currentPreProcessedInfo.RevitVersionThatFileWasSavedIn = revitVersion;
 
                     if (canBeProcessed)
@@ -215,15 +215,15 @@ namespace GaldaRix.Controls
             for (int i = fileNameWithoutExtension.Length - 1; i >= 0; i--)
             {
                 string currentWord = $"{fileNameWithoutExtension[i]}";
-                int currentWordConertedToAnInt = -1;
-                if (!Int32.TryParse(currentWord, out currentWordConertedToAnInt))
+                int currentDigit = -1;
+                if (!Int32.TryParse(currentWord, out currentDigit))
                 {
                     modificationFilePostFix = modificationFilePostFix.Insert(0, currentWord);
                     break;
                 }
                 else
                 {
-                    modificationFilePostFix = modificationFilePostFix.Insert(0, currentWordConertedToAnInt.ToString());
+                    modificationFilePostFix = modificationFilePostFix.Insert(0, currentDigit.ToString());
                 }
             }
 

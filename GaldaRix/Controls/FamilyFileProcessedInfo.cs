@@ -42,15 +42,15 @@ namespace GaldaRix.Controls
         /// BeforeProcessingImage and Image is replaced by the warning icon; Processed stays false,
         /// so the error is shown.
         /// </summary>
-        public static explicit operator FamilyFileProcessedInfo(FamilyFilePreProcessedInfo v)
+        public static explicit operator FamilyFileProcessedInfo(FamilyFilePreProcessedInfo preProcessedInfo)
         {
 
             // A null input converts to null instead of throwing.
-            if (v == null) return null;
+            if (preProcessedInfo == null) return null;
 
-            return new FamilyFileProcessedInfo(v.Image, null, v.FileName, v.FileCategory)
+            return new FamilyFileProcessedInfo(preProcessedInfo.Image, null, preProcessedInfo.FileName, preProcessedInfo.FileCategory)
             {
-                RevitVersionThatFileWasSavedIn = v.RevitVersionThatFileWasSavedIn,
+                RevitVersionThatFileWasSavedIn = preProcessedInfo.RevitVersionThatFileWasSavedIn,
                 Image = Utils.Images.ConvertBitmapSource("warning64Framed.png")
             };
         }

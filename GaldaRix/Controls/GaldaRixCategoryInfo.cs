@@ -277,11 +277,11 @@ namespace GaldaRix.Controls
             }
             return false;
         }
-        private static bool IsRebarCategory(long currenCategoryId)
+        private static bool IsRebarCategory(long currentCategoryId)
         {
             // The rebar category is matched by its raw numeric id rather than the enum member, as
             // the note beside it explains.
-            return -2009013L == currenCategoryId; //2024-2-21  , Rebar 因为Revit里面的Category最新版才有
+            return -2009013L == currentCategoryId; //2024-2-21  , Rebar 因为Revit里面的Category最新版才有
         }
     }
 }

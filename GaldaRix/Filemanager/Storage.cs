@@ -29,7 +29,7 @@ namespace Filemanager
         {
             try
             {
-                if (!StructuredStorageUtils.IsFileStucturedStorage(fileName))
+                if (!StructuredStorageUtils.IsFileStructuredStorage(fileName))
                     return;
                 using (var root = new StructuredStorageRoot(fileName))
                     ThumbnailImage = new PreviewImage(fileName, root.BaseRoot);
@@ -111,7 +111,7 @@ namespace Filemanager
         private static readonly byte[] CompoundFileSignature = { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 };
 
         /// <summary>True when the file starts with the compound file signature; false when it can't be read.</summary>
-        public static bool IsFileStucturedStorage(string fileName)
+        public static bool IsFileStructuredStorage(string fileName)
         {
             try
             {

@@ -147,19 +147,19 @@ namespace GaldaRix.Managers
         /// </summary>
         private void App_FailuresProcessing(object sender, FailuresProcessingEventArgs e)
         {
-            FailuresAccessor fa = e.GetFailuresAccessor();
+            FailuresAccessor failuresAccessor = e.GetFailuresAccessor();
             // Continue stands unless an error below is resolved, which asks for the commit.
             e.SetProcessingResult(FailureProcessingResult.Continue);
-            foreach (FailureMessageAccessor failure in fa.GetFailureMessages())
+            foreach (FailureMessageAccessor failure in failuresAccessor.GetFailureMessages())
             {
                 if (failure.GetSeverity() == FailureSeverity.Warning)
                 {
-                    fa.DeleteWarning(failure);
+                    failuresAccessor.DeleteWarning(failure);
                 }
                 else
                 {
                     // Resolve all errors, try to continue
-                    fa.ResolveFailure(failure);
+                    failuresAccessor.ResolveFailure(failure);
                     e.SetProcessingResult(FailureProcessingResult.ProceedWithCommit);
                 }
             }
@@ -171,10 +171,10 @@ namespace GaldaRix.Managers
         {
             // Produces a folder name such as "R2024  05-31-2024", with two spaces. Because it uses
             // DateTime.Now, separate calls around midnight can give different folders.
-            return "R"+revitVersion.ToString() + "  " + DateTime.Now.ToString("MM-dd-yyyy");
+            return "R"+revitVersion + "  " + DateTime.Now.ToString("MM-dd-yyyy");
         }
 
-        public static string CreateFolderStructure(string SaveDiretory, string revitVersion, string currentPathName) => SaveDiretory + "\\" + CreateTimeStamp(revitVersion) + "\\" + currentPathName;
+        public static string CreateFolderStructure(string saveDirectory, string revitVersion, string currentPathName) => saveDirectory + "\\" + CreateTimeStamp(revitVersion) + "\\" + currentPathName;
 
 
         #endregion
@@ -183,7 +183,7 @@ namespace GaldaRix.Managers
         /// Uses the stamp captured once in the constructor, so every file in a run shares one dated
         /// folder.
         /// </summary>
-        string CreateFolderStructure(string SaveDirectory, string currentPathName) => SaveDirectory + "\\" + TimeStamp + "\\" + currentPathName;
+        string CreateFolderStructure(string saveDirectory, string currentPathName) => saveDirectory + "\\" + TimeStamp + "\\" + currentPathName;
 
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace GaldaRix.Managers
         {
             if (!File.Exists(currentFamilyFileInfo.FileName))
             {
-                ConverToFailedFile(currentFamilyFileInfo, Properties.Resources.FileDoesNotExists);
+                ConvertToFailedFile(currentFamilyFileInfo, Properties.Resources.FileDoesNotExists);
                 return;
             }
 
@@ -225,7 +225,7 @@ namespace GaldaRix.Managers
                     // Windows path length limit.
                     if (currentPath.Count() + fileName.Count() > 250)
                     {
-                        ConverToFailedFile(currentFamilyFileInfo, Properties.Resources.DestinationDirectoryExceedsLimit);
+                        ConvertToFailedFile(currentFamilyFileInfo, Properties.Resources.DestinationDirectoryExceedsLimit);
                         return;
                     }
 
@@ -238,29 +238,29 @@ namespace GaldaRix.Managers
 
             using (PreviewManager previewManager = new PreviewManager(loadFromCloud: false))
             {
-                string ss = @"\";
+                string additionSlash = @"\";
 
                 // Avoids a doubled separator when currentPath already ends with a backslash.
                 if (currentPath.LastOrDefault() == '\\')
                 {
-                    ss = "";
+                    additionSlash = "";
                 }
                 
 
-                currentFamilyFileInfo.FileName = currentPath + ss + currentFamilyFileInfo.NameWithoutTrim + ".rfa";
+                currentFamilyFileInfo.FileName = currentPath + additionSlash + currentFamilyFileInfo.NameWithoutTrim + ".rfa";
                 using (var sourceFp = new FilePath(sourcePath))
                 {
                     // These checks come after FileName has been rewritten, so the failure entry
                     // points at the intended destination.
                     if (!currentFamilyFileInfo.CanBeProcessed)
                     {
-                        ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+                        ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
                         return;
                     }
 
                     if (!currentFamilyFileInfo.WillBeProcessed)
                     {
-                        ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+                        ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
                         return;
                     }
 
@@ -274,7 +274,7 @@ namespace GaldaRix.Managers
                     catch (Exception ex)
                     {
                         currentFamilyFileInfo.CantBeProcessedReason = ex.Message;
-                        ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+                        ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
 
                     }
                 }
@@ -289,7 +289,7 @@ namespace GaldaRix.Managers
                 // location never writes the source.
                 if (!PreBatchVm.RadioSaveNewLocationIsCheck && (currentFamilyDoc.IsReadOnly || currentFamilyDoc.IsReadOnlyFile))
                 {
-                    ConverToFailedFile(currentFamilyFileInfo, Properties.Resources.FileReadOnly);
+                    ConvertToFailedFile(currentFamilyFileInfo, Properties.Resources.FileReadOnly);
                     return;
                 }
 
@@ -307,24 +307,24 @@ namespace GaldaRix.Managers
 
                 // The cast requires the runtime object to be a FamilyFileProcessedInfo; otherwise
                 // it throws, and the catch below records the file as failed.
-                var ProcessedFileInfo = (FamilyFileProcessedInfo)currentFamilyFileInfo;
+                var processedFileInfo = (FamilyFileProcessedInfo)currentFamilyFileInfo;
 
-                ProcessedFileInfo.FileCategory = currentFamilyDoc.OwnerFamily.FamilyCategory.Name;
+                processedFileInfo.FileCategory = currentFamilyDoc.OwnerFamily.FamilyCategory.Name;
 
-                var storage = new Filemanager.Storage(ProcessedFileInfo.FileName);
-                ProcessedFileInfo.Image = storage.GetBitmapFromStorage();
+                var storage = new Filemanager.Storage(processedFileInfo.FileName);
+                processedFileInfo.Image = storage.GetBitmapFromStorage();
 
-                ProcessedFileInfo.Processed = true;
-                ProcessedFileInfo.ShowUpgraded = showUpgraded ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                processedFileInfo.Processed = true;
+                processedFileInfo.ShowUpgraded = showUpgraded ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
-                ProcessedFileInfo.IsOverriddernSettingUsed=previewManager.GaldarixSettings?.IsOverride == true;
+                processedFileInfo.IsOverriddernSettingUsed=previewManager.GaldarixSettings?.IsOverride == true;
 
-                FilesProcessed.Add(ProcessedFileInfo);
+                FilesProcessed.Add(processedFileInfo);
             }
             catch (Exception ex)
             {
                 currentFamilyFileInfo.CantBeProcessedReason = ex.Message;
-                ConverToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
+                ConvertToFailedFile(currentFamilyFileInfo, currentFamilyFileInfo.CantBeProcessedReason);
             }
             finally
             {
@@ -355,7 +355,7 @@ namespace GaldaRix.Managers
         /// Records a failure. This is the only way a file that was not processed enters
         /// FilesProcessed.
         /// </summary>
-        void ConverToFailedFile(FamilyFilePreProcessedInfo currentFamilyFileInfo, string failedReason)
+        void ConvertToFailedFile(FamilyFilePreProcessedInfo currentFamilyFileInfo, string failedReason)
         {
             var processedFamilyFileInfo = (FamilyFileProcessedInfo)currentFamilyFileInfo;
             processedFamilyFileInfo.Processed = false;

@@ -29,21 +29,21 @@ namespace GaldaRix.Managers
 
             List<XYZ> pts = new List<XYZ>();
 
-            foreach (var x in curveloop)
+            foreach (var curve in curveloop)
             {
-                pts.Add(x.GetEndPoint(0));
+                pts.Add(curve.GetEndPoint(0));
             }
 
             XYZ v1 = pts[2].Subtract(pts[0]).Multiply(0.5);
-            XYZ cnt = pts[0].Add(v1).Project(currentPlaneForView);
-            XYZ offst = view.Origin.Subtract(cnt);
+            XYZ center = pts[0].Add(v1).Project(currentPlaneForView);
+            XYZ offset = view.Origin.Subtract(center);
 
             // The coordinates are in the crop box's own frame. The ±99999 depth keeps far clipping
             // from cutting off geometry.
             view.CropBox = new BoundingBoxXYZ
             {
-                Min = new XYZ(-crop_sz, -crop_sz, -99999).Subtract(offst),
-                Max = new XYZ(crop_sz, crop_sz, 99999).Subtract(offst)
+                Min = new XYZ(-crop_sz, -crop_sz, -99999).Subtract(offset),
+                Max = new XYZ(crop_sz, crop_sz, 99999).Subtract(offset)
             };
 
             view.CropBoxVisible = false;
@@ -74,13 +74,13 @@ namespace GaldaRix.Managers
 
             List<XYZ> all_pts = new List<XYZ>();
 
-            foreach (var x in modelElements)
+            foreach (var element in modelElements)
             {
-                var xx = x.GetBoundingPoints(view);
+                var boundingPoints = element.GetBoundingPoints(view);
 
-                if (xx != null)
+                if (boundingPoints != null)
                 {
-                    all_pts.AddRange(xx);
+                    all_pts.AddRange(boundingPoints);
                 }
             }
 

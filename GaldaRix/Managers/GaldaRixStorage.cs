@@ -65,19 +65,19 @@ namespace GaldaRix.Managers
 
         private Schema CreateGaldaRixSchema()
         {
-            SchemaBuilder layerDataSchemaBuilder = new SchemaBuilder(galdarixStorageGUID);
-            layerDataSchemaBuilder.SetSchemaName(galdarixStorageSchemaName);
+            SchemaBuilder schemaBuilder = new SchemaBuilder(galdarixStorageGUID);
+            schemaBuilder.SetSchemaName(galdarixStorageSchemaName);
 
             // create a field to store the view flag
-            layerDataSchemaBuilder.AddSimpleField("isGaldaRixFieldView", typeof(bool));
+            schemaBuilder.AddSimpleField("isGaldaRixFieldView", typeof(bool));
 
             // create the schema
-            Schema dimPresetLayersDataSchema = layerDataSchemaBuilder.Finish();
+            Schema schema = schemaBuilder.Finish();
 
-            if (dimPresetLayersDataSchema == null)
+            if (schema == null)
                 throw new Exception("Schema can't be created!");
 
-            return dimPresetLayersDataSchema;
+            return schema;
         }
 
         public void Dispose()

@@ -64,11 +64,11 @@ namespace GaldaRix.Settings
                     }
                 }
 
-                using (StreamReader sw = new StreamReader(galdarixConfigFile))
+                using (StreamReader reader = new StreamReader(galdarixConfigFile))
                 {
                     // Overwrites the static path for the whole process, so LoadCloudSettings then
                     // saves to the file the config names, not to the default location.
-                    galdarixXMLFile = sw.ReadLine();
+                    galdarixXMLFile = reader.ReadLine();
                 }
 
                 // Rest of data
@@ -99,7 +99,6 @@ namespace GaldaRix.Settings
                 result.IsCloudFile = true;
 
                 // Refresh data
-                XMLSaveManager xmlSaveManager = new();
                 // Runs only after a successful load, so the local copy is replaced only by
                 // settings that parsed.
                 XMLSaveManager.SaveXmlSettings(result, galdarixXMLFile);
@@ -121,7 +120,6 @@ namespace GaldaRix.Settings
 
                         // Refresh data: as above, the local copy is replaced only by settings
                         // that loaded, so a failed retry leaves it for the local fallback below.
-                        XMLSaveManager xmlSaveManager = new();
                         XMLSaveManager.SaveXmlSettings(result, galdarixXMLFile);
                         return result;
                     }

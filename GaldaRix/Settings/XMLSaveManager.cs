@@ -14,7 +14,6 @@ namespace GaldaRix.Settings
         /// </summary>
         public static void SaveXmlSettings(GaldaRixSettings targetGaldarixSettings, string targetXmlFile)
         {
-            string fullPath = targetXmlFile;
             var settings = new XmlWriterSettings();
             // No XML declaration is written; the reader loads the file without one.
             settings.OmitXmlDeclaration = true;
@@ -22,7 +21,7 @@ namespace GaldaRix.Settings
             // Newlines inside attribute values are written as character references, so they
             // survive a reload instead of being normalised to spaces.
             settings.NewLineHandling = NewLineHandling.Entitize;
-            using (XmlWriter writer = XmlWriter.Create(fullPath, settings))
+            using (XmlWriter writer = XmlWriter.Create(targetXmlFile, settings))
             {
                 // The root must be named GaldaRix: the loader returns defaults when it cannot find
                 // this node.

@@ -1018,7 +1018,7 @@ namespace GaldaRix.ViewModel
 						continue;
 					}
 
-					if (!StructuredStorageUtils.IsFileStucturedStorage(filePath))
+					if (!StructuredStorageUtils.IsFileStructuredStorage(filePath))
 					{
 						continue;
 					}
@@ -1138,7 +1138,7 @@ namespace GaldaRix.ViewModel
 		private static byte[] GetRawBasicFileInfo(string revitFileName)
 		{
 			const string BasicFileInfoStreamName = @"BasicFileInfo";
-			if (!StructuredStorageUtils.IsFileStucturedStorage(revitFileName))
+			if (!StructuredStorageUtils.IsFileStructuredStorage(revitFileName))
 				throw new NotSupportedException("File is not a structured storage file");
 			using (var structured = new StructuredStorageRoot(revitFileName))
 			{

@@ -42,30 +42,30 @@ namespace GaldaRix.Views
                     if (!canConvertValue) return new ValidationResult(false, "Input should be type of Int32");
                     break;
                 case "Double":
-                    double dlbValue = 0.0;
-                    canConvertValue = Double.TryParse(inputString, out dlbValue);
+                    double doubleValue = 0.0;
+                    canConvertValue = Double.TryParse(inputString, out doubleValue);
                     if (!canConvertValue)
                     {
                         // A "a*b" form is accepted when both sides parse as numbers; only the
                         // first '*' splits, so "2*3*4" fails on its right side.
-                        int checkAdd = inputString.IndexOf("*");
-                        if (checkAdd == -1)
+                        int starIndex = inputString.IndexOf("*");
+                        if (starIndex == -1)
                         {
                             return new ValidationResult(false, "Phải nhập giá trị là số");
                         }
                         else
                         {
-                            var add1 = inputString.Substring(0, checkAdd);
-                            var add2 = inputString.Substring(checkAdd + 1);
-                            if (!Double.TryParse(add1, out dlbValue) || !Double.TryParse(add2, out dlbValue))
+                            var leftFactor = inputString.Substring(0, starIndex);
+                            var rightFactor = inputString.Substring(starIndex + 1);
+                            if (!Double.TryParse(leftFactor, out doubleValue) || !Double.TryParse(rightFactor, out doubleValue))
                                 return new ValidationResult(false, "Phải nhập giá trị là số");
                             return new ValidationResult(true, null);
                         }
                     }
                     break;
                 case "Int64":
-                    long lonValue = 0;
-                    canConvertValue = Int64.TryParse(inputString, out lonValue);
+                    long longValue = 0;
+                    canConvertValue = Int64.TryParse(inputString, out longValue);
                     if (!canConvertValue) return new ValidationResult(false, "Input should be type of Int64");
                     break;
                 default:

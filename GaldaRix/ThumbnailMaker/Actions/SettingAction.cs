@@ -63,14 +63,14 @@ namespace GaldaRix.ThumbnailMaker.Actions
                 vm.EnabledControls);
             dialog.ShowDialog();
             vm.GaldaRixSettings = dialog.GaldaRixSettings;
-            UpdateWindowBidings(settingsDialog, vm);
+            UpdateWindowBindings(settingsDialog, vm);
 
         }
         /// <summary>
         /// Recomputes each override's category label after the settings object is replaced; the
         /// window parameter is not used.
         /// </summary>
-        void UpdateWindowBidings(SettingsDialog window, SettingsViewModel vm)
+        void UpdateWindowBindings(SettingsDialog window, SettingsViewModel vm)
         {
             foreach (var setting in vm.GaldaRixSettings.GaldaRix3DoverrideSettingsList)
             {
@@ -222,8 +222,7 @@ namespace GaldaRix.ThumbnailMaker.Actions
         {
             var vm = obj as SettingsViewModel;
             if (vm is null) return;
-            var newitem = new GaldaRixOverrideSettings();
-            vm.GaldaRixSettings.GaldaRix3DoverrideSettingsList.Add(newitem);
+            vm.GaldaRixSettings.GaldaRix3DoverrideSettingsList.Add(new GaldaRixOverrideSettings());
         }
         void btn3DRemove_Invoke(object obj)
         {

@@ -66,7 +66,6 @@ namespace GaldaRix.ThumbnailMaker.View
             // Sorting builds a new list, so ItemsSource is reassigned and the view shows the new
             // order.
             AppliedCategoryInfoList = AppliedCategoryInfoList
-                .Where(p => true)
                 .OrderBy(p => p.CategoryName).ToList();
             lstAppliedCategoryList.ItemsSource = AppliedCategoryInfoList;
             lstAppliedCategoryList.Items.Refresh();
@@ -97,7 +96,6 @@ namespace GaldaRix.ThumbnailMaker.View
         private void ReloadAvailableCategoryList()
         {
             AllAvailableCategoryInfoList = AllAvailableCategoryInfoList
-                .Where(p => true)
                 .OrderBy(p => p.CategoryName).ToList();
 
             lstCategoryList.ItemsSource = AllAvailableCategoryInfoList;

@@ -93,7 +93,7 @@ public partial class PreBatchViewModel : ObservableObject
 	
 	/// <summary>
 	/// Timing source for the summary. It can be null when JobCompleted runs, in which case
-	/// ConfigureElpasedTime creates one.
+	/// ConfigureElapsedTime creates one.
 	/// </summary>
 	private Stopwatch? _StopWatch;
 
@@ -317,18 +317,18 @@ public partial class PreBatchViewModel : ObservableObject
 		}
 	}
 
-	private bool _GridProcessingVisible = false;
+	private bool _GridProcessingFilesVisible = false;
 	public bool GridProcessingFilesVisible
 	{
 		get
 		{
-			return _GridProcessingVisible;
+			return _GridProcessingFilesVisible;
 		}
 		set
 		{
-			if (_GridProcessingVisible != value)
+			if (_GridProcessingFilesVisible != value)
 			{
-				_GridProcessingVisible = value;
+				_GridProcessingFilesVisible = value;
 				OnPropertyChanged("GridProcessingFilesVisible");
 			}
 		}
@@ -1238,7 +1238,7 @@ public partial class PreBatchViewModel : ObservableObject
 
 		// The elapsed text is taken before either summary branch so both share the same stopped
 		// time.
-		string text = ConfigureElpasedTime();
+		string text = ConfigureElapsedTime();
 
 		// On cancel the progress bar keeps the count reached so far, giving for example "Processed
 		// 12 of 40 in 03:10 minutes".
@@ -1267,7 +1267,7 @@ public partial class PreBatchViewModel : ObservableObject
 	/// gives "in 02:07 minutes", 45s gives "in 45 seconds". A run of one second or less returns an
 	/// empty string, so the summary just ends with a trailing space.
 	/// </summary>
-	private string ConfigureElpasedTime()
+	private string ConfigureElapsedTime()
 	{
 		// If the batch never started a stopwatch, one is created and started here so the Stop and
 		// Elapsed calls below have an instance; the elapsed time is then near zero and the suffix
