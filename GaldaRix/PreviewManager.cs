@@ -998,9 +998,6 @@ namespace GaldaRix
         {
             View result = null;
 
-            ViewFamilyType viewFamilyType = new FilteredElementCollector(targetFamilyDocument).OfClass(typeof(ViewFamilyType)).Where(e => e is ViewFamilyType)
-                .Cast<ViewFamilyType>().Where(vf => vf.ViewFamily == ViewFamily.Drafting).ToList().FirstOrDefault();
-
             // Only an existing elevation facing the requested direction can be used; if none
             // exists, the run fails.
             View element = new FilteredElementCollector(targetFamilyDocument)
@@ -1077,8 +1074,6 @@ namespace GaldaRix
                 .Cast<View>()
                 .Where(v => !v.IsTemplate).ToList();
 
-            View result;
-
             if (views.Count > 0)
             {
                 foreach (View viewSearch in views)
@@ -1093,15 +1088,12 @@ namespace GaldaRix
                             OrientViewIf3D(viewSearch, GaldarixSettings.GaldaRix3DViewSettings);
                             LockViewIf3D(viewSearch);
                         }
-                        result = viewSearch;
-                        return result;
+                        return viewSearch;
                     }
                 }
             }
 
-            result = null;
-
-            return result;
+            return null;
         }
 
         private IList<View> GetGaldaRixViews(Document targetFamilyDocument)
@@ -1472,23 +1464,23 @@ namespace GaldaRix
             {
                 if (GaldarixSettings.BIMetageneralSettings.HideFlipControls)
                 {
-                    ICollection<ElementId> idPair = new FilteredElementCollector(targetView.Document)
+                    ICollection<ElementId> controlIds = new FilteredElementCollector(targetView.Document)
                                                 .OfClass(typeof(Autodesk.Revit.DB.Control))
                                                 .WhereElementIsNotElementType()
                                                 .ToElementIds();
 
-                    if (idPair.Count > 0)
+                    if (controlIds.Count > 0)
                     {
                         if (Controls.GaldaRixCategoryInfo.GetGaldaRixCategoryType(GetOwnerFamilyCategoryId(targetView.Document)) != Controls.GaldaRixCategoryType.TwoD)
                         {
-                            targetView.HideElementsTemporary(idPair);
+                            targetView.HideElementsTemporary(controlIds);
                         }
                         else
                         {
-                            targetView.HideElements(idPair);
+                            targetView.HideElements(controlIds);
                         }
 
-                        ForceHideWhenNotHidden(targetView, idPair);
+                        ForceHideWhenNotHidden(targetView, controlIds);
                     }
                 }
             }
@@ -1513,12 +1505,12 @@ namespace GaldaRix
             {
                 if (targetView != null)
                 {
-                    ICollection<ElementId> idPair = new FilteredElementCollector(targetView.Document)
+                    ICollection<ElementId> calcPointIds = new FilteredElementCollector(targetView.Document)
                         .OfCategory(BuiltInCategory.OST_IOSRoomCalculationPoint)
                         .WhereElementIsNotElementType()
                         .ToElementIds();
 
-                    if (idPair.Count > 0)
+                    if (calcPointIds.Count > 0)
                     {
                         // This branch is always true, because the method returns early when
                         // HideCalculationPoint is off.
@@ -1526,17 +1518,17 @@ namespace GaldaRix
                         {
                             if (Controls.GaldaRixCategoryInfo.GetGaldaRixCategoryType(GetOwnerFamilyCategoryId(targetView.Document)) != Controls.GaldaRixCategoryType.TwoD)
                             {
-                                targetView.HideElementsTemporary(idPair);
+                                targetView.HideElementsTemporary(calcPointIds);
                             }
                             else
                             {
-                                targetView.HideElements(idPair);
+                                targetView.HideElements(calcPointIds);
                             }
-                            ForceHideWhenNotHidden(targetView, idPair);
+                            ForceHideWhenNotHidden(targetView, calcPointIds);
                         }
                         else
                         {
-                            targetView.UnhideElements(idPair);
+                            targetView.UnhideElements(calcPointIds);
                         }
                     }
                 }
@@ -1615,45 +1607,45 @@ namespace GaldaRix
                     return null;
                 }
 
-                IList<Category> categories = new List<Category>();
-                IList<Category> toUnhideInvCat = new List<Category>();
+                IList<Category> categoriesToHide = new List<Category>();
+                IList<Category> categoriesToUnhide = new List<Category>();
                 if (GaldarixSettings.BIMetageneralSettings.HideDimensions)
                 {
-                    categories.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_Dimensions)));
+                    categoriesToHide.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_Dimensions)));
                 }
                 else
                 {
-                    toUnhideInvCat.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_Dimensions)));
+                    categoriesToUnhide.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_Dimensions)));
                 }
 
                 if (GaldarixSettings.BIMetageneralSettings.HideRefPlanes)
                 {
-                    categories.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_CLines)));
+                    categoriesToHide.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_CLines)));
                 }
                 else
                 {
-                    toUnhideInvCat.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_CLines)));
+                    categoriesToUnhide.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_CLines)));
                 }
 
                 if (GaldarixSettings.BIMetageneralSettings.HideRefLines)
                 {
-                    categories.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferenceLines)));
+                    categoriesToHide.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferenceLines)));
                 }
                 else
                 {
-                    toUnhideInvCat.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferenceLines)));
+                    categoriesToUnhide.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferenceLines)));
                 }
 
                 if (GaldarixSettings.BIMetageneralSettings.HideRefPoints)
                 {
-                    categories.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferencePoints)));
+                    categoriesToHide.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferencePoints)));
                 }
                 else
                 {
-                    toUnhideInvCat.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferencePoints)));
+                    categoriesToUnhide.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_ReferencePoints)));
                 }
                 // Levels are always hidden; no setting turns them back on.
-                categories.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_Levels)));
+                categoriesToHide.Add(Category.GetCategory(targetFamilyDocument, new ElementId(BuiltInCategory.OST_Levels)));
 
                 //Show Or Hide Imported Elements
                 HideOrUnhideImportedCategories(targetView);
@@ -1665,8 +1657,8 @@ namespace GaldaRix
                 {
                     try
                     {
-                        SetHiddenCategories(targetView, categories, true);
-                        SetHiddenCategories(targetView, toUnhideInvCat, false);
+                        SetHiddenCategories(targetView, categoriesToHide, true);
+                        SetHiddenCategories(targetView, categoriesToUnhide, false);
                     }
                     catch (Exception)
                     {
@@ -1674,7 +1666,7 @@ namespace GaldaRix
                 }
                 else
                 {
-                    SetTempHiddenCategories(targetView, categories);
+                    SetTempHiddenCategories(targetView, categoriesToHide);
                 }
 
                 // The crop box is turned off so the fit-to-page export frames the whole family.

@@ -1104,13 +1104,6 @@ namespace GaldaRix.FamilyBrowser.Model
         {
             View viewElev = null;
 
-
-            var viewFamilyIso = new FilteredElementCollector(targetFamilyDocument)
-                    .OfClass(typeof(ViewFamilyType))
-                                .Where(e => e is ViewFamilyType)
-                                .Cast<ViewFamilyType>()
-                                .Where(vf => vf.ViewFamily == ViewFamily.Elevation).FirstOrDefault();
-
             var oViewElev = new FilteredElementCollector(targetFamilyDocument).
                 OfCategory(BuiltInCategory.OST_Views).OfClass(typeof(View)).Cast<View>()
                 .Where(v => v.ViewType == ViewType.Elevation && v.ViewDirection.IsAlmostEqualTo(viewDirection)).FirstOrDefault();
