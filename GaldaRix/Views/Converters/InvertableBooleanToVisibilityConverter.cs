@@ -15,15 +15,15 @@ namespace GaldaRix.Views.Converters
             object parameter, System.Globalization.CultureInfo culture)
         {
             // Parameter must be "Normal" or "Inverted"; a null or other string throws.
-            var inverted = (Parameters)Enum.Parse(typeof(Parameters), (string)parameter);
+            var mode = (Parameters)Enum.Parse(typeof(Parameters), (string)parameter);
             bool boolean = false;
             // With no value, inverted mode starts true so a null shows as collapsed in both modes.
-            if (inverted == GaldaRix.Views.Converters.InvertableBooleanToVisibilityConverter.Parameters.Inverted)
+            if (mode == Parameters.Inverted)
                 boolean = true;
             if (value != null)
                 boolean = (bool)value;
 
-            if (inverted == Parameters.Inverted)
+            if (mode == Parameters.Inverted)
                 return !boolean ? Visibility.Visible : Visibility.Collapsed;
             return boolean ? Visibility.Visible : Visibility.Collapsed;
         }
